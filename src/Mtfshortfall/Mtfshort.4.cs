@@ -4,12 +4,7 @@ using System.Data.Common;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
-using System.Data.SqlClient;
-using ldlicense;
-using Ldcommon.Common;
 using BLL;
-using clsCommondll;
-using ldtrialbase;
 
 namespace Mtfshortfall
 {

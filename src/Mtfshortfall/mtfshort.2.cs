@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Reflection;
-using riskdetails;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
@@ -13,7 +12,7 @@ namespace Mtfshortfall
     /// Builds and runs the MTF shortfall breakup query for the firm and branch set held in the
     /// ldclasslibrary passed in.
     /// </summary>
-    public class mtfshort:BLL.BllDisposable
+    public partial class mtfshort:BLL.BllDisposable
     {
         /// <summary>   
         /// This Function will be used to get the Sebi Mtf Ctrl Break up Stocks. </summary> 

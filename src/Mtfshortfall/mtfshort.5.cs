@@ -14,7 +14,7 @@ namespace Mtfshortfall
     /// Shortfall step of the back office: loads the regulator's daily risk file, writes each
     /// security's risk, recomputes the gaps and returns the shortfall rows.
     /// </summary>
-    public class mtfshort : BllDisposable
+    public partial class mtfshort : BllDisposable
     {
         /// <summary>
         /// Returns the shortfall table, or null on any failure with the reason left in

@@ -1,5 +1,4 @@
 using Oracle.ManagedDataAccess.Client;
-using BLL;
 
 namespace Mtfshortfall
 {

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
-using Ldcommon;
 
 #endregion
 

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.CodeDom;
-using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
 namespace sebimtf

@@ -7,7 +7,7 @@ using System.Data;
 namespace sebimtf
 {
     // This class provides methods for reading the SEBI MTF enrichment status.
-    public class Sebimtfdetails : BLL.BllDisposable
+    public partial class Sebimtfdetails : BLL.BllDisposable
     {
         // This method returns the enrichment status for the sebimtf.
         public DataTable Sebimtfencrichmentstatus(ldclasslibrary loLdcommon, DateTime tdTransactiondate, DateTime tdTminus1date, string tcExchangeOperation)

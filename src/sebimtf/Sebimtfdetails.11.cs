@@ -6,13 +6,12 @@ using System.Reflection;
 using Microsoft.VisualBasic;
 using System.IO;
 using Ldcommon;
+using Constants = Ldcommon.Constants;
 using System.Linq;
 using System.Text.RegularExpressions;
-using BLL;
-using Ldcommon.Structures;
 namespace sebimtf
 {
-    public class Sebimtfdetails : BLL.BllDisposable
+    public partial class Sebimtfdetails : BLL.BllDisposable
     {
         public DataSet PayforReversalfinance(string tcExchangecode, DateTime tdVoucherdate, DateTime tdStartdate, ldclasslibrary loLdcommon, string tcFilepath, string tcXmlFile, string tcSeriescode, string tcSeriestag, string tcNarrationline1, string tcNarrationline2, string tcNarrationline3, string tcNarrationline4, string tcCashbankcode, int tnCqddno, int tnPurpose, int tnSebimtfproduct)
         {

@@ -3,10 +3,10 @@ using System.Data;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Ldcommon;
-using genericfunction;
 using Oracle.ManagedDataAccess.Client;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
+using Constants = Microsoft.VisualBasic.Constants;
 
 
 namespace sebimtf

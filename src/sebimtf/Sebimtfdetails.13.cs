@@ -2,14 +2,13 @@ using System;
 using Oracle.ManagedDataAccess.Client; 
 using System.Data;
 using System.Text.RegularExpressions;
-using initconnect;
 namespace sebimtf
 {
 	/// <summary>
 	/// Report builder for margin trading facility funded positions. Each call consumes the caller's
 	/// connection.
 	/// </summary>
-	public class Sebimtfdetails:BLL.BllDisposable
+	public partial class Sebimtfdetails:BLL.BllDisposable
 	{
 		/// <summary>
 		/// Returns the filled table or null. On null, the reason is left in gcErrormessage.

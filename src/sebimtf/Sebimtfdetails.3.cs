@@ -5,14 +5,10 @@ using System.Linq;
 using System.Data;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
-using genericfunction;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using riskdetails;
 using Ldcommon;
-using BLL;
 namespace sebimtf
 {
     public partial class Sebimtfdetails : BLL.BllDisposable

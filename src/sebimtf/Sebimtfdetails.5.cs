@@ -7,13 +7,10 @@ using System.Reflection;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using Mtfdetails;
 using Oracle.ManagedDataAccess.Client;
-using SQLDAL;
 using Microsoft.Win32;
 using System.IO.Compression;
 using BLL;
-using Risk;
 using Microsoft.VisualBasic;
 
 namespace sebimtf
@@ -22,7 +19,7 @@ namespace sebimtf
     /// Business logic for loading bonus amounts for fund schemes. Disposal comes from
     /// BllDisposable.
     /// </summary>
-    public class Sebimtfdetails : BllDisposable
+    public partial class Sebimtfdetails : BllDisposable
     {
         /// <summary>
         /// Applies positive bonus amounts from a pipe-separated file to sebimdetails in one

@@ -6,11 +6,10 @@ using System.Reflection;
 using BLL;
 using Ldcommon;
 using ftpservertransfer;
-using OracleErrortrap;
 
 namespace sebimtf
 {
-    public class Sebimtfdetails : BllDisposable
+    public partial class Sebimtfdetails : BllDisposable
     {
         #region copy files to server
 		/// <summary>

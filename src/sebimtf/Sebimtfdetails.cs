@@ -1,7 +1,4 @@
-using initconnect;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
-using BLL;
 
 namespace sebimtf
 {

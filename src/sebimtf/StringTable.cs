@@ -10,6 +10,12 @@ namespace sebimtf
             var rm = new System.Resources.ResourceManager(s, typeof(StringTable).Assembly);
             return rm.GetString(id.ToString());
         }
+
+        internal static string Get(string name)
+        {
+            var rm = new System.Resources.ResourceManager("Sebicom.Other.System.Settings.2.0.0.0.Resources.resources", typeof(StringTable).Assembly);
+            return rm.GetString(name);
+        }
     }
 }
 #pragma warning restore 1591

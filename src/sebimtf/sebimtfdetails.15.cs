@@ -2,11 +2,8 @@ namespace sebimtf
 {
     #region  import
     using BLL;
-    using Ldcommon;
-    using Ldmasters;
     using System;
     using System.Data;
-    using System.Data.OleDb;
     using System.IO;
     using System.Reflection;
     using System.Runtime.InteropServices;
@@ -14,11 +11,8 @@ namespace sebimtf
     using System.Text.RegularExpressions;
     using System.Diagnostics;
     using Oracle.ManagedDataAccess.Client;
-    using initconnect;
     using _ = StringProtection.EncryptedStrings;
-    using genericfunction;
     using System.Net.Mail;
-    using riskdetails;
 
 
 

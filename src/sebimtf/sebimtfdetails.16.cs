@@ -2,14 +2,8 @@ using System;
 using System.IO;
 using System.Data;
 using Microsoft.VisualBasic;
-using BLL;
-using Ldgeneralexceptions;
-using Ldcommon;
-using Ldmasters;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using Genericfunction;
-using Ldcategory;
 
 namespace sebimtf
 {
@@ -17,7 +11,7 @@ namespace sebimtf
     /// Builds square-off journal vouchers for margin-trading obligations from an XML file and
     /// writes them to a pipe-delimited upload file.
     /// </summary>
-    public class Sebimtfdetails : BLL.BllDisposable
+    public partial class Sebimtfdetails : BLL.BllDisposable
     {
         /// <summary>
         /// for sebi squreoff process

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace sebimtf
 {
-    public class Sebimtfdetails : BLL.BllDisposable
+    public partial class Sebimtfdetails : BLL.BllDisposable
     {
         /// <summary>
         /// Doubles each single quote, so a value can sit inside a SQL string literal. For example

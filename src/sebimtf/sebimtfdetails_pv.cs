@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Common;
 using System.Collections.Generic;

@@ -16,7 +16,7 @@ namespace sebimtftransfer
 	/// Carries over open square-off positions for one settlement. All writes go through one
 	/// transaction, using array-bound statements.
 	/// </summary>
-	public class Transactiontransfer : BllDisposable
+	public partial class Transactiontransfer : BllDisposable
 	{
 		/// <summary>
 		/// Returns the selected positions after commit, or null when the connection is closed, the

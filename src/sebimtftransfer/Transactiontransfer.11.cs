@@ -1,5 +1,4 @@
 using BLL;
-using ContractMgr.riskdetails;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -1,8 +1,5 @@
-using BLL;
-using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using System;
-using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Data;
 using System.Data.Common;
@@ -13,15 +10,13 @@ using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Runtime.CompilerServices;
-using System.Runtime.Remoting;
 using System.Text.RegularExpressions;
 using System.Timers;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
-using sebimtftransfer;
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         /// <summary>
         /// Builds and runs the margin-trading pledge confirmation report for one firm over

@@ -6,13 +6,11 @@ using System.Linq;
 using System.Diagnostics;
 using System.Reflection;
 using System.Security.Cryptography;
-using riskdetails;
-using System.Data.OleDb;
 using Microsoft.VisualBasic;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         public System.Data.DataTable SebimtfOtpSquareoffposition(Ldcommon.ldclasslibrary loLdcommon, DateTime tdTransactiondate, string tcSettlementfilter, int tnIgnoreOpening, System.DateTime tdSquareoffdate, string tcStatuscheck)
         {

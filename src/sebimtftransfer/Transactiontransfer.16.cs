@@ -11,7 +11,7 @@ namespace sebimtftransfer
 {
 
 
-    public class Transactiontransfer : BllDisposable
+    public partial class Transactiontransfer : BllDisposable
     {
 
         public DataTable SebimtfOtpTradeSquareoff(ldclasslibrary loLdcommon, DateTime tdTransactiondate, string tcSettlementfilter, string tcStatuscheck, string tcCashsettlementfilter)

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         /// <summary>
         /// Name        :   SebimtfOtpTradeSquareoffsave

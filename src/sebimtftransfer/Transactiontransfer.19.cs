@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using BLL;
 using Ldcommon;
-using Metadata;
 using Oracle.ManagedDataAccess.Client;
 
 namespace sebimtftransfer
@@ -16,7 +15,7 @@ namespace sebimtftransfer
     /// Builds transfer and error text files from a transaction XML export, and reports the created
     /// file paths.
     /// </summary>
-    public class Transactiontransfer : BllDisposable
+    public partial class Transactiontransfer : BllDisposable
     {
         /// <summary>
         /// Returns null with gcErrormessage set on any failure. The finally block disposes gcConn

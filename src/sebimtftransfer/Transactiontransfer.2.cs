@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
-using System.Data.SqlClient;
 using System.Reflection;
 using Microsoft.VisualBasic;
 using BLL;
@@ -9,7 +8,7 @@ using Ldcommon;
 
 namespace sebimtftransfer
 {
-public class Transactiontransfer : BllDisposable
+public partial class Transactiontransfer : BllDisposable
 {
 public DataTable Sebimtfglobalpositions(ldclasslibrary loLdcommon, int tnProductcode, string tcProducttype, DateTime tdTransactiondate, DateTime tdPreviousdate, DateTime tdVardate, string tcExchangecode,
 string tcBooktypecode, int tnSettlement, string tcSqExchangecode, string tcSqbooktypcode, int tnSqsettlement, DateTime tdGlobalstartdate, int tnMarksebimtffirst, DateTime tdFundedstockdate, DateTime tdSqoffdate, string tcT1Booktypecode, int tnT1Settlement, string tcT1Sqbooktypcode, int tnT1Sqsettlement)

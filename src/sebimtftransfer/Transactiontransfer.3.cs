@@ -7,11 +7,10 @@ using System.Data;
 using System.Diagnostics;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using static genericfunction.Genericfunction;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BllDisposable
+    public partial class Transactiontransfer : BllDisposable
     {
         /// <summary>
         /// Counts delivery shortfalls for one settlement, grouped by the client type's default

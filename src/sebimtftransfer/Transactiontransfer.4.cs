@@ -5,16 +5,12 @@ using System.Linq;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using BLL;
-using DAL;
-using genericfunction;
 using System.Data;
-using System.Data.SqlClient;
-using riskdetails;
 using System.Text.RegularExpressions;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BllDisposable
+    public partial class Transactiontransfer : BllDisposable
     {
         /// <summary>
         /// Returns null with gcErrormessage set when a check fails or an exception occurs. On

@@ -4,7 +4,7 @@ using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the matching rows ordered by Cust_code then Stock_code, an empty table when

@@ -1,9 +1,7 @@
 using BLL;
-using initconnect;
 using Ldcommon;
 using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
-using riskdetails;
 using System;
 using System.Data;
 using System.Diagnostics;
@@ -12,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer: BllDisposable
+    public partial class Transactiontransfer: BllDisposable
     {
         #region "Sebi MTF Pledged Records as part of Settlement Process"
             /// <summary>

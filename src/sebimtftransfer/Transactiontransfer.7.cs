@@ -9,7 +9,6 @@ using System.Threading;
 using Thread = System.Threading.Thread;
 using System.Linq;
 using System.Timers;
-using System.Data.SqlClient;
 using BLL;
 using System.Reflection;
 using Microsoft.VisualBasic;
@@ -18,7 +17,7 @@ using Ldcommon;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BllDisposable
+    public partial class Transactiontransfer : BllDisposable
     {
         /// <summary>
         /// Returns a table of collateral holdings and same-day buy quantities for one product, or

@@ -3,18 +3,11 @@ using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Diagnostics;
 using System.Reflection;
-using System.Web;
 using System.Transactions;
-using BLL;
-using sebimtfTransferinitialize;
-using riskdetials;
-using Ldcommon;
 using System.Text.RegularExpressions;
-using MlibRCommondLib;
-using LDCommonLib;
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         
         public DataTable Sebimtfspanmargin(Ldcommon.ldclasslibrary loLdcommon, int tnProductcode, string tcProducttype, DateTime tdTransactiondate, int tnClearBalance, DateTime tdFinancedate,DateTime tdSpandate, int tnIncludefo, int tnIncludemarginac)

@@ -13,7 +13,7 @@ namespace sebimtftransfer
     /// Moves allocated fund-scheme executions from the exchange allocation file into order records.
     /// The connection passed in is consumed by the call.
     /// </summary>
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the rows read for the order book, or null on any failure, with the reason in

@@ -20,7 +20,7 @@ namespace sebimtftransfer
     /// <summary>
     /// Moves pledge confirmation rows from an XML file into the pledge table in one transaction.
     /// </summary>
-    public class Transactiontransfer : BllDisposable
+    public partial class Transactiontransfer : BllDisposable
     {
 
         /******************************************************************************

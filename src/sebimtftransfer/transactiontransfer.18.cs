@@ -2,13 +2,11 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.IO;
-using Ldmasters;
-using Ldcommon;
 using System.Text.RegularExpressions;
 
 namespace sebimtftransfer
 {
-    public class Transactiontransfer : BLL.BllDisposable
+    public partial class Transactiontransfer : BLL.BllDisposable
     {
         /// <summary>
         /// Writes a journal-voucher text file of square-off transfers and returns true on success;

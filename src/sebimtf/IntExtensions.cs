@@ -1,0 +1,13 @@
+namespace sebimtf
+{
+    /// <summary>
+    /// Conversions used by the jobs.
+    /// </summary>
+    internal static class IntExtensions
+    {
+        internal static int ToSafeInt(this int tnValue)
+        {
+            return tnValue;
+        }
+    }
+}
