@@ -259,12 +259,12 @@ namespace Mtfshortfall
                         for (int lni = 0; lni < ldBsmshortxml.Rows.Count; lni++)
                         {
                             // Quantities of zero are skipped, so they add no entry and no value.
-                            if (Convert.ToDouble(ldBsmshortxml.Rows[lni]["DMATSHRQTY"]) != 0)
+                            if (Convert.ToDouble(ldBsmshortxml.Rows[lni]["DEMATSHRQTY"]) != 0)
                             {
                                 lcTranstype.Add(Convert.ToString(ldBsmshortxml.Rows[lni]["Transtype"]).PadRight(10, ' '));
                                 lcBeneficiaryAccno.Add(Convert.ToString(ldBsmshortxml.Rows[lni]["Beneficiaryaccno"]).PadRight(10, ' '));
                                 lcIsinCode.Add(Convert.ToString(ldBsmshortxml.Rows[lni]["Isincode"]).PadRight(10, ' '));
-                                lnDematshrqty.Add(Convert.ToInt64(ldBsmshortxml.Rows[lni]["DMATSHRQTY"]));
+                                lnDematshrqty.Add(Convert.ToInt64(ldBsmshortxml.Rows[lni]["DEMATSHRQTY"]));
                                 lnNewnseclosingprice.Add(Convert.ToDouble(ldBsmshortxml.Rows[lni]["BSECLOSINGPRICE"]));
                             }
                             // The free quantity becomes its own entry with the same keys and the

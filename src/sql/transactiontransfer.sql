@@ -1,0 +1,47 @@
+-- Transactiontransfer: stocks offered for MTF transfer and the customer relations of a firm.
+CREATE TABLE vsebimgu (
+  business_id      CHAR(1),
+  local_memo       VARCHAR2(60),
+  row_num          NUMBER(5),
+  guar_value       NUMBER(15,2),
+  org_guar         NUMBER(15,2),
+  guar_point       NUMBER(9,4),
+  stock_code       VARCHAR2(12),
+  cust_code        VARCHAR2(10),
+  targetid         VARCHAR2(10),
+  vardate          VARCHAR2(10),
+  source_type      CHAR(1),
+  checkok          CHAR(1),
+  chk_notenufamt   CHAR(1),
+  chk_todaybuy     CHAR(1),
+  chk_todaysell    CHAR(1),
+  transfer_shares  NUMBER(12),
+  org_shares       NUMBER(12),
+  tw_datavalue     NUMBER(15,2),
+  org_datavalue    NUMBER(15,2),
+  freezearkind     CHAR(1),
+  data_kind        CHAR(1),
+  chk_terminate    CHAR(1),
+  cexist_cust      CHAR(1),
+  trans_flg        CHAR(1),
+  remarks          VARCHAR2(100),
+  depart_id        VARCHAR2(10),
+  elim_onnrmlstk   CHAR(1),
+  stoch_flg        CHAR(1),
+  sendorg_id       VARCHAR2(4),
+  chk_limamt       CHAR(1),
+  product          VARCHAR2(4)
+);
+
+CREATE TABLE cust_rel (
+  sendorg_id      VARCHAR2(4),
+  cust_code       VARCHAR2(10),
+  row_num         NUMBER(5),
+  mgr_emp         VARCHAR2(10),
+  sub_mgr_emp     VARCHAR2(10),
+  dealer_emp      VARCHAR2(10),
+  cur_dealer_emp  VARCHAR2(10),
+  teamldr_emp     VARCHAR2(10),
+  intro_emp       VARCHAR2(10),
+  rel_emp         VARCHAR2(10)
+);

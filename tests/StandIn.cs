@@ -1,0 +1,61 @@
+using System;
+using System.Data;
+using Ldcommon;
+using Oracle.ManagedDataAccess.Client;
+
+namespace sebimtftransfer.Tests
+{
+    // The session a back office hands a job, on the Oracle stand-in that stubs/oracle/start.sh
+    // starts (ORACLE_STANDIN_PORT, default 13306).
+    internal static class StandIn
+    {
+        internal static string ConnectionString
+        {
+            get { return "Data Source=127.0.0.1:" + (Environment.GetEnvironmentVariable("ORACLE_STANDIN_PORT") ?? "13306") + "/sebimtf;User Id=sebimtf;Password=sebimtf"; }
+        }
+
+        internal static OracleConnection Open()
+        {
+            OracleConnection loConn = new OracleConnection(ConnectionString);
+            loConn.Open();
+            return loConn;
+        }
+
+        internal static ldclasslibrary Session()
+        {
+            return new ldclasslibrary
+            {
+                gcConn = Open(),
+                gcFirmnumber = "0001",
+                gcUserid = "TEST",
+                gcLoginipaddress = "127.0.0.1",
+                gcBranchid = "0000000",
+                gcBranchcode = "0000000",
+                gcFinancialyear = "2026",
+                gnFinancialyear = 2026
+            };
+        }
+
+        // Runs each statement in its own command; the statements carry their own values.
+        internal static void Exec(params string[] taSql)
+        {
+            using (OracleConnection loConn = Open())
+            {
+                foreach (string lcSql in taSql)
+                {
+                    new OracleCommand(lcSql, loConn).ExecuteNonQuery();
+                }
+            }
+        }
+
+        internal static DataTable Query(string tcSql)
+        {
+            using (OracleConnection loConn = Open())
+            {
+                DataTable ldResult = new DataTable();
+                new OracleDataAdapter(tcSql, loConn).Fill(ldResult);
+                return ldResult;
+            }
+        }
+    }
+}
