@@ -1,8 +1,11 @@
+using System;
+using System.Globalization;
+
 namespace Ldcommon
 {
     /// <summary>
     /// Column names, legend tokens and file names shared by the jobs. Each value is its own name,
-    /// as the XML columns and the narration legends carry it.
+    /// as the XML columns and the narration legends carry it; MonthName is the current month's.
     /// </summary>
     public static class Constants
     {
@@ -16,7 +19,7 @@ namespace Ldcommon
         public const string CQDD_NO = "CQDD_NO";
         public const string EXECUTING = "EXECUTING";
         public const string INTERNALREFERENCENUMBER = "INTERNALREFERENCENUMBER";
-        public const string MonthName = "SEBIMTF";
+        public static readonly string MonthName = DateTime.Today.ToString("MMMM", CultureInfo.InvariantCulture);
         public const string NARRATION = "NARRATION";
         public const string PANNO = "PANNO";
         public const string PANNOOFBUYER = "PANNOOFBUYER";
