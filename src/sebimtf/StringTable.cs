@@ -6,14 +6,13 @@ namespace sebimtf
     {
         internal static string Get(long id)
         {
-            const string s = "Sebicom.Other.System.Settings.2.0.0.0.Resources.resources";
-            var rm = new System.Resources.ResourceManager(s, typeof(StringTable).Assembly);
-            return rm.GetString(id.ToString());
+            return Get(id.ToString());
         }
 
         internal static string Get(string name)
         {
-            var rm = new System.Resources.ResourceManager("Sebicom.Other.System.Settings.2.0.0.0.Resources.resources", typeof(StringTable).Assembly);
+            const string s = "Sebicom.Other.System.Settings.2.0.0.0.Resources.resources";
+            var rm = new System.Resources.ResourceManager(s, typeof(StringTable).Assembly);
             return rm.GetString(name);
         }
     }

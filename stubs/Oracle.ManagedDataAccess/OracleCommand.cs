@@ -31,6 +31,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         public OracleConnection Connection { get; set; }
 
+        // As in ODP.NET, a command runs in its connection's open transaction whatever is set here.
         public OracleTransaction Transaction { get; set; }
 
         public bool BindByName { get; set; }
@@ -142,7 +143,7 @@ namespace Oracle.ManagedDataAccess.Client
                     return "@p" + (laBound.Count - 1);
                 });
             }
-            MySqlCommand loCommand = new MySqlCommand(lcSql, Connection.Inner, (Transaction ?? Connection.Transaction)?.Inner);
+            MySqlCommand loCommand = new MySqlCommand(lcSql, Connection.Inner, Connection.Transaction?.Inner);
             for (int i = 0; i < laBound.Count; i++)
             {
                 object loValue = laBound[i].Value;
