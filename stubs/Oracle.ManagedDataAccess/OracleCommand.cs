@@ -71,7 +71,8 @@ namespace Oracle.ManagedDataAccess.Client
         void IDbCommand.Prepare() { throw new NotSupportedException(); }
 
         // Fills the table as OracleDataAdapter.Fill does: columns are added as the result names
-        // them (upper case, as Oracle reports unquoted names), and rows arrive unchanged.
+        // them (upper case, as Oracle reports unquoted names), a number as decimal (Oracle's NUMBER)
+        // and a column of nulls only ('' from DUAL) as text.
         internal int Fill(DataTable table)
         {
             using (MySqlCommand loCommand = Prepare(-1))
@@ -92,7 +93,9 @@ namespace Oracle.ManagedDataAccess.Client
                             laNames[i] = lcUnique;
                             if (!table.Columns.Contains(lcUnique))
                             {
-                                table.Columns.Add(lcUnique, loReader.GetFieldType(i));
+                                Type loType = loReader.GetFieldType(i);
+                                bool llNumber = loType.IsPrimitive && loType != typeof(bool) && loType != typeof(char);
+                                table.Columns.Add(lcUnique, llNumber || loType == typeof(decimal) ? typeof(decimal) : loType == typeof(object) ? typeof(string) : loType);
                             }
                         }
                         int lnRows = 0;
@@ -141,7 +144,7 @@ namespace Oracle.ManagedDataAccess.Client
                     }
                     laBound.Add(loParameter);
                     return "@p" + (laBound.Count - 1);
-                });
+                }, Connection.IsDatecolumn);
             }
             MySqlCommand loCommand = new MySqlCommand(lcSql, Connection.Inner, Connection.Transaction?.Inner);
             for (int i = 0; i < laBound.Count; i++)
@@ -150,6 +153,11 @@ namespace Oracle.ManagedDataAccess.Client
                 if (tnRow >= 0 && loValue is Array && !(loValue is byte[]))
                 {
                     loValue = ((Array)loValue).GetValue(tnRow);
+                }
+                if (loValue is string && OracleSql.Defaultdate((string)loValue) != null)
+                {
+                    // Oracle reads a text in its default date format as a date where one is compared or stored.
+                    loValue = OracleSql.Defaultdate((string)loValue);
                 }
                 loCommand.Parameters.AddWithValue("@p" + i, loValue ?? DBNull.Value);
             }

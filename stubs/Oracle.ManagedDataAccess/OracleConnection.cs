@@ -1,6 +1,7 @@
 // Stand-in for ODP.NET's OracleConnection: a MariaDB session in Oracle mode, opened from an
 // Oracle connection string "Data Source=HOST:PORT/DATABASE;User Id=USER;Password=PASSWORD".
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
@@ -13,6 +14,8 @@ namespace Oracle.ManagedDataAccess.Client
         internal MySqlConnection Inner;
 
         internal OracleTransaction Transaction;
+
+        private HashSet<string> maDatecolumns;
 
         public OracleConnection()
         {
@@ -55,6 +58,24 @@ namespace Oracle.ManagedDataAccess.Client
                     loMode.ExecuteNonQuery();
                 }
             });
+        }
+
+        // Whether some table holds a column of that name as a date, for date + n.
+        internal bool IsDatecolumn(string tcName)
+        {
+            if (maDatecolumns == null)
+            {
+                maDatecolumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                using (MySqlCommand loCommand = new MySqlCommand("SELECT DISTINCT column_name FROM information_schema.columns WHERE data_type IN ('date', 'datetime', 'timestamp') AND table_schema NOT IN ('mysql', 'information_schema', 'performance_schema', 'sys')", Inner, Transaction?.Inner))
+                using (MySqlDataReader loReader = loCommand.ExecuteReader())
+                {
+                    while (loReader.Read())
+                    {
+                        maDatecolumns.Add(loReader.GetString(0));
+                    }
+                }
+            }
+            return maDatecolumns.Contains(tcName);
         }
 
         public void Close()

@@ -4,7 +4,7 @@
 # Installs mariadb-server when missing, starts it on 127.0.0.1 with its own data folder unless it
 # runs already, creates the Oracle schemas that the code names as databases and the user that the
 # tests and the example log in as, and loads src/sql (Oracle syntax, SQL*Plus conventions) into
-# fresh schemas. Safe to run again.
+# fresh schemas, with the Oracle functions of standin.sql. Safe to run again.
 #   ORACLE_STANDIN_PORT (13306)  ORACLE_STANDIN_DIR (/tmp/oracle-standin)
 # Connection string: Data Source=127.0.0.1:PORT/sebimtf;User Id=sebimtf;Password=sebimtf
 set -euo pipefail
@@ -12,7 +12,7 @@ root=$(cd "$(dirname "$0")/../.." && pwd)
 port=${ORACLE_STANDIN_PORT:-13306}
 dir=${ORACLE_STANDIN_DIR:-/tmp/oracle-standin}
 sock=$dir/mysqld.sock
-schemas="sebimtf globaldp globalsm globalmx globalst tomas settinfo vision securities ldc seslemek inappsql"
+schemas="sebimtf globaldp globalsm globalmx globalst tomas settinfo vision securities ldc seslemek inappsql c1trans"
 sudo=""; [ "$(id -u)" = 0 ] || sudo="sudo"
 
 if ! command -v mariadbd >/dev/null 2>&1 && [ ! -x /usr/sbin/mariadbd ]; then
@@ -43,8 +43,9 @@ fi
   done
 } | admin
 
-# SQL*Plus to the mariadb client: a PL/SQL unit ends at a line holding only "/".
-for f in "$root"/src/sql/*.sql; do
+# SQL*Plus to the mariadb client: a PL/SQL unit ends at a line holding only "/". The stand-in's
+# functions first, then ldcommon.sql, then the others by name, so that a file may use one before it.
+for f in "$root"/stubs/oracle/standin.sql "$root"/src/sql/ldcommon.sql $(ls "$root"/src/sql/*.sql | LC_ALL=C sort | grep -v '/ldcommon.sql$'); do
   awk 'BEGIN { print "SET sql_mode = '"'"'ORACLE,EMPTY_STRING_IS_NULL,ONLY_FULL_GROUP_BY'"'"';" }
        plsql == 0 && tolower($0) ~ /^[ \t]*(create[ \t]+(or[ \t]+replace[ \t]+)?(function|procedure|package|trigger)|declare|begin)/ { plsql = 1; print "DELIMITER $$" }
        plsql == 1 && $0 ~ /^[ \t]*\/[ \t]*$/ { print "$$"; print "DELIMITER ;"; plsql = 0; next }
