@@ -48,6 +48,25 @@ namespace sebimtftransfer.Tests
             }
         }
 
+        // An input file as the back office writes it: a DataTable saved with its schema. Each column
+        // is "name" (text) or "name:type" (System.Double, System.Int32, ...).
+        internal static string Xmlfile(string tcColumns, params object[][] taRows)
+        {
+            DataTable ldFile = new DataTable("Rows");
+            foreach (string lcColumn in tcColumns.Split(','))
+            {
+                string[] laColumn = lcColumn.Split(':');
+                ldFile.Columns.Add(laColumn[0], Type.GetType(laColumn.Length > 1 ? laColumn[1] : "System.String"));
+            }
+            foreach (object[] laRow in taRows)
+            {
+                ldFile.Rows.Add(laRow);
+            }
+            string lcFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sebimtf" + Guid.NewGuid().ToString("N") + ".xml");
+            ldFile.WriteXml(lcFile, XmlWriteMode.WriteSchema);
+            return lcFile;
+        }
+
         internal static DataTable Query(string tcSql)
         {
             using (OracleConnection loConn = Open())

@@ -74,7 +74,7 @@ namespace Mtfshortfall
                     lcQry = "delete from Client_details where Backoffice_code like 'CC%' and Trade_date  = to_date('" + tdTodaydate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd')";
                 }
 
-                string lcBranch = string.Empty;
+                string lcBranch = " 1=1";
                 string lcGrouped = string.Empty;
                 string lcDealercash = string.Empty;
                 string lcFiltercash = string.Empty;
@@ -117,14 +117,14 @@ namespace Mtfshortfall
                                         // after it are ignored.
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            lcBranch = lcBranch + "=";
+                                            lcBranch = lcBranch + "";
                                             lcDealercash = lcDealercash + "=";
                                             lcGrouped = lcGrouped + "=";
                                             lcIntroducercash = lcIntroducercash + "=";
                                         }
                                         else
                                         {
-                                            lcBranch = lcBranch + "''";
+                                            lcBranch = lcBranch + "";
                                             lcDealercash = lcDealercash + "''";
                                             lcGrouped = lcGrouped + "''";
                                             lcIntroducercash = lcIntroducercash + "''";
@@ -132,6 +132,7 @@ namespace Mtfshortfall
                                         }
                                     }
                                 }
+                                lcBranch = lcBranch + "'')";
 
                                 // lcFiltercash is built only when at least one user filter flag is
                                 // set. Every branch of the chain appends the same code, so which
@@ -265,10 +266,10 @@ namespace Mtfshortfall
                 lcSql1 = lcSql1 + " and b.Product_code = '" + tnSebimtfProductcode + "' ";
 
                 string lcClsel1 = string.Empty;
-                lcClsel1 = lcClsel1 + " v_client_level_" + loLdcommon.gcFirmnumber + " ";
+                lcClsel1 = lcClsel1 + " select party_code from v_client_level_" + loLdcommon.gcFirmnumber + " ";
 
                 string lcScripsel1 = string.Empty;
-                lcScripsel1 = lcScripsel1 + " v_scrip_level_" + loLdcommon.gcFirmnumber + " ";
+                lcScripsel1 = lcScripsel1 + " select party_code from v_scrip_level_" + loLdcommon.gcFirmnumber + " ";
 
 
                 // The second arm covers MTF rows whose party is absent from v_client_level_ for
@@ -471,17 +472,17 @@ namespace Mtfshortfall
                         lcSql1 = lcSql1 + " else 0 end) as MarginVarValueConsolidated, ";
                         
 
-                        lcSql1 = lcSql1 + " case when sum(case when (case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)>0 then 0"; 
+                        lcSql1 = lcSql1 + " case when sum(case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)>0 then 0"; 
                         lcSql1 = lcSql1 + " else (sum(case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)*" + tnMtfvalfactor + " "; 
                         lcSql1 = lcSql1 + " - sum(abs(VM.Var_margin+VM.Elm-VM.pending_buy_notional)*" + tnMtfvalfactor + ")) end  as MarginWhenVarValueCustLoss, "; 
-                        lcSql1 = lcSql1 + " case when sum(case when (case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)>0 then 0"; 
+                        lcSql1 = lcSql1 + " case when sum(case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)>0 then 0"; 
                         lcSql1 = lcSql1 + " else round((sum(case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)*" + tnMtfvalfactor + " "; 
                         // Only when the positive-part total at 414 is zero or less: (sum of
                         // qualifying VaR+ELM minus sum of absolute net amounts) times
                         // tnMtfvalfactor, taken at 9/10 and rounded to 2. Example: totals 400 and
                         // 1400 with factor 1 give -1000, so this column is -900.00.
                         lcSql1 = lcSql1 + " - sum(abs(VM.Var_margin+VM.Elm-VM.pending_buy_notional)*" + tnMtfvalfactor + "))*9/10,2) end as MarginWhenVarValueCustLossLeftover, "; 
-                        lcSql1 = lcSql1 + " case when sum(case when (case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)>0 then 0"; 
+                        lcSql1 = lcSql1 + " case when sum(case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)>0 then 0"; 
                         // The remaining tenth of the same difference. With the -1000 example,
                         // -1000 minus -900.00 leaves -100.00. Keep the 9/10 here in step with 419.
                         lcSql1 = lcSql1 + " else (sum(case when (VM.Var_margin+VM.Elm-VM.pending_buy_notional)>0 then VM.Var_margin+VM.Elm else 0 end)*" + tnMtfvalfactor + "-"; 
@@ -912,7 +913,7 @@ namespace Mtfshortfall
                 // zero-valued columns, with product code '0'. This gives such parties a row in the
                 // grouping.
                 lcSql1 = lcSql1 + " Union ALL";
-                lcSql1 = lcSql1 + " select '0' as product_code, ";
+                lcSql1 = lcSql1 + " select 0 as product_code, ";
                 lcSql1 = lcSql1 + " A.party_code, ";
                 lcSql1 = lcSql1 + " '" + loLdcommon.gcFirmnumber + "' as firm_code, ";
                 lcSql1 = lcSql1 + " 0 as Ason_bal, ";
@@ -1131,7 +1132,7 @@ namespace Mtfshortfall
                 // Agreements changed exactly on tdTodaydate bring their FO, CD and loan
                 // outstanding figures, with firm_code '0'. These group apart from firm rows.
                 lcSql1 = lcSql1 + " Union ALL";
-                lcSql1 = lcSql1 + " select '0' as product_code, ";
+                lcSql1 = lcSql1 + " select 0 as product_code, ";
                 lcSql1 = lcSql1 + " a.party_code, ";
                 lcSql1 = lcSql1 + " '0' as firm_code, ";
                 lcSql1 = lcSql1 + " 0 as Ason_bal, ";
@@ -1223,7 +1224,7 @@ namespace Mtfshortfall
                 lcSql1 = lcSql1 + " 0 as Discadded_unpaiddebit_cash, ";
                 lcSql1 = lcSql1 + " 0 as  Discadded_unpaidcredit_cash, ";
                 lcSql1 = lcSql1 + " '" + tnManualvalfactor + "' as Manualvalfactor";
-                lcSql1 = lcSql1 + " from client_details b where " + lcBranch + "";
+                lcSql1 = lcSql1 + " from client_details b where " + lcBranch.Replace("A.","b.") + "";
                 // Keeps rows where the blocked margins exceed VaR, exposure and ELM, position
                 // adjustments included. Example: Adhoc 100 + Margins 500 + Adhoc_mpledge 0 -
                 // Varmargin 300 - Varposition_adj 0 - exposure 100 - ELM 50 = 150 > 0, so the row
@@ -1280,7 +1281,7 @@ namespace Mtfshortfall
                 lcSql1 = lcSql1 + " 0 as Discadded_unpaiddebit_cash, ";
                 lcSql1 = lcSql1 + " 0 as  Discadded_unpaidcredit_cash, ";
                 lcSql1 = lcSql1 + " '" + tnManualvalfactor + "' as Manualvalfactor";
-                lcSql1 = lcSql1 + " from client_details b where " + lcBranch + "";
+                lcSql1 = lcSql1 + " from client_details b where " + lcBranch.Replace("A.","b.") + "";
                 // Takes parties with an active agreement dated up to tdVardate. It drops those
                 // already in mtf_agreement_backup up to tdVardate, and those changed there today.
                 // What remains is agreements not yet carried into the backup table.

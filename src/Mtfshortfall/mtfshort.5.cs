@@ -85,7 +85,7 @@ namespace Mtfshortfall
                     OracleParameter loMaxPOIVAR = new OracleParameter(nameof(E.MAX_POI_VAR), OracleDbType.Double);
                     lcSqlcommand = nameof(E.UPDATE_SEBIMTFPORISK);
                     loCommand.CommandText = lcSqlcommand;
-                    loCommand.CommandType = CommandType.Text;
+                    loCommand.CommandType = CommandType.StoredProcedure;
                     // Parameters are matched by name, not by the order they are added.
                     loCommand.BindByName = true;
                     // Array binding runs the statement once per element in a single round trip,
@@ -104,7 +104,7 @@ namespace Mtfshortfall
                     loCommand.CommandText = nameof(E.UPDATE_MTFSHORTFALLGAP);
                     loCommand.Parameters.Clear();
                     loCommand.ArrayBindCount = 0;
-                    loCommand.CommandType = CommandType.Text;
+                    loCommand.CommandType = CommandType.StoredProcedure;
                     int SUM = loCommand.ExecuteNonQuery();
                     loPoArrayIsin.Dispose();
                     loMaxPOIVAR.Dispose();
@@ -128,43 +128,43 @@ namespace Mtfshortfall
                 // nameof yields the member's identifier text, so each nameof(E.X) puts the literal
                 // X into the SQL; renaming a member of E changes the query. Chr(34) is a double
                 // quote and Chr(39) a single quote.
-                lcSqlcommand = $@"{nameof(E.SELECT)} {nameof(E.DISTINCT)} {Strings.Chr(34)} ### {Strings.Chr(34)}||MOD1.{nameof(E.QUANTITY)} {0}{nameof(E.MIT_firmnumber)},";
-                lcSqlcommand += $@"{Strings.Chr(34)} ### {Strings.Chr(34)}||MOD1.{nameof(E.DELIVERY_SETTLEMENTIDENTIFIER)} {0}{nameof(E.MIT_settlementid)},";
-                lcSqlcommand += $@"{Strings.Chr(34)} ### {Strings.Chr(34)}||MOD1.{nameof(E.SECURITYCODE)} {0}{nameof(E.MIT_securityno)},";
-                lcSqlcommand += $@"{Strings.Chr(34)} ### {Strings.Chr(34)}||MOD1.{nameof(E.FROM_DATE)} {0}{nameof(E.MIT_fromdate)},";
-                lcSqlcommand += $@"{Strings.Chr(34)} ### {Strings.Chr(34)}||MOD1.{nameof(E.TO_DATE)} {0}{nameof(E.MIT_todate)},";
-                lcSqlcommand += $@"{Strings.Chr(34)} ### {Strings.Chr(34)}||CASE ";
+                lcSqlcommand = $@"{nameof(E.SELECT)} {nameof(E.DISTINCT)} {Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.QUANTITY)} {nameof(E.MIT_firmnumber)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.DELIVERY_SETTLEMENTIDENTIFIER)} {nameof(E.MIT_settlementid)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.SECURITYCODE)} {nameof(E.MIT_securityno)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.FROM_DATE)} {nameof(E.MIT_fromdate)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.TO_DATE)} {nameof(E.MIT_todate)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||CASE ";
                 // Shortfall types are folded: D stays D, P and TD become P, L and TL become L. Any
                 // other value gives NULL from the CASE.
                 lcSqlcommand += $@"WHEN MOD1.{nameof(E.TYPEOFSHORTFALL)} IN {Strings.Chr(39)}{nameof(E.D)}{Strings.Chr(39)} THEN {Strings.Chr(39)}{nameof(E.D)}{Strings.Chr(39)} ";
                 lcSqlcommand += $@"WHEN MOD1.{nameof(E.TYPEOFSHORTFALL)} IN ({Strings.Chr(39)}{nameof(E.P)}{Strings.Chr(39)},{Strings.Chr(39)}{nameof(E.TD)}{Strings.Chr(39)}) THEN {Strings.Chr(39)}{nameof(E.P)}{Strings.Chr(39)}";
                 lcSqlcommand += $@"WHEN MOD1.{nameof(E.TYPEOFSHORTFALL)} IN ({Strings.Chr(39)}{nameof(E.L)}{Strings.Chr(39)},{Strings.Chr(39)}{nameof(E.TL)}{Strings.Chr(39)})  THEN {Strings.Chr(39)}{nameof(E.L)}{Strings.Chr(39)} END||";
-                lcSqlcommand += $@"{Strings.Chr(34)} ### {Strings.Chr(34)} {0}{nameof(E.MIT_typeofshortfall)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)} {nameof(E.MIT_typeofshortfall)},";
                 // Numeric outputs are rounded to 5 decimal places.
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.SHORTFALLQTY)},5) {0}{nameof(E.MIT_shortfallqty)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.SHORTFALLVALUETOBECOL)},5) {0}{nameof(E.MIT_shortfallvalue)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.MARKETPRICEPERSHARE)},5) {0}{nameof(E.MIT_marketprice)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.OBLIGATIONRISKPERUNIT)},5) {0}{nameof(E.MIT_risk)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.TOTALRISKTOBECOL)},5) {0}{nameof(E.MIT_totalrisk)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.SETTLEMENTSTATUS)} {0}{nameof(E.MIT_settlementstatus)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.QUANTITY)},5) {0}{nameof(E.MIT_quantity)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.CASHMARKETVALUESHORTFALL)},5) {0}{nameof(E.MIT_cashmktvalueshortfall)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.TRANSACTIONPRICE)},5) {0}{nameof(E.MIT_transactionprice)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.DELRECFLAG)} {0}{nameof(E.MIT_delrecflag)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.PARTICIPANTSTATUS)} {0}{nameof(E.MIT_participantstatus)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BUYSELLINDICATOR)} {0}{nameof(E.MIT_buysellindicator)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.CPCODE)} {0}{nameof(E.MIT_cpcode)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.ORDERTYPE)} {0}{nameof(E.MIT_ordertype)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.PROVISIONOFSECTION)} {0}{nameof(E.MIT_usrtxt)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.GROUPCODE)} {0}{nameof(E.MIT_groupid)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.ERRORCODE)} {0}{nameof(E.MIT_errorcode)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_INSTRUMENTCATEGORY)} {0}{nameof(E.MIT_ScripType)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_REMARKS)} {0}{nameof(E.MIT_Remarks)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_FROMDATE)} {0}{nameof(E.MIT_FINSEC_DOWNLOAD_DATE)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.MIT_SETTLEMENTTYPE)} {0}{nameof(E.MIT_SETTLEMENT_TYPE)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.DELEVERY_OBLIG_REF_NUM)} {0}{nameof(E.MIT_DelAdvanceNumber)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.TRANSACTIONDATE)} {0}{nameof(E.MIT_TransDate)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)} {0}{nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)}";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.SHORTFALLQTY)},5) {nameof(E.MIT_shortfallqty)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.SHORTFALLVALUETOBECOL)},5) {nameof(E.MIT_shortfallvalue)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.MARKETPRICEPERSHARE)},5) {nameof(E.MIT_marketprice)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.OBLIGATIONRISKPERUNIT)},5) {nameof(E.MIT_risk)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.TOTALRISKTOBECOL)},5) {nameof(E.MIT_totalrisk)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.SETTLEMENTSTATUS)} {nameof(E.MIT_settlementstatus)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.QUANTITY)},5) {nameof(E.MIT_quantity)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.CASHMARKETVALUESHORTFALL)},5) {nameof(E.MIT_cashmktvalueshortfall)},";
+                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.TRANSACTIONPRICE)},5) {nameof(E.MIT_transactionprice)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.DELRECFLAG)} {nameof(E.MIT_delrecflag)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.PARTICIPANTSTATUS)} {nameof(E.MIT_participantstatus)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.BUYSELLINDICATOR)} {nameof(E.MIT_buysellindicator)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.CPCODE)} {nameof(E.MIT_cpcode)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.ORDERTYPE)} {nameof(E.MIT_ordertype)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.PROVISIONOFSECTION)} {nameof(E.MIT_usrtxt)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.GROUPCODE)} {nameof(E.MIT_groupid)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.ERRORCODE)} {nameof(E.MIT_errorcode)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_INSTRUMENTCATEGORY)} {nameof(E.MIT_ScripType)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_REMARKS)} {nameof(E.MIT_Remarks)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_FROMDATE)} {nameof(E.MIT_FINSEC_DOWNLOAD_DATE)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.MIT_SETTLEMENTTYPE)} {nameof(E.MIT_SETTLEMENT_TYPE)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.DELEVERY_OBLIG_REF_NUM)} {nameof(E.MIT_DelAdvanceNumber)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.TRANSACTIONDATE)} {nameof(E.MIT_TransDate)},";
+                lcSqlcommand += $@"MOD1.{nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)} {nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)}";
                 lcSqlcommand += $@" {nameof(E.FROM)} ";
                 // Left outer joins keep every gap row even when no matching base, transaction or
                 // activity row exists; those columns are then null. DISTINCT removes repeats when
@@ -257,7 +257,7 @@ namespace Mtfshortfall
             {
                 // The finally block runs on every path, including the early returns, and releases
                 // the adapter and the connection.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

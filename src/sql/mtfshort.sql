@@ -62,3 +62,120 @@ BEGIN
   RETURN ln_qty;
 END;
 /
+
+-- Malphodo: the MTF shortfall gap of each delivery obligation, with the base collateral, pay-out
+-- and BSE activity rows it is reported with.
+CREATE TABLE mtf_shortfall_gap (
+  participantcode         VARCHAR2(10),
+  securitycode            VARCHAR2(12),
+  settlementid            VARCHAR2(20),
+  processid               VARCHAR2(20),
+  settlementstatus        VARCHAR2(10),
+  cpcode                  VARCHAR2(20),
+  ordertype               VARCHAR2(10),
+  provisionofsection      VARCHAR2(20),
+  scripvalue              NUMBER,
+  groupcode               VARCHAR2(10),
+  delrecflag              VARCHAR2(2),
+  from_date               DATE,
+  to_date                 DATE,
+  typeofshortfall         VARCHAR2(2),
+  quantity                NUMBER,
+  shortfallqty            NUMBER,
+  shortfallvalue          NUMBER,
+  participantstatus       VARCHAR2(10),
+  marketpricepershare     NUMBER,
+  buysellindicator        VARCHAR2(2),
+  errorcode               VARCHAR2(10),
+  totalrisktobecolt       NUMBER,
+  oblrsk                  NUMBER,
+  riskperc                NUMBER,
+  transactionprice        NUMBER,
+  delevery_oblig_ref_num  VARCHAR2(20)
+);
+
+CREATE TABLE base_col_table (
+  base_col_participantcode       VARCHAR2(10),
+  base_col_security_code         VARCHAR2(12),
+  base_col_settlementidentifier  VARCHAR2(20),
+  base_col_to_date               DATE,
+  base_col_instrumentcategory    VARCHAR2(10),
+  base_col_remarks               VARCHAR2(100),
+  base_col_fromdate              DATE,
+  mit_settlementtype             VARCHAR2(10)
+);
+
+CREATE TABLE mc_po_tran (
+  transactionobligationrefno  VARCHAR2(20),
+  transactiondate             DATE
+);
+
+CREATE TABLE mit_bse_activity_allocation (
+  mit_security_no              VARCHAR2(12),
+  mit_firmnumber               VARCHAR2(10),
+  mit_settlement_id            VARCHAR2(20),
+  mit_settletout_activitydate  DATE
+);
+
+CREATE OR REPLACE FUNCTION round_fun(n NUMBER, d NUMBER) RETURN NUMBER
+IS
+BEGIN
+  RETURN ROUND(n, d);
+END;
+/
+
+-- The total risk to be collected for an ISIN's shortfall rows.
+CREATE OR REPLACE PROCEDURE update_sebimtfporisk(max_poi_isin VARCHAR2, max_poi_var NUMBER)
+IS
+BEGIN
+  UPDATE mtf_shortfall_gap SET totalrisktobecolt = max_poi_var WHERE securitycode = max_poi_isin;
+END;
+/
+
+-- The shortfall value of each gap row: its shortfall quantity at the market price.
+CREATE OR REPLACE PROCEDURE update_mtfshortfallgap
+IS
+BEGIN
+  UPDATE mtf_shortfall_gap SET shortfallvalue = shortfallqty * marketpricepershare;
+END;
+/
+
+-- Sebimtfctrlbreakup: a client's MTF margin and obligations by day, and the firm's own views and
+-- tables (firm 0001) that its statement names.
+CREATE TABLE client_details (
+  party_code VARCHAR2(10), firm_code VARCHAR2(4), product_code NUMBER(4), branch_cd VARCHAR2(10), sett_no VARCHAR2(10),
+  trade_date DATE, sauda_date DATE, family VARCHAR2(10), subfamily VARCHAR2(10), mapin_id VARCHAR2(20), dealer VARCHAR2(10),
+  teamleader VARCHAR2(10), introducer VARCHAR2(10), relationshipmgr VARCHAR2(10), backoffice_code VARCHAR2(10),
+  scripwisecollval NUMBER, ason_bal NUMBER, amount_added_tothefund NUMBER, turnover_tax NUMBER, demat_charges NUMBER,
+  service_chrg NUMBER, debit_interest NUMBER, dp_charges NUMBER, other_chrg NUMBER, auc_chrg NUMBER, credit_chrg NUMBER,
+  ctt NUMBER, brok_amt NUMBER, tax NUMBER, obli_norms NUMBER, stamp NUMBER, pool_adj NUMBER, cli_coll_val NUMBER,
+  margincash_coll NUMBER, port_cash_coll NUMBER, peakmtmpnl NUMBER, node_peakmtmpnl_amt NUMBER, peakmtmcollateral NUMBER,
+  adhoc_marginblocked NUMBER, margins NUMBER, adhoc_mpledge NUMBER, varmargin NUMBER, varposition_adj NUMBER,
+  exposuremargin NUMBER, exposuremargin_posadj NUMBER, elm NUMBER, elm_posadj NUMBER
+);
+
+CREATE TABLE contract_0001 (org_order_no VARCHAR2(20), sell_buy VARCHAR2(1));
+
+CREATE TABLE d_agreement_0001 (
+  trans_no NUMBER, agreement_number VARCHAR2(20), party_code VARCHAR2(10), sauda_date DATE, atv NUMBER, agreement_date DATE
+);
+
+CREATE TABLE v_client_level_0001 (
+  firm_code VARCHAR2(4), product_code NUMBER(4), party_code VARCHAR2(10), branch_cd VARCHAR2(10), var_margin NUMBER,
+  var_pledged NUMBER, ason_bal NUMBER, margin_req NUMBER, adhoc_marginblocked NUMBER, varmargin NUMBER, varpledge NUMBER,
+  exposuremargin NUMBER, clientfundedstock NUMBER, clientlvlrequiredshrtfll NUMBER, marginshrtfll NUMBER,
+  exposureshrtfall NUMBER, collatescripwisecollval NUMBER, additionalriskpercent NUMBER, tmp_tradamt_cl NUMBER
+);
+
+CREATE TABLE v_scrip_level_0001 (firm_code VARCHAR2(4), product_code NUMBER(4), party_code VARCHAR2(10), branch_cd VARCHAR2(10));
+
+CREATE TABLE mtf_agreement_backup (
+  party_code VARCHAR2(10), branch_code VARCHAR2(10), branch_cd VARCHAR2(10), atv NUMBER, chenge_date DATE,
+  product_code NUMBER(4), firm_code VARCHAR2(4), ason_bal NUMBER, margin_req NUMBER, adhoc_marginblocked NUMBER,
+  varmargin NUMBER, varpledge NUMBER, exposuremargin NUMBER, clientfundedstock NUMBER, clientlvlrequiredshrtfll NUMBER,
+  marginshrtfll NUMBER, exposureshrtfall NUMBER, collatescripwisecollval NUMBER, additionalriskpercent NUMBER,
+  tmp_tradamt_cl NUMBER, tmp_tradamt_fo_cl NUMBER, tmp_tradamt_cd_cl NUMBER, trade_turnover_fo_amt NUMBER,
+  trade_turnover_cd_amt NUMBER, loanoutstandcl NUMBER
+);
+
+CREATE TABLE grpfirm_vmv (branch_code VARCHAR2(10), firm_name VARCHAR2(60), userid VARCHAR2(20));
