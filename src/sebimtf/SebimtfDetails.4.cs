@@ -220,7 +220,7 @@ namespace sebimtf
                               tdTransactiondate.ToString("dd/MMM/yyyy") + "'";
 
           
-                lcStringupd = lcStringupd + ",0,0 from firm where 1=2";
+                lcStringupd = lcStringupd + ",0 from firm where 1=2";
                 loCmd.CommandText = lcStringupd;
 
                 // Parameters and array binding are reset so that only the single firmnumber value

@@ -628,7 +628,7 @@ namespace sebimtf
             {
                 // This runs on success, on every early return and on exceptions, so the shared
                 // adapter and the connection never survive this call.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

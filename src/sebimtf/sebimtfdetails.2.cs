@@ -1876,7 +1876,7 @@ namespace sebimtf
                 // adapter and the connection are disposed and set to null whatever happens. A
                 // caller must therefore open a new connection on the shared object before calling
                 // this method again.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 // The connection is disposed and nulled here even after it was closed above. The
                 // shared object is left with no connection at all, not just a closed one.
