@@ -141,5 +141,134 @@ namespace sebimtftransfer.Tests
             Assert.StartsWith("Error : You have an error in your SQL syntax", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
         }
+    
+        [Fact]
+        public void SebimtfBonusrefresh_sets_the_files_bonus_and_returns_the_fund_summary()
+        {
+            StandIn.Exec("DELETE FROM sebimdetails", "DELETE FROM fundunion", "DELETE FROM systemparameter", "DELETE FROM titleundertaking",
+                "INSERT INTO sebimdetails (productcode, firmnumber, schemetype, undertakingno, sebimname, sebimcmtitle, sebimcmperiodtitle, bonusamount, switchdate, sebimcode) VALUES (7, '0001', '0', 'U1', 'S1', 'T', 'P1', 0, '20260101', 'C1')",
+                "INSERT INTO fundunion VALUES ('0001', 'U1', 'FUND ONE')",
+                "INSERT INTO systemparameter (firmnumber, parameterdatabegda, parameterdateendda) VALUES ('0001', DATE '2025-01-01', '99991231')",
+                "INSERT INTO titleundertaking VALUES ('0001', 'U1', 'UC1')");
+            string lcFile = Path.Combine(Tempfolder(), "bonus.txt");
+            File.WriteAllText(lcFile, "U1|S1|P1|150.75\nU1|S1|P1|0\n");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = new sebimtf.Sebimtfdetails().SebimtfBonusrefresh(loLdcommon, lcFile, "0", 7);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal(150.75m, StandIn.Query("SELECT bonusamount FROM sebimdetails").Rows[0][0]);
+            // the scheme row read before the update, then the summary row
+            Assert.Equal(2, ldResult.Rows.Count);
+            Assert.Equal("P1", ldResult.Rows[0]["SEBIMCMPERIODTITLE"]);
+            DataRow ldSummary = ldResult.Rows[1];
+            Assert.Equal(new object[] { "0", "U1", "FUND ONE", 150.75m, "C1", "UC1" },
+                new[] { ldSummary["PRODUCTTYPE"], ldSummary["COMPANYCODE"], ldSummary["COMPANYNAME"], ldSummary["BONUSAMOUNT"], ldSummary["SEBIMTITLE"], ldSummary["UNDERTAKINGCODE"] });
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void SebimtfBonussave_stages_the_file_and_stops_at_its_first_hidden_string()
+        {
+            StandIn.Exec("DELETE FROM settlementmaster", "DELETE FROM ins_right", "DELETE FROM ldc.sebimtf_temp_bonus",
+                "INSERT INTO settlementmaster VALUES ('0001', 'NSE', '01', 1, DATE '2026-12-01', DATE '2026-12-31')",
+                "INSERT INTO ins_right VALUES ('DB1', 'INE000000001', 'S1', 7, 'Y', '0001')");
+            string lcFile = Path.Combine(Tempfolder(), "bonus.txt");
+            File.WriteAllText(lcFile, "INE000000001|0001|S1|10\n");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            string lcFolder = Tempfolder();
+
+            bool llResult = new sebimtf.Sebimtfdetails().SebimtfBonussave(loLdcommon, lcFile, "NSE", "01", lcFolder, "1", "N", "SEC", mdDay, 1, 7, new LdAddon.ldclasslibrary());
+
+            Assert.False(llResult);
+            Assert.StartsWith("17: Could not find the resource", loLdcommon.gcErrormessage);
+            // the .EBI file, opened just before the lookup, is left empty
+            Assert.Equal(0, new FileInfo(Assert.Single(Directory.GetFiles(Path.GetDirectoryName(lcFolder), Path.GetFileName(lcFolder) + "\\*.EBI"))).Length);
+            Assert.Equal(0, StandIn.Query("SELECT * FROM ldc.sebimtf_temp_bonus").Rows.Count);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        private static void Digitalrows()
+        {
+            StandIn.Exec("DELETE FROM mtfclientreport_details", "DELETE FROM clientmaster", "DELETE FROM emailawbserverlist_details", "DELETE FROM bouncedchqdetails_temp", "DELETE FROM gtempattachpathmstsebi",
+                "INSERT INTO mtfclientreport_details (clientcode, firmnumber, production, luinvoice_no, createdate, contractnumber, emailid) VALUES ('C001', '0001', 2, 'INV1', DATE '2026-12-14', 'CN1', 'c1@example.com')",
+                // not a production report
+                "INSERT INTO mtfclientreport_details (clientcode, firmnumber, production, luinvoice_no, createdate, contractnumber) VALUES ('C002', '0001', 1, 'INV2', DATE '2026-12-14', 'CN2')",
+                "INSERT INTO clientmaster VALUES ('C001', 'ALPHA', 'alpha@example.com', DATE '2020-01-01')");
+        }
+
+        private static DataTable Digitalclifilter(Ldcommon.ldclasslibrary loLdcommon, string tcFolder, int tnBounced)
+        {
+            loLdcommon.gcBranchid = "0";
+            return new sebimtf.Sebimtfdetails().Sebimtfdigitalclifilter(mdDay, loLdcommon, 0, 1, "", "", "", tcFolder, tnBounced, 0, "", "");
+        }
+
+        [Fact]
+        public void Sebimtfdigitalclifilter_lists_the_production_reports_and_finds_their_pdf()
+        {
+            Digitalrows();
+            string lcFolder = Tempfolder();
+            File.WriteAllText(lcFolder + "\\20261214\\C001.pdf", "pdf");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = Digitalclifilter(loLdcommon, lcFolder, 0);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "C001", "CN1", "MTF", "INV1", "14122026", "ALPHA", "c1@example.com", "1" },
+                new[] { ldRow["GCODE"], ldRow["CANO"], ldRow["DOCPATH_ID"], ldRow["INVNO"], ldRow["INVDATE"], ldRow["CLM_NAME"], ldRow["EMAIL"], ldRow["FILECOUNT"] });
+            Assert.Equal(0, StandIn.Query("SELECT * FROM gtempattachpathmstsebi").Rows.Count);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void Sebimtfdigitalclifilter_bounced_lists_only_clients_with_a_bounced_cheque_that_day()
+        {
+            Digitalrows();
+            StandIn.Exec("INSERT INTO emailawbserverlist_details (firmnumber, clientcode, documentid, reportingdate) VALUES ('0001', 'C001', 4, DATE '2026-12-14')",
+                "INSERT INTO bouncedchqdetails_temp VALUES ('C001', 'REF1', '0001', DATE '2026-12-14', 0)");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = Digitalclifilter(loLdcommon, Tempfolder(), 1);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal("C001", Assert.Single(ldResult.Rows.Cast<DataRow>())["GCODE"]);
+            Assert.Equal("0", ldResult.Rows[0]["FILECOUNT"]);
+
+            loLdcommon = StandIn.Session();
+            Assert.Null(new sebimtf.Sebimtfdetails().Sebimtfdigitalclifilter(mdDay.AddDays(1), loLdcommon, 0, 1, "", "", "", Tempfolder(), 1, 0, "", ""));
+            Assert.Equal("No Records Found For Specified Filtering Options.", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void Sebimtfnoneligibleposition_lists_the_open_purchase_and_writes_its_file()
+        {
+            StandIn.Exec("DELETE FROM securities.settlement_dates_v", "DELETE FROM os_bal", "DELETE FROM securities.scrip_prices", "DELETE FROM securities.securities",
+                "DELETE FROM securities.accountinfo", "DELETE FROM securities.account_grp", "DELETE FROM securities.sub_broker",
+                "INSERT INTO securities.settlement_dates_v VALUES ('0001', 1234, DATE '2026-12-14')",
+                "INSERT INTO os_bal (custodian_code, contract_no, trd_type, product_code, security_code, user_id, startdate, enddate, securityinfo_posn, tradeno) VALUES ('0001', 1234, 'P', 7, 'S1', 'U1', DATE '2026-12-01', DATE '2026-12-31', 100, 5)",
+                // a sale: not listed
+                "INSERT INTO os_bal (custodian_code, contract_no, trd_type, product_code, security_code, user_id, startdate, enddate, securityinfo_posn, tradeno) VALUES ('0001', 1234, 'S', 7, 'S1', 'U1', DATE '2026-12-01', DATE '2026-12-31', 40, 6)",
+                "INSERT INTO securities.scrip_prices VALUES ('S1')",
+                "INSERT INTO securities.securities VALUES ('S1', 'INE1', 'STOCK', '0001')",
+                "INSERT INTO securities.accountinfo (user_id, acccategory, custodian_code, subbranch_code, dp_id) VALUES ('U1', 'IIGAAA', '0001', 'B1', 'DP1')",
+                "INSERT INTO securities.account_grp (grp_code, group_name, stock_exchange) VALUES ('IIGAAA', 'GRPA', 'NSE')",
+                "INSERT INTO securities.sub_broker VALUES ('SB', '0001', 'B1')");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            string lcFile;
+
+            DataTable ldResult = new sebimtf.Sebimtfdetails().Sebimtfnoneligibleposition(loLdcommon, 7, "EQ", mdDay, "NSE", "C", "", 1234, "1", Tempfolder(), out lcFile, 0);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "SB", 100m, -5m, "INE1" }, new[] { ldRow["SUBBROKERID"], ldRow["NONELIGIBLEPOSITION"], ldRow["ORDERNUMBER"], ldRow["ISIN"] });
+            string[] laLines = File.ReadAllLines(lcFile);
+            Assert.Equal(3, laLines.Length);
+            Assert.StartsWith("1§01-12-2026", laLines[0]);
+            Assert.StartsWith("2§SB§", laLines[1]);
+            Assert.StartsWith("3§INE1§STOCK§100§", laLines[2]);
+            Assert.Null(loLdcommon.gcConn);
+        }
     }
 }

@@ -136,7 +136,7 @@ namespace sebimtf
                 {
                     if (loLdcommon.gnSubho == 1)
                     {
-                        lcBranchandsubbranch = " And Subbranch_code IN(";
+                        lcBranchandsubbranch = " And SB.Subbranch_code IN(";
 
                         // Up to 75 sub-branches (or any count for an individual login) are bound
                         // one by one as :pSubbranchho0, :pSubbranchho1 and so on. Above 75 the
@@ -235,7 +235,7 @@ namespace sebimtf
                             // The subquery relies on :pFirmnumber and :pUserid. pFirmnumber is
                             // added once near the end of the method and reused for every
                             // occurrence, which works only because BindByName is set below.
-                            lcBranchandsubbranch = " And subbranch_code IN(SELECT subbranch_code FROM securities.USER_SUBBRANCH WHERE custodian_code = ";
+                            lcBranchandsubbranch = " And SB.subbranch_code IN(SELECT subbranch_code FROM securities.USER_SUBBRANCH WHERE custodian_code = ";
                             lcBranchandsubbranch = lcBranchandsubbranch + ":pFirmnumber";
                             lcBranchandsubbranch = lcBranchandsubbranch + " AND USER_ID = :pUserid) ";
                             loParameters.Add(new OracleParameter("pUserid", OracleDbType.Char, loLdcommon.gcUserid, ParameterDirection.Input));
@@ -248,7 +248,7 @@ namespace sebimtf
                     {//This Will Never Execute But To Be On Safer Side
                         // Reached when gnSubho is not 1; the report is then limited to the single
                         // branch code.
-                        lcBranchandsubbranch = " And Subbranch_code = :pBranchcode ";
+                        lcBranchandsubbranch = " And SB.Subbranch_code = :pBranchcode ";
                         loParameters.Add(new OracleParameter("pBranchcode", OracleDbType.Char, loLdcommon.gcBranchcode, ParameterDirection.Input));
                     }
                 }
@@ -294,6 +294,7 @@ namespace sebimtf
                 {
                     lcSqlStmt = lcSqlStmt + " ,CURSOR1.OEPATTERN AS ODIN ";
                 }
+                lcSqlStmt = lcSqlStmt + " ,nvl(ACCOUNTINFO.constitution2,ACCOUNTINFO.constitution1) AS CONSTITUTION, account_grp.GRP_SERIAL, ACCOUNTINFO.branch_cd, ACCOUNTINFO.party_code ";
                 lcSqlStmt = lcSqlStmt + " FROM (SELECT * from securities.settlement_DATES_V WHERE custodian_code = :pFirmnumber";
                 // tnSettlement and tnProductcode are int values joined straight into the SQL text,
                 // so only numbers can appear there. The string inputs are passed as bind
@@ -609,7 +610,7 @@ namespace sebimtf
                 // connection before it is used again. moDataadapter is created only after the
                 // validation checks, so an exception on Dispose here is possible when an early
                 // return happens before it exists.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -132,6 +132,8 @@ namespace sebimtf
                 strSQL = strSQL + "AND sebimcmtitle IS NOT NULL ";
                 strSQL = strSQL + "AND sebimcmperiodtitle IS NOT NULL ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(strSQL, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("ProductCode", tnProductcode);
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("FirmNumber", loLdcommon.gcFirmnumber);
                 int existingCount = loLdcommon.moDataadapter.Fill(moDttemp);
                 // Reads to end of file. Blank lines and lines with any field count other than 4
                 // are skipped without an error.
@@ -224,6 +226,9 @@ namespace sebimtf
                 oDBComUpdate.Parameters.Add(pSebimname);
                 oDBComUpdate.Parameters.Add(pSebimCMPeriodTitle);
                 oDBComUpdate.Parameters.Add(pBonusamount);
+                oDBComUpdate.Parameters.Add("ProductCode", Enumerable.Repeat(tnProductcode, upd_Undertakingno.Count).ToArray());
+                oDBComUpdate.Parameters.Add("FirmNumber", Enumerable.Repeat(loLdcommon.gcFirmnumber, upd_Undertakingno.Count).ToArray());
+                oDBComUpdate.Parameters.Add("SchemeType", Enumerable.Repeat(tcProducttype.Trim(), upd_Undertakingno.Count).ToArray());
                 // Runs every row of the batch inside oDBTrans. A file line that matches no row
                 // updates nothing and raises no error.
                 oDBComUpdate.ExecuteNonQuery();
@@ -236,7 +241,7 @@ namespace sebimtf
                 strSQL = strSQL + "   GROUP_1 PRODUCTTYPE, ";
                 strSQL = strSQL + "GROUP_2 COMPANYCODE, ";
                 strSQL = strSQL + "GROUP_3 COMPANYNAME, ";
-                strSQL = strSQL + "COMPANYNAME ";
+                strSQL = strSQL + "";
                 strSQL = strSQL + "SEBIMNAME, ";
                 strSQL = strSQL + "GROUP_4 DURATION, ";
                 strSQL = strSQL + "GROUP_5, ";
@@ -300,12 +305,14 @@ namespace sebimtf
                 strSQL = strSQL + "   nu.undertakingname AS UNDERTAKINGTITLE, ";
                 strSQL = strSQL + "   ta.assetcode AS SEBIMASSET, ";
                 strSQL = strSQL + "   ts.sebimsubassetcode AS SEBIMSUBASSET, ";
-                strSQL = strSQL + "   dq.sebimcode AS SEBIMTITLE, ";
+                strSQL = strSQL + "   sd.sebimcode AS SEBIMTITLE, ";
                 strSQL = strSQL + "be.assetmanagementreportcode As SEBIMCMTITLE, ";
                 strSQL = strSQL + "lr.reportcode AS SEBIMCMPERIODTITLE, ";
                 strSQL = strSQL + "dq.schemebasetype AS schemebasetype, ";
                 strSQL = strSQL + "dq.investmentstyle AS investmentstyle, ";
                 strSQL = strSQL + "dq.exchangemarkettype AS exchangemarkettype, ";
+                strSQL = strSQL + "SUM (sd.buy_investamount) buy_investamount, SUM (sd.sell_investamount) sell_investamount, ";
+                strSQL = strSQL + "SUM (sd.redemption_tlamount) redemption_tlamount, SUM (sd.tlamount) tlamount, ";
                 strSQL = strSQL + "SUM (sd.unittransfer) unittransfer, ";
                 strSQL = strSQL + "SUM (unittransferto) transferredto, ";
                 strSQL = strSQL + "SUM (unittransferfrom) transferredfrom ";
@@ -362,7 +369,7 @@ namespace sebimtf
                 strSQL = strSQL + "LEFT OUTER JOIN branchcode be ";
                 strSQL = strSQL + "ON bc.branchcode= be.branchcode ";
                 strSQL = strSQL + "AND be.firmnumber = :FirmNumber ";
-                strSQL = strSQL + "AND assetmanagementreportcode= 010 ";
+                strSQL = strSQL + "AND be.assetmanagementreportcode= 010 ";
                 // This is an INNER join, so a fund with no titleundertaking row for the firm is
                 // left out of the summary entirely.
                 strSQL = strSQL + "INNER JOIN titleundertaking tu ";
@@ -384,7 +391,7 @@ namespace sebimtf
 #pragma warning restore format
                 // This list must repeat every non-aggregated inner column, wrapped in the same
                 // RTRIM or function calls, or Oracle rejects the query.
-                strSQL = strSQL + "RTRIM (sd.schemetype), ";
+                strSQL = strSQL + "sd.productcode, RTRIM (sd.schemetype), ";
                 strSQL = strSQL + "RTRIM (fu.undertakingno), ";
                 strSQL = strSQL + "FK_CONVERT_TO_TURKISH (fu.firmname), ";
                 strSQL = strSQL + "RTRIM (dq.sebimname), ";
@@ -407,7 +414,7 @@ namespace sebimtf
                 strSQL = strSQL + "nu.undertakingname, ";
                 strSQL = strSQL + "ta.assetcode, ";
                 strSQL = strSQL + "ts.sebimsubassetcode, ";
-                strSQL = strSQL + "dq.sebimcode, ";
+                strSQL = strSQL + "sd.sebimcode, ";
                 strSQL = strSQL + "be.assetmanagementreportcode, ";
                 strSQL = strSQL + "lr.reportcode, ";
                 strSQL = strSQL + "dq.schemebasetype, ";
@@ -453,6 +460,8 @@ namespace sebimtf
                 // in the text.
                 odbselectCmd.BindByName = true;
                 odbselectCmd.Parameters.Add("FirmNumber", loLdcommon.gcFirmnumber);
+                odbselectCmd.Parameters.Add("ProductCode", tnProductcode);
+                odbselectCmd.Parameters.Add("SchemeType", tcProducttype.Trim());
                 // Fill appends to moDttemp, which may still hold the rows from the first query.
                 int rowsCount = loLdcommon.moDataadapter.Fill(moDttemp);
                 // An empty summary is reported as having no valid bonus record. The bonus updates
@@ -499,7 +508,7 @@ namespace sebimtf
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace, @":line [0-9]").Index) > 0)
                     {
-                        getlinestemp = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        getlinestemp = (int)Conversion.Val(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                     }
                 }
 

@@ -376,7 +376,7 @@ namespace sebimtf
                     // trace and stays 0 when no such text is found.
                     if (Conversion.Val(Regex.Match(loerr.StackTrace, "line").Index) > 0)
                     {
-                        lnNo = Convert.ToInt32(loerr.StackTrace.Substring(loerr.StackTrace.IndexOf("line") + 4));
+                        lnNo = (int)Conversion.Val(loerr.StackTrace.Substring(loerr.StackTrace.IndexOf("line") + 4));
                     }
                 }
 
