@@ -270,5 +270,125 @@ namespace sebimtftransfer.Tests
             Assert.StartsWith("3§INE1§STOCK§100§", laLines[2]);
             Assert.Null(loLdcommon.gcConn);
         }
+    
+        [Fact]
+        public void Sebimtfencrichmentstatus_joins_the_days_service_and_client_statuses()
+        {
+            StandIn.Exec("DELETE FROM nsesellservices_details", "DELETE FROM nsebuyservices_details", "DELETE FROM nseclientmaster_details", "DELETE FROM client_mas",
+                "INSERT INTO nsesellservices_details (firm_number, nsesellservices_transaction, nsesebi_enchmt_status, nse_scheme_reported_status) VALUES ('0001', DATE '2026-12-14', 'S1', 'R1')",
+                // already ordered: not reported
+                "INSERT INTO nsesellservices_details (firm_number, nsesellservices_transaction, nse_order_id, nsesebi_enchmt_status, nse_scheme_reported_status) VALUES ('0001', DATE '2026-12-14', 'O1', 'S2', 'R2')",
+                "INSERT INTO nseclientmaster_details (client_code, firm_number, last_updtae_date, nse_sebi_enc_mtf_status) VALUES ('0001B1S0000017', '0001', DATE '2026-12-14', 'C1')",
+                "INSERT INTO client_mas VALUES ('0001', 'B1', 'S', '000001', '7', 'C001')");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = new sebimtf.Sebimtfdetails().Sebimtfencrichmentstatus(loLdcommon, mdDay, mdDay.AddDays(-1), "1");
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "S1", "R1", "C1" }, ldRow.ItemArray);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        private static DataSet Payforreversal(Ldcommon.ldclasslibrary loLdcommon, string tcFolder, string tcSeriestag)
+        {
+            return new sebimtf.Sebimtfdetails().PayforReversalfinance("NSE", mdDay, mdDay.AddDays(-10), loLdcommon, tcFolder, "pf.xml", "S1", tcSeriestag, "n1", "n2", "n3", "n4", "BANK1", 5000, 3, 7);
+        }
+
+        [Fact]
+        public void PayforReversalfinance_writes_a_pf_voucher_line_for_each_payment_and_moves_the_series_on()
+        {
+            StandIn.Exec("DELETE FROM acvariant", "DELETE FROM finserial", "DELETE FROM lockstatus", "DELETE FROM exportvoucher_temptable",
+                "INSERT INTO acvariant VALUES ('0001', 2026, 'S1', 'PF', 41)",
+                "INSERT INTO finserial VALUES ('0001', 'S1', 2026, 'PF', 0)",
+                // the narrations of payments to this payee
+                "INSERT INTO exportvoucher_temptable (cmpcd, col_paytoid_companypanno, transaction_type, internalreferencenumber, narration3, narration4) VALUES ('0001', 'AUTOVOUCHERNO', 'TT', 'IR EXECUTING', 'N3', 'N4')");
+            string lcFolder = Tempfolder() + "/";
+            DataTable ldFile = new DataTable("Rows");
+            foreach (string lcColumn in "CLIENTCODE3,CLIENTCODE,CLIENTCODE2,SEC_ISIN,EXECUTING,NARRATION,CONTRACTNO,EXECUTIONTIME".Split(','))
+            {
+                ldFile.Columns.Add(lcColumn);
+            }
+            ldFile.Columns.Add("AMOUNT", typeof(double));
+            ldFile.Columns.Add("CQDD_NO", typeof(long));
+            ldFile.Rows.Add("CL3A", "DP1", "AC1", "AUTOVOUCHERNO", "E1", "N", "CN1", "", 1500.5, 0);
+            ldFile.Rows.Add("CL3B", "DP2", "AC2", "AUTOVOUCHERNO", "E2", "N", "CN2", "", 0, 0);
+            ldFile.WriteXml(lcFolder + "pf.xml", XmlWriteMode.WriteSchema);
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataSet ldResult = Payforreversal(loLdcommon, lcFolder, "PF");
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal("Text File Created Successfully.", loLdcommon.gcErrormessage);
+            string lcSebfile = Convert.ToString(ldResult.Tables["FILEDETAILS"].Rows[0]["RPT_FILENAME"]);
+            Assert.EndsWith(".seb", lcSebfile);
+            Assert.Equal(new[] { "PFS1   0000042,14/12/2026,BANK1,NSE,CN1,5000,1500.5,y9999,IN9999,CL3A,1500.5,,TT,IR E1,N3,N4,0,,DP1,,AC1,,,,7,,,,AUTOVOUCHERNO,,3," }, File.ReadAllLines(lcSebfile));
+            Assert.Equal(43m, StandIn.Query("SELECT cqdd_no FROM finserial").Rows[0][0]);
+        }
+
+        [Fact]
+        public void Sebimtfbenmistmatchposition_lists_the_demat_moves_with_holder_and_branch()
+        {
+            StandIn.Exec("DELETE FROM emdmtable", "DELETE FROM ucc_holder", "DELETE FROM ucc_branchmaster",
+                "INSERT INTO emdmtable (emdm_firmnumber, emdm_dtmdemat, emdm_holderid, emdm_demattype, emdm_branchcode, emdm_dmatamt, idfirm, inclintypofcnt, ic_first_name, ic_vch_middle, ic_last_name) VALUES ('0001', DATE '2026-12-15', 123, 'D', 'BR1', 500, '0001', 'IND', 'Asha', 'K', 'Rao')",
+                "INSERT INTO ucc_holder (uh_firmnumber, uh_head_unq_no, uh_subbroker, uh_changedate) VALUES ('0001', '123', 'SB1', DATE '2026-12-01')",
+                "INSERT INTO ucc_branchmaster VALUES ('0001', 'Main', 'BR1')");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = new sebimtf.Sebimtfdetails().Sebimtfbenmistmatchposition(loLdcommon, mdDay, mdDay.AddDays(3));
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "Asha K Rao", 124m, "SB1", "Main", 500m }, new[] { ldRow["FIRST"], ldRow["ID"], ldRow["SUBBROKER"], ldRow["BRANAME"], ldRow["EMDM_DMATAMT"] });
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void GetClientlisttable_lists_active_clients_and_those_of_the_year()
+        {
+            StandIn.Exec("DELETE FROM data", "DELETE FROM account", "DELETE FROM account_type_master", "DELETE FROM city_master", "DELETE FROM transaction_details",
+                "INSERT INTO data (banknumber, clientcode, pan, account_type, branch_city) VALUES ('0001', 'C1', 'P1', 'A1', 'MUM')",
+                "INSERT INTO account VALUES ('0001', 'C1', 'Asha', 'Rao', 'AR', 'P1')",
+                "INSERT INTO account_type_master VALUES ('A1', 'A')",
+                "INSERT INTO city_master VALUES ('MUM')",
+                "INSERT INTO transaction_details VALUES ('0001', 'C1', 'P1', 'B1', 2026, 10)");
+            foreach (int lnAngle in new[] { 2, 1 })
+            {
+                Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+                DataTable ldResult = new sebimtf.Sebimtfdetails().getClientlisttable(lnAngle, 1, "", "", "", "", "", loLdcommon, "", 0, 0, 0, "", "", mdDay);
+
+                Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+                Assert.Equal("Rows Affected1", loLdcommon.gcErrormessage);
+                Assert.Equal(new object[] { "C1", "Asha Rao", "AR" }, new[] { ldResult.Rows[0]["CLIENTCODE"], ldResult.Rows[0]["NAME"], ldResult.Rows[0]["FANTASYNAME"] });
+            }
+        }
+
+        [Fact]
+        public void SebimtfLedgerfundedposition_reaches_the_server_with_statements_that_are_no_sql()
+        {
+            foreach (int lnAngle in new[] { 1, 2 })
+            {
+                Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+                Assert.Null(new sebimtf.Sebimtfdetails().SebimtfLedgerfundedposition(loLdcommon, mdDay.AddDays(-30), mdDay, lnAngle));
+                Assert.StartsWith("Exception : You have an error in your SQL syntax", loLdcommon.gcErrormessage);
+            }
+        }
+
+        [Fact]
+        public void Realized_profit_and_loss_jobs_stop_at_their_first_hidden_string()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            Assert.Throws<System.Resources.MissingManifestResourceException>(() => new sebimtf.Sebimtfdetails().SebimtfRealizedprofitloss(loLdcommon, 7, "EQ", mdDay, mdDay.AddDays(-1), 1, false, 0));
+            Assert.Null(loLdcommon.gcConn);
+
+            StandIn.Exec("DELETE FROM setupparameters", "INSERT INTO setupparameters VALUES ('0001', 5, 'MTF', 'Y')");
+            loLdcommon = StandIn.Session();
+            string lcOutput;
+            Assert.Throws<System.Resources.MissingManifestResourceException>(() => new sebimtf.Sebimtfdetails().jvforRealizedprofitloss(loLdcommon, "none.xml", "", 1, mdDay, "JV", "T1", "NSE", "n1", "n2", "n3", "n4", "DEBIT01", 7, out lcOutput, "", new Ldmasters.ldclasslibrary(), 0));
+            // the setup parameters were read
+            Assert.Equal("HC", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
+        }
     }
 }

@@ -187,21 +187,21 @@ namespace sebimtf
 
                 // The lower and upper bounds are both the truncated transaction date. Dates are
                 // formatted as yyyy/MM/dd, so the day is passed without a time part.
-                lcSql += @"SELECT SELL_SERVICES.NSESEBI_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
+                lcSql += @"SELECT NSESEBI_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
                     from nsesellservices_details 
                  WHERE nsesellservices_details.FIRM_NUMBER = :firmnumber
-                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
-                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
+                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                                     and NSE_ORDER_ID is null
                                     and NSE_TRADE_REF_NO is null
                                     and BSE_ORDER_NO is null
                     UNION ALL
-                    SELECT BUY_SERVICES.NSEBUY_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
+                    SELECT NSEBUY_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
                     from NSEBUYSERVICES_DETAILS
                  WHERE NSEBUYSERVICES_DETAILS.FIRM_NUMBER =:firmnumber
-                AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
-                 AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
+                AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+                 AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                                     and NSE_ORDER_ID is null
                                     and NSE_TRADE_REF_NO is null
@@ -211,8 +211,8 @@ SELECT
 		NSE_SCHEME_REPORTED_STATUS AS SCHEME_REPORTED_STATUS
     from nsesellservices_details 
     WHERE nsesellservices_details.FIRM_NUMBER = :firmnumber
-    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
-    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
+    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                     and NSE_ORDER_ID is null
                     and NSE_TRADE_REF_NO is null
@@ -222,8 +222,8 @@ SELECT
 		NSE_SCHEME_REPORTED_STATUS AS SCHEME_REPORTED_STATUS
     from NSEBUYSERVICES_DETAILS
     WHERE NSEBUYSERVICES_DETAILS.FIRM_NUMBER = :firmnumber
-    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
-    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
+    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                     and NSE_ORDER_ID is null
                     and NSE_TRADE_REF_NO is null
@@ -235,8 +235,8 @@ FROM  nseclientmaster_details,client_mas
 WHERE NSECLIENTMASTER_DETAILS.client_code = CLIENT_MAS.Firm_Number||CLIENT_MAS.sub_branch_code||CLIENT_MAS.Series_Code||CLIENT_MAS.Serial_Number||CLIENT_MAS.Check_Digit
 AND NSECLIENTMASTER_DETAILS.FIRM_NUMBER = :firmnumber
 AND CLIENT_MAS.FIRM_NUMBER = :firmnumber
-AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
-AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @"))
+AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                                     and NSE_ORDER_ID is null
                                     and NSE_TRADE_REF_NO is null
@@ -254,21 +254,21 @@ AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTrans
 
                 // This block repeats the transaction-date query with tdTminus1date. Any change to
                 // one block needs the same change in the other.
-                lcSql += @"SELECT SELL_SERVICES.NSESEBI_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
+                lcSql += @"SELECT NSESEBI_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
                     from nsesellservices_details 
                  WHERE nsesellservices_details.FIRM_NUMBER = :firmnumber
-                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
-                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
+                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+                 AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                 and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                 and NSE_ORDER_ID is null
                 and NSE_TRADE_REF_NO is null
                 and BSE_ORDER_NO is null
                     UNION ALL
-                    SELECT BUY_SERVICES.NSEBUY_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
+                    SELECT NSEBUY_ENCHMT_STATUS AS SCHEME_SEBIMTF_STATUS
                     from NSEBUYSERVICES_DETAILS
                  WHERE NSEBUYSERVICES_DETAILS.FIRM_NUMBER =:firmnumber
-                AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
-                 AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
+                AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+                 AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                 and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                 and NSE_ORDER_ID is null
                 and NSE_TRADE_REF_NO is null
@@ -278,8 +278,8 @@ SELECT
 		NSE_SCHEME_REPORTED_STATUS AS SCHEME_REPORTED_STATUS
     from nsesellservices_details 
     WHERE nsesellservices_details.FIRM_NUMBER = :firmnumber
-    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
-    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
+    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+    AND NSESELLSERVICES_DETAILS.NSESELLSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
     and NSE_ORDER_ID is null
     and NSE_TRADE_REF_NO is null
@@ -289,8 +289,8 @@ SELECT
 		NSE_SCHEME_REPORTED_STATUS AS SCHEME_REPORTED_STATUS
     from NSEBUYSERVICES_DETAILS
     WHERE NSEBUYSERVICES_DETAILS.FIRM_NUMBER = :firmnumber
-    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
-    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
+    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+    AND NSEBUYSERVICES_DETAILS.NSEBUYSERVICES_Transaction <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
 and NSE_ORDER_ID is null
 and NSE_TRADE_REF_NO is null
@@ -302,8 +302,8 @@ FROM  nseclientmaster_details,client_mas
 WHERE NSECLIENTMASTER_DETAILS.client_code = CLIENT_MAS.Firm_Number||CLIENT_MAS.sub_branch_code||CLIENT_MAS.Series_Code||CLIENT_MAS.Serial_Number||CLIENT_MAS.Check_Digit
 AND NSECLIENTMASTER_DETAILS.FIRM_NUMBER = :firmnumber
 AND CLIENT_MAS.FIRM_NUMBER = :firmnumber
-AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
-AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @"))
+AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
+AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
                     and NSE_ORDER_ID is null
                     and NSE_TRADE_REF_NO is null
@@ -311,7 +311,7 @@ AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTminu
 )C";
                 // These conditions are appended after the previous-day block, so they follow its
                 // closing ")C".
-                lcSql += @" and a.SCHEME_SEBIMTF_STATUS is not null 
+                lcSql += @" where a.SCHEME_SEBIMTF_STATUS is not null 
 					  and b.SCHEME_REPORTED_STATUS is not null 
 					   AND C.CLIENT_SEBIMTF_STATUS is not null ";
 

@@ -132,7 +132,7 @@ namespace sebimtf
                 lcSql = "select e.pn  , e.pn_seriestag  , e.voucherdate   , e.exchangecode   , e.xml_broker_code ,e.xml_payin_code  , e.xml_table_code ";
                 lcSql = lcSql + ", e.vouchernumber    , e.xml_voucher_number , e.sebi                  , e.xml_security_code       , e.sebi_code        , e.isin          , e.xml_isin ";
                 lcSql = lcSql + ", e.quantity         , e.xml_quantity       , e.obligationset         , e.amount                  , e.clientcode3          , e.xml_client_code3 , e.cmncode  , e.xml_client_code ";
-                lcSql = lcSql + ", e.xml_debitamount , e.xml_credit_amount  , e.narration1 , e.narration2    ";
+                lcSql = lcSql + ", e.xml_debitamount , e.xml_credit_amount  , e.narration1 , e.narration2, e.transaction_type, e.internalreferencenumber    ";
                 lcSql = lcSql + ", e.narration3       , e.narration4 ,  Nvl(e.COL_PAYTOID_COMPANYPANNO, e.COL_BYPAYTOID_COMPANYPANNO) fff_compno  ";
                 lcSql = lcSql + ", nvl(e.Col_INVGROUPLINK ,'OT') inVGroup  ";
                 lcSql = lcSql + "from exportvoucher_temptable e where e.cmpcd = '" + loLdcommon.gcFirmnumber + "'";

@@ -206,13 +206,13 @@ namespace sebimtf
               lcSql = lcSql + "(select distinct idfirm,inclintypofcnt, ";
               lcSql = lcSql + "ic_first_name,ic_vch_middle,ic_last_name,idclient from ";
               lcSql = lcSql + "(select Wpm.Idfirm, Wpm.inclintypofcnt,Wpm.ic_first_name,Wpm.ic_vch_middle,Wpm.ic_last_name,Wpm.Id_type_family||Wpm.Idclient idclient ";
-              lcSql = lcSql + "from emdmtable where emdm_firmnumber = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
+              lcSql = lcSql + "from emdmtable Wpm where emdm_firmnumber = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
               lcSql = lcSql + "and emdm_dtmdemat <= to_date('" + tdDematdate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy') ";
               lcSql = lcSql + " " + lcBranchfilter;
-              lcSql = lcSql + ") ) nc ) m,";
+              lcSql = lcSql + ") nc ) m,";
 
               lcSql = lcSql + " ucc_branchmaster F where (F.Uh_Firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
-              lcSql = lcSql + " and '" + tdDematdate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy')>=b.Emdm_Dtmdemat ";
+              lcSql = lcSql + " and to_date('" + tdDematdate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy')>=b.Emdm_Dtmdemat ";
               // The branch filter is reused against the branch master by renaming the column, so
               // the same branch codes limit both tables.
               lcSql = lcSql + " " + lcBranchfilter.Replace("B.EmDm_Branchcode", "F.Uh_Branchcode");
@@ -223,7 +223,7 @@ namespace sebimtf
               // the join conditions here.
               lcSql = lcSql + "and F.Uh_Branchcode=b.Emdm_Branchcode " + lcFamilyfilter;
               lcSql = lcSql + ") and m.Idfirm='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
-              lcSql = lcSql + ")order by idfirm,emdmdate,id ";
+              lcSql = lcSql + ") tbl order by idfirm,emdmdate,id ";
 
               loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
               int lnRecords = loLdcommon.moDataadapter.Fill(loDatatable);

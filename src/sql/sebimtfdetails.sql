@@ -196,3 +196,103 @@ CREATE TABLE securities.account_grp (grp_code VARCHAR2(10), group_name VARCHAR2(
 CREATE TABLE securities.sub_broker (shortname VARCHAR2(10), custodian_code VARCHAR2(4), subbranch_code VARCHAR2(10));
 
 CREATE TABLE securities.user_subbranch (subbranch_code VARCHAR2(10), custodian_code VARCHAR2(4), user_id VARCHAR2(20));
+
+-- Sebimtfencrichmentstatus: the SEBI enrichment status of the day's sell and buy services and of
+-- the clients.
+CREATE TABLE nsesellservices_details (
+  firm_number VARCHAR2(4), nsesellservices_transaction DATE, nse_order_ref_no VARCHAR2(20), nse_order_id VARCHAR2(20),
+  nse_trade_ref_no VARCHAR2(20), bse_order_no VARCHAR2(20), nse_scheme_reported_status VARCHAR2(10), nsesebi_enchmt_status VARCHAR2(10)
+);
+
+CREATE TABLE nsebuyservices_details (
+  firm_number VARCHAR2(4), nsebuyservices_transaction DATE, nse_order_ref_no VARCHAR2(20), nse_order_id VARCHAR2(20),
+  nse_trade_ref_no VARCHAR2(20), bse_order_no VARCHAR2(20), nse_scheme_reported_status VARCHAR2(10), nsebuy_enchmt_status VARCHAR2(10)
+);
+
+CREATE TABLE nseclientmaster_details (
+  client_code VARCHAR2(20), firm_number VARCHAR2(4), last_updtae_date DATE, nse_sebi_enc_mtf_status VARCHAR2(10),
+  nse_order_ref_no VARCHAR2(20), nse_order_id VARCHAR2(20), nse_trade_ref_no VARCHAR2(20), bse_order_no VARCHAR2(20)
+);
+
+CREATE TABLE client_mas (
+  firm_number VARCHAR2(4), sub_branch_code VARCHAR2(4), series_code VARCHAR2(4), serial_number VARCHAR2(6),
+  check_digit VARCHAR2(1), client_code VARCHAR2(20)
+);
+
+-- PayforReversalfinance: the exported vouchers and the series' next cheque/DD number.
+CREATE TABLE exportvoucher_temptable (
+  cmpcd VARCHAR2(4), pn VARCHAR2(20), pn_seriestag VARCHAR2(10), voucherdate DATE, exchangecode VARCHAR2(10),
+  xml_broker_code VARCHAR2(20), xml_payin_code VARCHAR2(20), xml_table_code VARCHAR2(20), vouchernumber VARCHAR2(20),
+  xml_voucher_number VARCHAR2(20), sebi VARCHAR2(20), xml_security_code VARCHAR2(20), sebi_code VARCHAR2(20),
+  isin VARCHAR2(12), xml_isin VARCHAR2(12), quantity NUMBER, xml_quantity NUMBER, obligationset VARCHAR2(20), amount NUMBER,
+  clientcode3 VARCHAR2(20), xml_client_code3 VARCHAR2(20), cmncode VARCHAR2(20), xml_client_code VARCHAR2(20),
+  xml_debitamount NUMBER, xml_credit_amount NUMBER, narration1 VARCHAR2(200), narration2 VARCHAR2(200),
+  narration3 VARCHAR2(200), narration4 VARCHAR2(200), col_paytoid_companypanno VARCHAR2(20),
+  col_bypaytoid_companypanno VARCHAR2(20), col_invgrouplink VARCHAR2(10), transaction_type VARCHAR2(200),
+  internalreferencenumber VARCHAR2(200)
+);
+
+CREATE TABLE finserial (
+  fir_cmn_firmnumber VARCHAR2(4), fse_senum_seriescode VARCHAR2(10), fse_fcy_code NUMBER(4), finserial_tag_code VARCHAR2(10),
+  cqdd_no NUMBER(10)
+);
+
+-- Sebimtfbenmistmatchposition: demat and remat moves, the UCC holders and their branches.
+CREATE TABLE emdmtable (
+  emdm_firmnumber VARCHAR2(4), emdm_dtmdemat DATE, emdm_holderid NUMBER(12), emdm_dmatamt NUMBER, emdm_rematamt NUMBER,
+  emdm_branchcode VARCHAR2(10), emdm_demattrasec VARCHAR2(20), emdm_rematrasec VARCHAR2(20), emdm_demattype CHAR(1),
+  idfirm VARCHAR2(4), inclintypofcnt VARCHAR2(10), ic_first_name VARCHAR2(30), ic_vch_middle VARCHAR2(30),
+  ic_last_name VARCHAR2(30), id_type_family VARCHAR2(10), idclient VARCHAR2(20)
+);
+
+CREATE TABLE ucc_holder (
+  uh_firmnumber VARCHAR2(4), uh_head_unq_no VARCHAR2(12), uh_subbroker VARCHAR2(10), uh_name VARCHAR2(60),
+  uh_type VARCHAR2(10), uh_changedate DATE, uh_idtype VARCHAR2(10), uh_idnumber VARCHAR2(20)
+);
+
+CREATE TABLE ucc_branchmaster (uh_firmnumber VARCHAR2(4), uh_branchname VARCHAR2(60), uh_branchcode VARCHAR2(10));
+
+-- n blanks, as the holder's names are joined with.
+CREATE OR REPLACE FUNCTION space(n NUMBER) RETURN VARCHAR2
+IS
+BEGIN
+  RETURN RPAD(' ', n);
+END;
+/
+
+-- getClientlisttable: the clients, their accounts, holders, transactions and bounces.
+CREATE TABLE data (
+  banknumber VARCHAR2(4), clientcode VARCHAR2(10), pan VARCHAR2(10), account_type VARCHAR2(10), branch_city VARCHAR2(10),
+  branchcode VARCHAR2(10), family_id VARCHAR2(10), sub_brokerid VARCHAR2(10), dealer_code VARCHAR2(10),
+  dealer_code2 VARCHAR2(10), cur_dealer_code VARCHAR2(10), teamleaderid VARCHAR2(10), introducerid VARCHAR2(10),
+  relationshipid VARCHAR2(10)
+);
+
+CREATE TABLE account (
+  banknumber VARCHAR2(4), clientcode VARCHAR2(10), clientname VARCHAR2(60), extra_col3 VARCHAR2(60),
+  extra_col18 VARCHAR2(60), pan VARCHAR2(10)
+);
+
+CREATE TABLE account_type_master (account_type VARCHAR2(10), ac_type CHAR(1));
+
+CREATE TABLE city_master (city_code VARCHAR2(10));
+
+CREATE TABLE dependents_details (dependent_pan VARCHAR2(10), first_holder_pan VARCHAR2(10));
+
+CREATE TABLE joint_holder_details (pan VARCHAR2(10), first_holder_pan VARCHAR2(10), ho_code VARCHAR2(10), firmnumber VARCHAR2(4));
+
+CREATE TABLE user_branches (branchcode VARCHAR2(10), userid VARCHAR2(20));
+
+CREATE TABLE transaction_details (
+  banknumber VARCHAR2(4), clientcode VARCHAR2(10), pan VARCHAR2(10), branchcode VARCHAR2(10), financialyear NUMBER(4), units NUMBER
+);
+
+CREATE TABLE sip_details (
+  banknumber VARCHAR2(4), clientcode VARCHAR2(10), pan VARCHAR2(10), branchcode VARCHAR2(10), financialyear NUMBER(4), units NUMBER
+);
+
+CREATE TABLE doc_maintain (cmbccode VARCHAR2(4), contact_bounced VARCHAR2(10), contact_bounce_type VARCHAR2(10), doc_date VARCHAR2(10));
+
+CREATE TABLE onlineauthorisationdetails (clientcode VARCHAR2(10), firmnumber VARCHAR2(4), responsestatus VARCHAR2(20), createddate VARCHAR2(10));
+
+CREATE TABLE tmpresult (banknumber VARCHAR2(4), clientcode VARCHAR2(10), pan VARCHAR2(10), next_purchasedate VARCHAR2(10));
