@@ -32,5 +32,88 @@ namespace sebimtftransfer.Tests
             Assert.Equal(100m, ldResult.Rows[0]["TRANSFER_SHARES"]);
             Assert.Null(loLdcommon.gcConn);
         }
+    
+        private static readonly DateTime mdDay = new DateTime(2026, 12, 14);
+
+        private static DataTable Globalpositions(Ldcommon.ldclasslibrary loLdcommon, int tnProductcode, string tcProducttype, int tnMarksebimtffirst)
+        {
+            return new Transactiontransfer().Sebimtfglobalpositions(loLdcommon, tnProductcode, tcProducttype, mdDay, mdDay.AddDays(-1), mdDay, "NSE", "N", 101, "NSE", "N", 101, mdDay.AddDays(-60), tnMarksebimtffirst, mdDay.AddDays(-30), mdDay, "T", 103, "T", 103);
+        }
+
+        [Fact]
+        public void Sebimtfglobalpositions_lists_holdings_or_the_pledge_margin()
+        {
+            StandIn.Exec("DELETE FROM settlement", "DELETE FROM eqmaster", "DELETE FROM deliverydp", "DELETE FROM client1", "DELETE FROM sebimtf_bankwise_mapping", "DELETE FROM stockper", "DELETE FROM sebim_exp_margin",
+                "INSERT INTO settlement (firmnumber, acctno, exchangecode, scripcode, booktypecode, settlementno, cleardate, inputdate, trtype, orderno, acctype, cltaggrtype, umid, producttype, transtranid, qty) VALUES ('0001', 'AC1', 'NSE', 'S1', 'N', 101, DATE '2026-12-01', DATE '2026-12-01', 8, '0000000000', 'CL', 'P', 'U1', 'EQ', 'T1', 10)",
+                "INSERT INTO eqmaster VALUES ('NSE', 'S1', 'eq', 'E1', 'INE1', 'CM')",
+                "INSERT INTO deliverydp VALUES ('E1', 5, 'R1')",
+                "INSERT INTO client1 (ddpmid, bankcode, idenno, idencode) VALUES (5, 'BK1', 'ID1', '01')",
+                "INSERT INTO sebimtf_bankwise_mapping VALUES ('BK1', 'SB1')",
+                "INSERT INTO sebim_exp_margin VALUES ('0001', 'ACN1', 100, DATE '2026-12-14', 'NSE', 'N', 101, 'CH', 'BK1', 'SB1', 1500.6)");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = Globalpositions(loLdcommon, 7, "EQ", 1);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "HL", "T1", "AC1", "R1", 5m, "SB1", "BK1", "ID1", "INE1" },
+                new[] { ldRow["DATATYPE"], ldRow["TRACTID"], ldRow["ACCTNO"], ldRow["EQPBOID"], ldRow["NUMBERCODE"], ldRow["BANKCODE"], ldRow["SEBIMTF_BANKCODE"], ldRow["IDENNO"], ldRow["ISINCODE"] });
+            Assert.Null(loLdcommon.gcConn);
+
+            loLdcommon = StandIn.Session();
+            ldRow = Assert.Single(Globalpositions(loLdcommon, 7, "EQ", 0).Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "P", "ACN1", "04", 1501m, 100m }, new[] { ldRow["DATATYPE"], ldRow["IDENNO"], ldRow["IDENCODE"], ldRow["PAMOUNT"], ldRow["CHQAMT"] });
+        }
+
+        [Fact]
+        public void Ctcldefaultsqoff_counts_the_settlements_clients_by_their_default_rule()
+        {
+            StandIn.Exec("DELETE FROM mis_rms_bef_trdlimit_isin_data", "DELETE FROM exchange_mst", "DELETE FROM book_type_mst", "DELETE FROM sett_type_mst", "DELETE FROM stk_exchange",
+                "DELETE FROM client_ctcl_cp", "DELETE FROM client_broker_accounts", "DELETE FROM client_master", "DELETE FROM client_types_mst",
+                "INSERT INTO mis_rms_bef_trdlimit_isin_data VALUES ('0001', TIMESTAMP '2026-12-14 10:30:00', 'x MoreThanOneTNG', 'CLIENT', 'INE1', 0, 0, 0)",
+                "INSERT INTO exchange_mst VALUES ('NSE', 'Y', 'N')",
+                "INSERT INTO book_type_mst VALUES ('NSE', 'N', 101, 'T', 103)",
+                "INSERT INTO sett_type_mst VALUES ('NSE', 'N', 101, 'Y')",
+                "INSERT INTO stk_exchange VALUES ('NSE', 'N')",
+                "INSERT INTO client_ctcl_cp (client_code, exchange_ctcl_mtf, generate_ind, ct_code) VALUES ('C1', 'M1', 'N', 'CT1')",
+                "INSERT INTO client_ctcl_cp (client_code, exchange_ctcl_mtf, generate_ind, ct_code) VALUES ('C2', 'M1', 'N', 'CT9')",
+                "INSERT INTO client_broker_accounts VALUES ('C1', 'M1')",
+                "INSERT INTO client_broker_accounts VALUES ('C2', 'M1')",
+                "INSERT INTO client_master (client_code, firm_no, cl_type) VALUES ('C1', '0001', 'CT1')",
+                // a client type with no rule
+                "INSERT INTO client_master (client_code, firm_no, cl_type) VALUES ('C2', '0001', 'CT9')",
+                "INSERT INTO client_types_mst VALUES ('CT1', 2, 0, 1, 0, 0)");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = new Transactiontransfer().Ctcldefaultsqoff(loLdcommon, "NSE", "N", 101, "T", 103, mdDay);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            // the clients by rule (CT9 has none: 'undone future'), then the day's ISIN, by count
+            Assert.Equal(new[] { "0 undone soon 0 INE1", "1 grace period 1", "undone future 1" },
+                ldResult.Rows.Cast<DataRow>().Select(r => (r["CT_DEFAULTS_ALLOWN"] + " " + r["DONEACTIONFLAG"] + " " + r["POOLS"] + " " + r["SHORTW"]).Trim()).OrderBy(r => r, StringComparer.Ordinal));
+            Assert.Equal(0m, ldResult.Rows[2]["POOLS"]);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void Sebimtffundedstocks_reverses_the_funded_stock_movement()
+        {
+            StandIn.Exec("DELETE FROM stockmovements", "DELETE FROM stockmaster", "DELETE FROM family", "DELETE FROM stocksystems", "DELETE FROM cmbpsbroker",
+                "INSERT INTO family (firmnumber, jiffykey, familycode) VALUES ('0001', 'J1', 'F1')",
+                "INSERT INTO stockmovements (firmnumber, familycode, fundcode, productcode, productsubtype, producttype, transactiontype, transactiondate, actualquantity, quantity, amount, sebitransferdt) VALUES ('0001', 'F1', 11, 7, 1, 'T', 'FSTO', DATE '2026-11-10', 100, 100, 5000, DATE '2026-11-11')",
+                // not yet transferred to SEBI MTF
+                "INSERT INTO stockmovements (firmnumber, familycode, fundcode, productcode, productsubtype, producttype, transactiontype, transactiondate, actualquantity, quantity, amount) VALUES ('0001', 'F1', 11, 7, 1, 'T', 'FSTO', DATE '2026-11-10', 50, 50, 2500)",
+                "INSERT INTO stockmaster VALUES ('0001', 11, 'FUND STOCK')",
+                "INSERT INTO stocksystems VALUES ('0001', 11, 'T', '123', '111111')",
+                "INSERT INTO cmbpsbroker VALUES ('123')");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = new Transactiontransfer().Sebimtffundedstocks(loLdcommon, 11, "T", mdDay, mdDay, mdDay, mdDay.AddDays(-30), 0);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { -100m, -5000m, "O", 3m, 8m, "J1" }, new[] { ldRow["QUANTITY"], ldRow["AMOUNT"], ldRow["BUYSELLTAG"], ldRow["TRANSCODE"], ldRow["SERIALNUMBER"], ldRow["JIFFYKEY"] });
+            Assert.Null(loLdcommon.gcConn);
+        }
     }
 }

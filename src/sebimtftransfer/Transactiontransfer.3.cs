@@ -135,7 +135,7 @@ namespace sebimtftransfer
                                             }
                                             else
                                             {
-                                                lcDealerscriteria += " )";
+                                                lcDealerscriteria += " ";
                                                 break;
                                             }
                                         }
@@ -206,7 +206,7 @@ namespace sebimtftransfer
                 lcSqlstring += " from   ";
                 lcSqlstring += " (select c.exchange_code, c.book_type_code, c.settlement_no, c.t1bt_code, c.t1settlement_no,   ";
                 lcSqlstring += " e.demat_allow, ';' || b.ct_code || ';' ct_codes,  b.ct_code, e.ct_code ct_tcode,  ";
-                lcSqlstring += "  b.ct_grace_days, b.ct_grace_days_mf, b.ct_defaults_allown, b.ct_penalty_allow, b.ct_defaults_action   ";
+                lcSqlstring += "  b.ct_grace_days, b.ct_grace_days_mf, b.ct_defaults_allown, b.ct_penalty_allow, b.ct_defaults_action, e.shortw   ";
                 lcSqlstring += " from exchange_mst a, book_type_mst c, sett_type_mst d, client_ctcl_cp e, client_broker_accounts f, client_master g, stk_exchange h, client_types_mst b  ";
                 lcSqlstring += " where a.exchange_code = c.exchange_code    ";
                 lcSqlstring += " and a.segment_ind = nvl(e.segment_ind, 'Y')  AND nvl(a.chk_exchange_ind, 'N') <> 'Y'   ";

@@ -157,7 +157,7 @@ namespace sebimtftransfer
                 // are negated, and buyselltag is 'O'. Settlement and due dates come from
                 // tdFundedstockdate and tdSqoffdate.
                 lcsql = lcsql + "select f.firmnumber, f.jiffykey, f.familycode customercode, f.bankcode, f.bankbranch, f.branchcode, ";
-                lcsql = lcsql + "f.accountnumber, c.productcode, PRODUCTCODE productsubtype,'STOCK CODE' ISIN, c.description,";
+                lcsql = lcsql + "f.accountnumber, c.productcode, a.PRODUCTCODE productsubtype,'STOCK CODE' ISIN, c.description,";
                 lcsql = lcsql + "a.transactiondate serialnumberdate,a.productcode+productsubtype serialnumber,'' invoicenumber,";
                 lcsql = lcsql + "'' invoicedate,0 clientrefnumber,3 transcode,3 originaltranscode,a.transactiondate transactiondate, ";
                 // Each C# "dd-MMM-yyyy" string is paired with the Oracle mask 'dd-Mon-yyyy'. If
@@ -213,16 +213,16 @@ namespace sebimtftransfer
                 // Second branch: SO1/SO2 rows marked 'BON' that have no paymentdate. Quantity and
                 // amount keep their sign here, unlike the first branch.
                 lcsql = lcsql + " select f.firmnumber, f.jiffykey, f.familycode customercode, f.bankcode, f.bankbranch, f.branchcode, ";
-                lcsql = lcsql + "f.accountnumber, c.productcode, PRODUCTCODE productsubtype,'STOCK CODE' ISIN, c.description,";
+                lcsql = lcsql + "f.accountnumber, c.productcode, a.PRODUCTCODE productsubtype,'STOCK CODE' ISIN, c.description,";
                 // Dates before 01-APR-2007 are raised to that day, and later dates pass unchanged.
                 // For example, 15-JAN-2006 becomes 01-APR-2007. The same clamp is applied to
                 // settlementdate.
-                lcsql = lcsql + "(CASE WHEN transactiondate < '01-APR-2007' THEN '01-APR-2007' ELSE transactiondate END) serialnumberdate,a.productcode+productsubtype serialnumber,'' invoicenumber,";
+                lcsql = lcsql + "(CASE WHEN transactiondate < '01-APR-2007' THEN to_date('01-APR-2007') ELSE transactiondate END) serialnumberdate,a.productcode+productsubtype serialnumber,'' invoicenumber,";
                 lcsql = lcsql + "'' invoicedate,0 clientrefnumber,3 transcode,3 originaltranscode,";
                 // In this branch, transactiondate is the var date and not the row's own date. The
                 // row's own date survives only through serialnumberdate and settlementdate.
                 lcsql = lcsql + "to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') transactiondate,";
-                lcsql = lcsql + "(CASE WHEN transactiondate < '01-APR-2007' THEN '01-APR-2007' ELSE transactiondate END) settlementdate,";
+                lcsql = lcsql + "(CASE WHEN transactiondate < '01-APR-2007' THEN to_date('01-APR-2007') ELSE transactiondate END) settlementdate,";
                 lcsql = lcsql + "to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') duedate,";
                 lcsql = lcsql + "(actualquantity) quantity,quantity Originalquantity,AMOUNT amount,0 invoiceamount,DIVIDENDRATE*(quantity) charges,tardcode tardcode,tardcode terminalcode,a.productcode productcode, ";
                 lcsql = lcsql + "productsubtype  producttype, 0 faceprice, 0 stockprice, 'O' buyselltag,0 exchangerate,";
@@ -255,7 +255,7 @@ namespace sebimtftransfer
                 // Third branch: STO rows tagged 'B'. Here transcode, duedate and prepaymentaction
                 // come from the row, and vardate is taken from created.
                 lcsql = lcsql + " select   f.firmnumber, f.jiffykey, f.familycode customercode, f.bankcode, f.bankbranch, f.branchcode, ";
-                lcsql = lcsql + "f.accountnumber, c.productcode, PRODUCTCODE productsubtype,'STOCK CODE' ISIN, c.description,";
+                lcsql = lcsql + "f.accountnumber, c.productcode, a.PRODUCTCODE productsubtype,'STOCK CODE' ISIN, c.description,";
                 lcsql = lcsql + "a.transactiondate serialnumberdate,a.productcode+productsubtype serialnumber,'' invoicenumber,";
                 lcsql = lcsql + "'' invoicedate,0 clientrefnumber,a.transcode,a.transcode originaltranscode,a.transactiondate transactiondate, ";
                 lcsql = lcsql + "transactiondate settlementdate,duedate,";
@@ -265,7 +265,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + "(CASE WHEN a.transcode IN ('30','63') THEN actualquantity ";
                 lcsql = lcsql + "WHEN a.TRANSCODE IN ('10','11') THEN actualquantity	 ";
                 lcsql = lcsql + "WHEN a.pledgeaction = 'Y' AND a.transcode <> '60' THEN quantity ";
-                lcsql = lcsql + "WHEN a.transcode NOT IN (70,71,72) OR (a.transcode IN (70,71,72) and (actualquantity > 0 or actualamount =0)) THEN aACTUALQUANTITY ";
+                lcsql = lcsql + "WHEN a.transcode NOT IN (70,71,72) OR (a.transcode IN (70,71,72) and (actualquantity > 0 or actualamount =0)) THEN a.ACTUALQUANTITY ";
                 lcsql = lcsql + "WHEN a.transcode IN (70,71,72) AND actualquantity < 0 THEN 0 ";
                 lcsql = lcsql + "ELSE actualquantity    END) quantity,";
                 lcsql = lcsql + "Originalquantity Originalquantity,";
@@ -306,7 +306,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + " AND firmnumber = :firmnumber)";
                 // The order by is applied to the whole union. Rows come out grouped by product,
                 // then by serial number, then by transcode.
-                lcsql = lcsql + " AND jiffykey <> '000000000000') order by productcode,serialnumber,transcode";
+                lcsql = lcsql + " AND jiffykey <> '000000000000' order by 8,serialnumber,transcode";
 
                 // The same :firmnumber placeholder appears many times across the three branches.
                 // BindByName makes the single named parameter fill every occurrence; binding by
@@ -334,9 +334,9 @@ namespace sebimtftransfer
                 {
                     if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(ex.StackTrace, "line \\d+").Index) > 0)
                     {
-                        // This reads from six characters past the first "line" in the trace to the
-                        // end of the trace.
-                        lnerrorer = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        // This reads the number after the last "line " in the trace, the line of
+                        // this method's own frame.
+                        lnerrorer = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf("line ") + 5));
                     }
                 }
 

@@ -45,3 +45,100 @@ CREATE TABLE cust_rel (
   intro_emp       VARCHAR2(10),
   rel_emp         VARCHAR2(10)
 );
+
+-- Sebimtfglobalpositions: settlement holdings, their scrips and depositories, the clients' banks
+-- and the MTF margin payable.
+CREATE TABLE settlement (
+  firmnumber VARCHAR2(4), acctno VARCHAR2(16), exchangecode VARCHAR2(10), scripcode VARCHAR2(12), booktypecode VARCHAR2(10),
+  settlementno NUMBER(10), cleardate DATE, inputdate DATE, trtype NUMBER(3), orderno VARCHAR2(10), acctype VARCHAR2(2),
+  cltaggrtype VARCHAR2(2), sltaggrtype VARCHAR2(2), umid VARCHAR2(10), delorout VARCHAR2(10), umrefid VARCHAR2(10),
+  producttype VARCHAR2(10), transtranid VARCHAR2(20), qty NUMBER
+);
+
+CREATE TABLE eqmaster (
+  exchangecode VARCHAR2(10), scripcode VARCHAR2(12), tagfor VARCHAR2(10), eqboid VARCHAR2(16), isincode VARCHAR2(12),
+  marketsegment VARCHAR2(10)
+);
+
+CREATE TABLE deliverydp (eqboid VARCHAR2(16), ddpmid NUMBER(10), rcheno VARCHAR2(16));
+
+-- A client: its depository and bank, its identity, and its branch, family and dealers.
+CREATE TABLE client1 (
+  ddpmid NUMBER(10), bankcode VARCHAR2(10), idenno VARCHAR2(20), idencode VARCHAR2(2)
+);
+
+CREATE TABLE sebimtf_bankwise_mapping (b_bankcode VARCHAR2(10), sebimtfcode VARCHAR2(10));
+
+CREATE TABLE stockper (
+  exchangecode VARCHAR2(10), scripcode VARCHAR2(12), tdate DATE, pos NUMBER, isincode VARCHAR2(12), marketsegment VARCHAR2(10),
+  exchboid VARCHAR2(16), boid VARCHAR2(16), distmode VARCHAR2(2), eqboid VARCHAR2(16), r_h VARCHAR2(1), idenno VARCHAR2(20),
+  idencode VARCHAR2(2)
+);
+
+CREATE TABLE sebim_exp_margin (
+  firmnumber VARCHAR2(4), acno VARCHAR2(20), debitamt NUMBER, tradeamt DATE, exchcode VARCHAR2(10), booktypecode VARCHAR2(10),
+  settlementno NUMBER(10), ecolumn VARCHAR2(2), bankcode VARCHAR2(10), sebimtf_bankcode VARCHAR2(10), pamount NUMBER
+);
+
+-- Ctcldefaultsqoff: the day's ISINs of the RMS limits and the CTCL clients with their client types.
+CREATE TABLE mis_rms_bef_trdlimit_isin_data (
+  firm_no VARCHAR2(4), fn_value_date DATE, param_update VARCHAR2(100), client_name VARCHAR2(60), fn_isin VARCHAR2(12),
+  ct_defaults_allown NUMBER(1), ct_defaults_action NUMBER(1), ct_grace_days NUMBER(3)
+);
+
+CREATE TABLE exchange_mst (exchange_code VARCHAR2(10), segment_ind VARCHAR2(1), chk_exchange_ind VARCHAR2(1));
+
+CREATE TABLE book_type_mst (
+  exchange_code VARCHAR2(10), book_type_code VARCHAR2(10), settlement_no NUMBER(10), t1bt_code VARCHAR2(10), t1settlement_no NUMBER(10)
+);
+
+CREATE TABLE sett_type_mst (exchange_code VARCHAR2(10), book_type_code VARCHAR2(10), settlement_no NUMBER(10), t30isalive VARCHAR2(1));
+
+CREATE TABLE stk_exchange (exchange_code VARCHAR2(10), stk_exc_book_type VARCHAR2(10));
+
+CREATE TABLE client_ctcl_cp (
+  client_code VARCHAR2(10), exchange_ctcl_mtf VARCHAR2(10), generate_ind VARCHAR2(1), segment_ind VARCHAR2(1),
+  demat_allow VARCHAR2(1), ct_code VARCHAR2(10), shortw VARCHAR2(12)
+);
+
+CREATE TABLE client_broker_accounts (client_code VARCHAR2(10), exchange_ctcl_mtf VARCHAR2(10));
+
+CREATE TABLE client_master (
+  client_code VARCHAR2(10), firm_no VARCHAR2(4), cl_type VARCHAR2(10), ho_code VARCHAR2(10), branch_code VARCHAR2(10),
+  family_code VARCHAR2(10), subbroker_code VARCHAR2(10), dealer_code VARCHAR2(10), cur_dealer_code VARCHAR2(10),
+  teamleader_code VARCHAR2(10), introducer_code VARCHAR2(10)
+);
+
+CREATE TABLE client_types_mst (
+  ct_code VARCHAR2(10), ct_grace_days NUMBER(3), ct_grace_days_mf NUMBER(3), ct_defaults_allown NUMBER(1),
+  ct_penalty_allow NUMBER(1), ct_defaults_action NUMBER(1)
+);
+
+CREATE TABLE isys_branch (branch_code VARCHAR2(10), ho_code VARCHAR2(10));
+
+CREATE TABLE isys_subbranch (branch_code VARCHAR2(10), login_name VARCHAR2(20), user_id VARCHAR2(20));
+
+-- Sebimtffundedstocks: the families' stock movements and the stocks, systems and brokers they name.
+CREATE TABLE stockmovements (
+  firmnumber VARCHAR2(4), familycode VARCHAR2(10), fundcode NUMBER(6), productcode NUMBER(6), productsubtype NUMBER(6),
+  producttype VARCHAR2(2), transactiontype VARCHAR2(4), transactiondate DATE, transcode NUMBER(3), originalbonustransum VARCHAR2(3),
+  pledgeaction VARCHAR2(1), pledgestockmovement VARCHAR2(10), recorddata VARCHAR2(20), actualquantity NUMBER, actualamount NUMBER,
+  quantity NUMBER, originalquantity NUMBER, amount NUMBER, dividendrate NUMBER, tardcode VARCHAR2(10), servicetax NUMBER,
+  junamount NUMBER, faceprice NUMBER, acqrate NUMBER, loanamount NUMBER, shortterm NUMBER, paymentdate DATE, sqoff1 VARCHAR2(1),
+  sqoff2 VARCHAR2(1), sebitransferdt DATE, duedate DATE, prepaymentaction NUMBER(1), created DATE
+);
+
+CREATE TABLE stockmaster (firmnumber VARCHAR2(4), productcode NUMBER(6), description VARCHAR2(60));
+
+CREATE TABLE family (
+  firmnumber VARCHAR2(4), jiffykey VARCHAR2(12), familycode VARCHAR2(10), bankcode VARCHAR2(10), bankbranch VARCHAR2(10),
+  branchcode VARCHAR2(10), accountnumber VARCHAR2(20), sharedplid VARCHAR2(16)
+);
+
+CREATE TABLE stocksystems (firmnumber VARCHAR2(4), productcode NUMBER(6), producttype VARCHAR2(2), productstype VARCHAR2(6), exchangecode VARCHAR2(6));
+
+CREATE TABLE brokers (brokercode VARCHAR2(6), exchangecode VARCHAR2(6));
+
+CREATE TABLE parameters (fieldname VARCHAR2(30), val VARCHAR2(30));
+
+CREATE TABLE cmbpsbroker (brokercode VARCHAR2(6));
