@@ -115,5 +115,29 @@ namespace sebimtftransfer.Tests
             Assert.Equal(new object[] { -100m, -5000m, "O", 3m, 8m, "J1" }, new[] { ldRow["QUANTITY"], ldRow["AMOUNT"], ldRow["BUYSELLTAG"], ldRow["TRANSCODE"], ldRow["SERIALNUMBER"], ldRow["JIFFYKEY"] });
             Assert.Null(loLdcommon.gcConn);
         }
+    
+        private const string Poakeys = "firmnumber, accountnumber, exchangesegmentcode, productcode, class2code, isincode";
+
+        [Fact]
+        public void Sebimtfpoastocks_lists_the_days_poa_sales()
+        {
+            StandIn.Exec("DELETE FROM globaldp.dpms_kyootn", "DELETE FROM globaldp.dpmr_trans_history", "DELETE FROM globaldp.dpms_kyoosld", "DELETE FROM globalst.sist_poaelmon", "DELETE FROM globalsm.simt_symbol_year",
+                "INSERT INTO globaldp.dpms_kyootn (" + Poakeys + ", transactiontype, tradedate, paidkycqty) VALUES ('0001', 'A1', 'NSECM', '11', 'EQ', 'INE1', 'I', DATE '2026-12-14', 10)",
+                "INSERT INTO globaldp.dpmr_trans_history VALUES ('0001', 'A1', 'NSECM', '11', 'EQ', 'INE1', 'I', 'S1', DATE '2026-12-12', DATE '2026-12-12', DATE '2026-12-12')",
+                "INSERT INTO globaldp.dpms_kyoosld VALUES ('0001', 'A1', 'NSECM', '11', 'EQ', 'INE1', 'S1', 10, 0, 0, 0, 'eligible')",
+                "INSERT INTO globalst.sist_poaelmon VALUES (50, 'NSECM', 'INE1', 'CM', 1, DATE '2026-01-01', DATE '2026-12-31')",
+                "INSERT INTO globalsm.simt_symbol_year (yearcode, exchangesegmentcode, class2code, isincode, isactive) VALUES (1, 'NSECM', 'EQ', 'INE1', 1)");
+            foreach (int lnIncludenormalstk in new[] { 0, 1 })
+            {
+                Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+                DataTable ldResult = new Transactiontransfer().Sebimtfpoastocks(loLdcommon, 11, "EQ", mdDay, mdDay.AddDays(-5), mdDay, 0, 0, lnIncludenormalstk, 0);
+
+                Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+                DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+                Assert.Equal(new object[] { "A1", "INE1", 10m, 10m, new DateTime(2026, 12, 12) }, new[] { ldRow["ACCOUNTNUMBER"], ldRow["ISINCODE"], ldRow["SOLDQTY"], ldRow["TRANSACTIONVALUE"], ldRow["TRADEDATE"] });
+                Assert.Null(loLdcommon.gcConn);
+            }
+        }
     }
 }

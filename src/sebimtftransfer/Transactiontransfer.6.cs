@@ -327,7 +327,7 @@ namespace sebimtftransfer
                     // flag on removes these rows from this block.
                     lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransaction' end " ;
                     lcSql = lcSql + "	    end      " ;
-                    lcSql = lcSql + "	) " ;
+                    lcSql = lcSql + "	end ) " ;
 
                     // The next block repeats the 'I' logic for transaction type 'P'. Its joins and
                     // CASE must stay identical to the first block so that the two types are
@@ -456,7 +456,7 @@ namespace sebimtftransfer
                     lcSql = lcSql + "	else 'POATransaction' end      " ;
                     lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransaction' end " ;
                     lcSql = lcSql + "	    end     " ;
-                    lcSql = lcSql + "	) " ;
+                    lcSql = lcSql + "	end ) " ;
 
                     // This block covers type 'B'. Its quantity and value use c.odpledgedqty
                     // instead of c.soldqty, and its aggregate sums bopledgedqty instead of the
@@ -586,7 +586,7 @@ namespace sebimtftransfer
                     lcSql = lcSql + "	else 'POATransaction' end      " ;
                     lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransaction' end " ;
                     lcSql = lcSql + "	        end     " ;
-                    lcSql = lcSql + "	) " ;
+                    lcSql = lcSql + "	end ) " ;
 
                     // The non-eligible blocks are added only when tnIncludenoneligible is 1. They
                     // keep rows that classify as 'POATransactionNonEligible'. They also read
@@ -724,7 +724,7 @@ namespace sebimtftransfer
                         lcSql = lcSql + "	else 'POATransactionNonEligible' end 	   " ;
                         lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransactionNonEligible' end " ;
                         lcSql = lcSql + "	    end      " ;
-                        lcSql = lcSql + "	) " ;
+                        lcSql = lcSql + "	end ) " ;
 
                         // This is the non-eligible block for type 'P'. Its rules mirror the 'I'
                         // block above.
@@ -852,7 +852,7 @@ namespace sebimtftransfer
                         lcSql = lcSql + "	else 'POATransactionNonEligible' end 	   " ;
                         lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransactionNonEligible' end " ;
                         lcSql = lcSql + "	    end     " ;
-                        lcSql = lcSql + "	) " ;
+                        lcSql = lcSql + "	end ) " ;
 
                         // This is the non-eligible block for type 'B'. It values rows on
                         // c.odpledgedqty, as in the main 'B' block.
@@ -981,7 +981,7 @@ namespace sebimtftransfer
                         lcSql = lcSql + "	else 'POATransactionNonEligible' end 	   " ;
                         lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransactionNonEligible' end " ;
                         lcSql = lcSql + "	    end     " ;
-                        lcSql = lcSql + "	) " ;
+                        lcSql = lcSql + "	end ) " ;
                     }
                     
                     // The pledge block is always added. It spans a date range from tdVardate to
@@ -1134,14 +1134,14 @@ namespace sebimtftransfer
                     lcSql = lcSql + "	else 'POATransaction' end           " ;
                     if (tnIncludenormalstk == 1)
                     {
-                        lcSql = lcSql + "	    else case when tnIncludenormalstk = 1 then 'POATransactionNormal' else 'POATransaction' end " ;
+                        lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransaction' end " ;
                     }
                     else
                     {
-                        lcSql = lcSql + "	    else case then 'POATransaction' end " ;
+                        lcSql = lcSql + "	    else 'POATransaction' " ;
                     }
                     lcSql = lcSql + "	    end     " ;
-                    lcSql = lcSql + "	)  " ;
+                    lcSql = lcSql + "	end )  " ;
 
                     // The repledge block is added only when tnIncluderepledge is 1. It keeps rows
                     // whose CASE returns 'RTransaction', a label the other blocks never produce.
@@ -1284,14 +1284,14 @@ namespace sebimtftransfer
                         lcSql = lcSql + "	else 'RTransaction' end           " ;
                         if (tnIncludenormalstk == 1)
                         {
-                            lcSql = lcSql + "	    else case when tnIncludenormalstk = 1 then 'NonPOARTransactionNormal' else 'NonPOARTransaction' end " ;
+                            lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'NonPOARTransactionNormal' else 'NonPOARTransaction' end " ;
                         }
                         else
                         {
-                            lcSql = lcSql + "	    else case then 'NonPOARTransaction' end " ;
+                            lcSql = lcSql + "	    else 'NonPOARTransaction' " ;
                         }
                         lcSql = lcSql + "	    end     " ;
-                        lcSql = lcSql + "	)  " ;
+                        lcSql = lcSql + "	end )  " ;
                     }
                     // The OFPR block is always added. It reports the position scrip named in the
                     // credit-info table, not the traded scrip.
@@ -1433,7 +1433,7 @@ namespace sebimtftransfer
                     lcSql = lcSql + "	else 'POATransaction' end       " ;
                     lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransaction' end " ;
                     lcSql = lcSql + "	    end     " ;
-                    lcSql = lcSql + "	) " ;
+                    lcSql = lcSql + "	end ) " ;
                     // The daily-positions block is always added. It reads same-day pledge
                     // positions directly instead of the kyootn aggregates.
                     lcSql = lcSql + "	union all " ;
@@ -1459,13 +1459,13 @@ namespace sebimtftransfer
                     // productcode is the string literal '16', and the tr and c joins compare
                     // against it. This block therefore covers only that product code, whatever
                     // tnProductcode is.
-                    lcSql = lcSql + "	    select a.firmnumber,a.accountnumber,b.exchangesegmentcode,'16' as productcode,b.class2code,b.isincode,b.qty ";
+                    lcSql = lcSql + "	    select a.firmnumber,a.accountnumber,b.exchangesegmentcode,'16' as productcode,b.class2code,b.isincode,a.qty ";
                     lcSql = lcSql + "	    from  ";
                     lcSql = lcSql + "	    (";
                     // Quantity is qty + FIXT_QTY. A null in either column makes the sum null. The
                     // outer filter removes rows where qty alone is 0, while b removes scrips where
                     // the sum is 0.
-                    lcSql = lcSql + "		select firmnumber,accountnumber,exchangesegmentcode,ISinCode,qty + FIXT_QTY as qty from globaldp.dpmr_daily_positions where firmnumber = :firmnumber";
+                    lcSql = lcSql + "		select firmnumber,accountnumber,exchangesegmentcode,class2code,ISinCode,qty + FIXT_QTY as qty from globaldp.dpmr_daily_positions where firmnumber = :firmnumber";
                     lcSql = lcSql + "		and tradedate = to_date('" + tdTransactiondate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') and qty <> 0";
                     lcSql = lcSql + "		and SEGMENTCODE = 'EQ' AND DILIVERYORDERNUMBER > 0 AND TRANS IN ('PLPA','PLUN')";
                     lcSql = lcSql + "	    ) a";
@@ -1582,7 +1582,7 @@ namespace sebimtftransfer
                     lcSql = lcSql + "	else 'POATransaction' end          ";
                     lcSql = lcSql + "	    else case when " + tnIncludenormalstk + " = 1 then 'POATransactionNormal' else 'POATransaction' end ";
                     lcSql = lcSql + "	    end     ";
-                    lcSql = lcSql + "	) ";
+                    lcSql = lcSql + "	end ) ";
 
                     #endregion
                     // The SQL text has many ":firmnumber" markers. One named parameter serves all
@@ -1613,7 +1613,7 @@ namespace sebimtftransfer
                     {
                         if (Conversion.Val(Regex.Match(ex.StackTrace, "line").Index) > 0)
                         {
-                            lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                            lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf("line ") + 5));
                         }
                     }
                     // This replaces any earlier code in gcErrormessage with a readable message
@@ -1632,7 +1632,7 @@ namespace sebimtftransfer
                 finally
                 {
                     // Close and Dispose OracleConnection
-                    loLdcommon.moDataadapter.Dispose();
+                    loLdcommon.moDataadapter?.Dispose();
                     // The shared adapter and connection are both released on every path, including
                     // success. Callers must not reuse gcConn after this method returns.
                     loLdcommon.moDataadapter = null;

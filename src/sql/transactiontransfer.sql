@@ -142,3 +142,74 @@ CREATE TABLE brokers (brokercode VARCHAR2(6), exchangecode VARCHAR2(6));
 CREATE TABLE parameters (fieldname VARCHAR2(30), val VARCHAR2(30));
 
 CREATE TABLE cmbpsbroker (brokercode VARCHAR2(6));
+
+-- Sebimtfpoastocks: the depository's POA positions, sales, pledges and daily positions (globaldp),
+-- the symbols, limits and credit flags (globalsm), the ELM prices and eKYC repledge values
+-- (globalmx) and the POA eligibility (globalst).
+CREATE TABLE globaldp.dpms_kyootn (
+  firmnumber VARCHAR2(4), accountnumber VARCHAR2(16), exchangesegmentcode VARCHAR2(10), productcode VARCHAR2(6),
+  class2code VARCHAR2(10), isincode VARCHAR2(12), subbranchcode VARCHAR2(10), branchcode VARCHAR2(10), familycode VARCHAR2(10),
+  subfamilycode VARCHAR2(10), dealercode VARCHAR2(10), teamleadercode VARCHAR2(10), transactiontype VARCHAR2(2),
+  paidkycqty NUMBER DEFAULT 0, negotiatedboardqty NUMBER DEFAULT 0, mtfeligiblequantity NUMBER DEFAULT 0,
+  odmpnormalqty NUMBER DEFAULT 0, odmppledgedqty NUMBER DEFAULT 0, bopledgedqty NUMBER DEFAULT 0, tradevalue NUMBER,
+  tradedate DATE, trans VARCHAR2(10), isinpledgedtype VARCHAR2(10), creationstatus VARCHAR2(10)
+);
+
+CREATE TABLE globaldp.dpmr_trans_history (
+  firmnumber VARCHAR2(4), accountnumber VARCHAR2(16), exchangesegmentcode VARCHAR2(10), productcode VARCHAR2(6),
+  class2code VARCHAR2(10), isincode VARCHAR2(12), saletype VARCHAR2(2), settleno VARCHAR2(10), tradedate DATE, vardate DATE,
+  varprocessdate DATE
+);
+
+CREATE TABLE globaldp.dpmr_pledge_release (
+  firmnumber VARCHAR2(4), accountnumber VARCHAR2(16), exchangesegmentcode VARCHAR2(10), productcode VARCHAR2(6),
+  class2code VARCHAR2(10), isincode VARCHAR2(12), pledgetype VARCHAR2(2), settleno VARCHAR2(10), tradedate DATE,
+  varprocessdate DATE
+);
+
+CREATE TABLE globaldp.dpms_kyoosld (
+  firmnumber VARCHAR2(4), accountnumber VARCHAR2(16), exchangesegmentcode VARCHAR2(10), productcode VARCHAR2(6),
+  class2code VARCHAR2(10), isincode VARCHAR2(12), settleno VARCHAR2(10), soldqty NUMBER, odpledgedqty NUMBER,
+  applyeligiblemargin NUMBER(1), possettledmarginprice NUMBER, scripcategory VARCHAR2(20)
+);
+
+CREATE TABLE globaldp.dpmr_daily_positions (
+  firmnumber VARCHAR2(4), accountnumber VARCHAR2(16), exchangesegmentcode VARCHAR2(10), productcode VARCHAR2(6),
+  class2code VARCHAR2(10), isincode VARCHAR2(12), qty NUMBER, fixt_qty NUMBER, tradedate DATE, segmentcode VARCHAR2(2),
+  diliveryordernumber NUMBER, trans VARCHAR2(10)
+);
+
+CREATE TABLE globalst.sist_poaelmon (
+  eligiblepercentage NUMBER, exchangesegmentcode VARCHAR2(10), isincode VARCHAR2(12), segmentcode VARCHAR2(2),
+  yearcode NUMBER(4), validfrom DATE, validto DATE
+);
+
+CREATE TABLE globalsm.simt_symbol_year (
+  yearcode NUMBER(4), exchangesegmentcode VARCHAR2(10), class2code VARCHAR2(10), isincode VARCHAR2(12), isactive NUMBER(1),
+  symbolcode VARCHAR2(20)
+);
+
+CREATE TABLE globalmx.dpms_elgmon_price (
+  firmnumber VARCHAR2(4), exchangesegmentcode VARCHAR2(10), isincode VARCHAR2(12), limitpercentageamount NUMBER,
+  limitpercentagevalue NUMBER, haircutpercentage NUMBER, tradeprice NUMBER, marginprice NUMBER, priceflag NUMBER(1), tradedate DATE
+);
+
+CREATE TABLE globalsm.sism_stand_settinglimit (
+  firmnumber VARCHAR2(4), segmentcode VARCHAR2(2), processflag NUMBER(1), exchangesegmentcode VARCHAR2(10), isincode VARCHAR2(12),
+  limitpercentagevalue NUMBER
+);
+
+CREATE TABLE globalsm.sism_stand_mtf_settinglimit (
+  firmnumber VARCHAR2(4), segmentcode VARCHAR2(2), processflag NUMBER(1), exchangesegmentcode VARCHAR2(10), isincode VARCHAR2(12),
+  limitpercentagevalue NUMBER
+);
+
+CREATE TABLE globalmx.sebi_ekyceligiblerepledgevalue (
+  firmnumber VARCHAR2(4), accountnumber VARCHAR2(16), exchangesegmentcode VARCHAR2(10), productcode VARCHAR2(6),
+  class2code VARCHAR2(10), isincode VARCHAR2(12), eligiblerepledgevalue NUMBER
+);
+
+CREATE TABLE globalsm.offm_credit_info (
+  firmnumber VARCHAR2(4), exchangesegmentcode VARCHAR2(10), funds_sec_flag VARCHAR2(1), positionexchangesegmentcode VARCHAR2(10),
+  positionproductcode VARCHAR2(6), positionclass2code VARCHAR2(10), positionisincode VARCHAR2(12)
+);
