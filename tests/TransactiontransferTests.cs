@@ -139,5 +139,96 @@ namespace sebimtftransfer.Tests
                 Assert.Null(loLdcommon.gcConn);
             }
         }
+    
+        private static DataTable Sqoffposition(Ldcommon.ldclasslibrary loLdcommon, int tnProductcode)
+        {
+            return new Transactiontransfer().SebimtfSqoffposition(loLdcommon, tnProductcode, "EQ", "NSE", "N", 101, "NSE", "N", 101, 0, 0, "N", 101, "N", 101);
+        }
+
+        [Fact]
+        public void SebimtfSqoffposition_sums_the_clients_dp_holdings_of_a_security()
+        {
+            StandIn.Exec("DELETE FROM tbldp_hold", "DELETE FROM tblclient1", "DELETE FROM tbl_selectmast", "DELETE FROM tblcashpoolmargin",
+                "INSERT INTO tbldp_hold (firm_number, branch_cd, login_name, security_cd, settlement, instrument_type, symbol, instprice, multiplier, factor, qtypool, product_code, exchange, dp_book_type) VALUES ('0001', 'B1', 'L1', 'S1', '101', 'EQ', 'ABC', 10, 2, 1, 5, 0, 'NSE', 'N')",
+                "INSERT INTO tbldp_hold (firm_number, branch_cd, login_name, security_cd, settlement, instrument_type, symbol, instprice, multiplier, factor, qtypool, product_code, exchange, dp_book_type) VALUES ('0001', 'B1', 'L1', 'S1', '101', 'EQ', 'ABC', 10, 2, 1, 7, 0, 'NSE', 'N')",
+                "INSERT INTO tblclient1 VALUES ('0001', 'B1', 'L1', 'ALPHA')",
+                "INSERT INTO tbl_selectmast VALUES ('0001', 'EQ', 'I', '-NR-', 'Equity')");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = Sqoffposition(loLdcommon, 0);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "S1", 20m, 12m, "-NA-", "ALPHA", "Equity" }, new[] { ldRow["SECURITY_CD"], ldRow["INSTPRICE"], ldRow["QTYPOOL"], ldRow["EMREFNO"], ldRow["NAME"], ldRow["DISPLAY_NAME"] });
+            Assert.Null(loLdcommon.gcConn);
+
+            // the firm's RMS margin below the exchange's: nothing is listed
+            StandIn.Exec("INSERT INTO tblcashpoolmargin VALUES ('0001', DATE '2026-12-14', 100, 200, 0)");
+            loLdcommon = StandIn.Session();
+            Assert.Null(Sqoffposition(loLdcommon, 0));
+            Assert.Equal("No Data Found", loLdcommon.gcErrormessage);
+        }
+
+        private static DataTable Buytransfer(Ldcommon.ldclasslibrary loLdcommon, string tcProducttype, string tcFile)
+        {
+            return new Transactiontransfer().UpdateDirectSebimtfbuytransfer(loLdcommon, 5, tcProducttype, mdDay, mdDay, "NSE", "N", 101, "NSE", "N", 101, tcFile, 0, 0, "T", 103, "T", 103);
+        }
+
+        [Fact]
+        public void UpdateDirectSebimtfbuytransfer_amends_the_violated_order_and_books_the_open_rest()
+        {
+            StandIn.Exec("DELETE FROM tomas.tsebimtfmsorder_execution", "DELETE FROM tomas.tsys_cp_scheme", "DELETE FROM tomas.tregulatoryrejreq", "DELETE FROM tomas.tebi_order",
+                "INSERT INTO tomas.tsebimtfmsorder_execution (firmnumber, jobnumber, taxlotseq, taxlotnumber, referenceno, violateseqno, status, product_type, productcode, executiondate, orderqty, remorderqty, violateqty, executionprice, sebimaccountcode, customercode, exchangecode, booktypecode, settlement, sqexchangecode, sqbooktypecode, sqsettlement, portfolio) VALUES ('0001', 900, 1, 77, 123, 1, 1, 'F', 5, DATE '2026-12-13', 100, 40, 60, 10, 'SCH1', 'C1', 'NSE', 'N', 101, 'NSE', 'N', 101, 'P1')",
+                "INSERT INTO tomas.tsys_cp_scheme VALUES ('0001', 'SCH1', 'F', 1, 1, 9)",
+                "INSERT INTO tomas.tebi_order (firmnumber, referenceno, taxlotquantity) VALUES ('0001', 1231, 60)");
+            string lcFile = StandIn.Xmlfile("SEBIMACCOUNTCODE,JOBNUMBER:System.Double,TAXLOTSEQ:System.Int32");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = Buytransfer(loLdcommon, "F", lcFile);
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { 60m, 40m, "0000000000001231", 9m, 400m }, new[] { ldRow["BOQTY"], ldRow["TAXLOTQTY"], ldRow["REFERENCENO"], ldRow["TRUSTEE"], ldRow["EXECUTIONAMT"] });
+            DataTable ldOrders = StandIn.Query("SELECT referenceno, eventreference, jobnumber, taxlotquantity, event_nature FROM tomas.tebi_order ORDER BY taxlotquantity DESC");
+            Assert.Equal(new object[] { DBNull.Value, 0m, 77m, 40m, "NEW" }, ldOrders.Rows[0].ItemArray);
+            Assert.Equal(new object[] { 1231m, DBNull.Value, DBNull.Value, 20m, "AMD" }, ldOrders.Rows[1].ItemArray);
+            Assert.Null(loLdcommon.gcConn);
+
+            // allocations in the file go through a FORALL whose collections are never bound
+            loLdcommon = StandIn.Session();
+            Assert.Null(Buytransfer(loLdcommon, "F", StandIn.Xmlfile("SEBIMACCOUNTCODE,JOBNUMBER:System.Double,TAXLOTSEQ:System.Int32", new object[] { "SCH1", 900, 1 })));
+            Assert.StartsWith("Exception : ORA-01008: not all variables bound", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void Jobs_with_blanked_sql_stop_at_it()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            // the failure's message is hidden text, so the lookup's exception leaves the job
+            Assert.Throws<System.Resources.MissingManifestResourceException>(() => new Transactiontransfer().Sebimtfspanmargin(loLdcommon, 7, "M", mdDay, 0, mdDay, mdDay, 0, 0));
+            Assert.Null(loLdcommon.gcConn);
+
+            loLdcommon = StandIn.Session();
+            DataTable ldTrades, ldMoves;
+            Assert.Null(new Transactiontransfer().UpdateSebimtfsaletransfer(loLdcommon, 7, "SFUT", mdDay, "", out ldTrades, 1, 0, 0, "NSE", "N", 101, out ldMoves, "T", 103, mdDay, 0, mdDay, 0, mdDay, 0));
+            Assert.Null(ldTrades);
+            Assert.Null(ldMoves);
+            Assert.EndsWith(Environment.NewLine + "UpdateSebimtfsaletransfer0", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void Collateral_and_square_off_save_stop_at_statements_that_lack_text()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            Assert.Null(new Transactiontransfer().Sebimtfcollateral(loLdcommon, 7, "EQ", mdDay, 0, mdDay, mdDay));
+            Assert.StartsWith("Error on loading Stock List : You have an error in your SQL syntax", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
+
+            loLdcommon = StandIn.Session();
+            Assert.Null(new Transactiontransfer().SaveSebimtfsqoffposition(loLdcommon, "NSE", "N", 101, "NSE", "N", 101, 7, mdDay, 0, 0, "T", 103, "T", 103));
+            Assert.StartsWith("Error during Transfer Transaction.You have an error in your SQL syntax", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
+        }
     }
 }

@@ -243,7 +243,7 @@ namespace sebimtftransfer
                 {
                     if (Convert.ToInt32(Regex.Match(ex.StackTrace, @".cs:line").Index) > 0)
                     {
-                        fileno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line", 0) + 6));
+                        fileno = (int)Microsoft.VisualBasic.Conversion.Val(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line", 0) + 9));
                     }
                 }
 

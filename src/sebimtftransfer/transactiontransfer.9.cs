@@ -119,7 +119,7 @@ namespace sebimtftransfer
 				// segkey joins firm, branch, login, security and settlement with no separator, so
 				// it stays unique only while those fields have fixed widths. instprice is scaled
 				// by multiplier/factor, and the same expression is repeated in GROUP BY.
-				lcSqlline += "select m.Security_cd,a.instrument_Type,a.symbol,a.expirydate,a.strikeprice,a.optiontype,d.display_Name,instprice* (a.multiplier/a.factor) as instprice,a.firm_Number,a.branch_Cd,a.login_Name,userref,b.name,sum(qtypool) as qtypool,a.firm_Number||a.branch_Cd||a.login_Name||a.security_cd||a.settlement as segkey,a.LrID, ";
+				lcSqlline += "select a.Security_cd,a.instrument_Type,a.symbol,a.expirydate,a.strikeprice,a.optiontype,d.display_Name,instprice* (a.multiplier/a.factor) as instprice,a.firm_Number,a.branch_Cd,a.login_Name,userref,b.name,sum(qtypool) as qtypool,a.firm_Number||a.branch_Cd||a.login_Name||a.security_cd||a.settlement as segkey,a.LrID, ";
 				// A null emrefno becomes '-NA-' so callers never get a DBNull in this column.
 				lcSqlline += "case when a.emrefno is null then '-NA-' else a.emrefno end as emrefno  ";
 				lcSqlline += "from tbldp_hold a ";
@@ -150,7 +150,7 @@ namespace sebimtftransfer
 				lcSqlline += "where mgn_date in (SELECT max(mgn_date) FROM TBLCASHPOOLMARGIN WHERE FIRM_NUMBER=:firmnumber) ";
 				lcSqlline += "and (rmsmargin2<EXCmargin or rmsmargin2<EXCmarginTREPS) ";
 				lcSqlline += ") ";
-				lcSqlline += " group by m.Security_cd,a.instrument_Type,a.symbol,a.expirydate,a.strikeprice,a.optiontype,d.display_Name,(instprice*(a.multiplier/a.factor)),a.firm_Number,a.branch_Cd,a.login_Name,name,userref,a.firm_Number||a.branch_Cd||a.login_Name||a.security_cd||a.settlement,a.LrID,a.emrefno ";
+				lcSqlline += " group by a.Security_cd,a.instrument_Type,a.symbol,a.expirydate,a.strikeprice,a.optiontype,d.display_Name,(instprice*(a.multiplier/a.factor)),a.firm_Number,a.branch_Cd,a.login_Name,name,userref,a.firm_Number||a.branch_Cd||a.login_Name||a.security_cd||a.settlement,a.LrID,a.emrefno ";
 				// Rows are ordered by symbol, then a type tag, then expiry. OPTSTK sorts as SB,
 				// OPTIDX as SO, other OPTI* as O, other OPT* as S, and everything else as F, so
 				// option and future rows for one symbol keep a fixed order.

@@ -213,3 +213,77 @@ CREATE TABLE globalsm.offm_credit_info (
   firmnumber VARCHAR2(4), exchangesegmentcode VARCHAR2(10), funds_sec_flag VARCHAR2(1), positionexchangesegmentcode VARCHAR2(10),
   positionproductcode VARCHAR2(6), positionclass2code VARCHAR2(10), positionisincode VARCHAR2(12)
 );
+
+-- SebimtfSqoffposition: the DP holdings, their clients and instruments, and the firms' cash pool margin.
+CREATE TABLE tbldp_hold (
+  firm_number VARCHAR2(4), branch_cd VARCHAR2(10), login_name VARCHAR2(20), security_cd VARCHAR2(12), settlement VARCHAR2(10),
+  instrument_type VARCHAR2(10), symbol VARCHAR2(20), expirydate DATE, strikeprice NUMBER, optiontype VARCHAR2(2), instprice NUMBER,
+  multiplier NUMBER, factor NUMBER, userref VARCHAR2(20), qtypool NUMBER, lrid VARCHAR2(20), emrefno VARCHAR2(20),
+  product_code NUMBER(4), exchange VARCHAR2(10), dp_book_type VARCHAR2(10)
+);
+
+CREATE TABLE tblclient1 (firm_number VARCHAR2(4), branch_cd VARCHAR2(10), login_name VARCHAR2(20), name VARCHAR2(60));
+
+CREATE TABLE tbl_selectmast (firm_number VARCHAR2(4), sett_name VARCHAR2(10), sett_type VARCHAR2(1), sett_cd VARCHAR2(10), display_name VARCHAR2(60));
+
+CREATE TABLE tblcashpoolmargin (
+  firm_number VARCHAR2(4), mgn_date DATE, total_mgnreqd NUMBER, required_neomargin NUMBER, required_neomargintreps NUMBER
+);
+
+-- UpdateDirectSebimtfbuytransfer: the MTF order executions, their schemes and trustees, the
+-- regulatory rejections and the EBI orders.
+CREATE TABLE tomas.tsebimtfmsorder_execution (
+  firmnumber VARCHAR2(4), jobnumber NUMBER(12), taxlotseq NUMBER(12), taxlotheader NUMBER(12), taxlotnumber NUMBER(12),
+  parent_taxlotrunnumber NUMBER(12), referenceno NUMBER(12), violateseqno NUMBER(4), status NUMBER(2), partclosed NUMBER(1),
+  product_type VARCHAR2(1), productcode NUMBER(4), instrumentcode VARCHAR2(12), executiondate DATE, orderqty NUMBER,
+  executedqty NUMBER DEFAULT 0, rejectedqty NUMBER DEFAULT 0, remorderqty NUMBER, violateqty NUMBER, openquantity NUMBER,
+  executionprice NUMBER, varexecutionprice NUMBER, vardate DATE, sebimaccountcode VARCHAR2(10), sebimuniqueidentifier VARCHAR2(20),
+  exchangecode VARCHAR2(10), booktypecode VARCHAR2(10), settlement NUMBER(10), sqexchangecode VARCHAR2(10),
+  sqbooktypecode VARCHAR2(10), sqsettlement NUMBER(10), t1booktypecode VARCHAR2(10), t1settlement NUMBER(10),
+  t1sqbooktypecode VARCHAR2(10), t1sqsettlement NUMBER(10), portfolio VARCHAR2(10), t1portfolio VARCHAR2(10),
+  customercode VARCHAR2(10), clusteraccount VARCHAR2(10), brokercode VARCHAR2(10), amcbooktype VARCHAR2(10),
+  sqamcbooktype VARCHAR2(10), clearingbroker VARCHAR2(10), defaultexchcode VARCHAR2(10), defaultbooktype VARCHAR2(10),
+  defaultsettlement NUMBER(10), ordersource VARCHAR2(10), fromaccttyp VARCHAR2(10), mtfbranchcode VARCHAR2(10),
+  placefile_logdatetime DATE
+);
+
+CREATE TABLE tomas.tsebimtfmsscheme (firmnumber VARCHAR2(4), sebimsubaccountcode VARCHAR2(10), productcode NUMBER(4), mtfbranchcode VARCHAR2(10));
+
+CREATE TABLE tomas.tdwconversionmap (
+  firmnumber VARCHAR2(4), conversiontype VARCHAR2(30), isactive NUMBER(1), value_db_1 VARCHAR2(10), value_dw VARCHAR2(10)
+);
+
+CREATE TABLE tomas.tsys_cp_scheme (
+  firmnumber VARCHAR2(4), schemecode VARCHAR2(10), segmentcode VARCHAR2(1), default_cp NUMBER(1), iscurrent NUMBER(1), trustcode NUMBER(6)
+);
+
+CREATE TABLE tomas.txvmaturitycharges (
+  firmnumber VARCHAR2(4), productcode NUMBER(4), instrumentcode VARCHAR2(12), exchangecode VARCHAR2(10), booktypecode VARCHAR2(10),
+  settlement NUMBER(10), sqsettlement NUMBER(10), ss_settlement NUMBER(10), effectivedt DATE
+);
+
+CREATE TABLE tomas.tregulatoryrejreq (
+  firmnumber VARCHAR2(4), taxlotnumber NUMBER(12), taxlotseq NUMBER(12), parenttaxlotnumber NUMBER(12), referenceno NUMBER(12),
+  executionqty NUMBER, openquantity NUMBER, productcode NUMBER(4), instrumentcode VARCHAR2(12), sebimaccountcode VARCHAR2(10),
+  sebimuniqueidentifier VARCHAR2(20), exchangecode VARCHAR2(10), booktypecode VARCHAR2(10), settlement NUMBER(10),
+  sqexchangecode VARCHAR2(10), sqbooktypecode VARCHAR2(10), sqsettlement NUMBER(10), t1booktypecode VARCHAR2(10),
+  t1settlement NUMBER(10), t1portfolio VARCHAR2(10), customercode VARCHAR2(10), clusteraccount VARCHAR2(10),
+  clearingbroker VARCHAR2(10), defaultexchcode VARCHAR2(10), defaultbooktype VARCHAR2(10), defaultsettlement NUMBER(10),
+  amcbooktype VARCHAR2(10), executiondate DATE, varexecutionprice NUMBER, vardate DATE, placefile_logdatetime DATE,
+  mtfbranchcode VARCHAR2(10), fromaccttyp VARCHAR2(10), marginviolateflag NUMBER(1), remarks VARCHAR2(100)
+);
+
+CREATE TABLE tomas.tebi_order (
+  firmnumber VARCHAR2(4), companycode VARCHAR2(4), referenceno NUMBER(16), jobnumber NUMBER(12), eventreference NUMBER(16),
+  eventreference_actual NUMBER(12), event_nature VARCHAR2(3), process_status_event NUMBER(2), boexchangecode VARCHAR2(10),
+  bobooktypecode VARCHAR2(10), bosettlement NUMBER(10), clusteraccount VARCHAR2(10), scheme VARCHAR2(10), taxlotquantity NUMBER,
+  tradecommission NUMBER, consideration NUMBER, portfolio VARCHAR2(10), holder VARCHAR2(10), trustee NUMBER(6), venavvalue NUMBER,
+  sqexchangecode VARCHAR2(10), sqbooktypecode VARCHAR2(10), sqsettlement NUMBER(10), productcode NUMBER(4),
+  instrumentcode VARCHAR2(12), instructiontimestamp DATE, product_type VARCHAR2(1), orderstatus VARCHAR2(1),
+  eventdateandtime DATE, remark VARCHAR2(30), processstatus NUMBER(2), authorizedstatus VARCHAR2(1)
+);
+
+-- The login schema's synonyms of the two tables that the SQL also names without their schema.
+CREATE VIEW tregulatoryrejreq AS SELECT * FROM tomas.tregulatoryrejreq;
+
+CREATE VIEW tebi_order AS SELECT * FROM tomas.tebi_order;

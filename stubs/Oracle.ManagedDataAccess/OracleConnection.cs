@@ -91,6 +91,10 @@ namespace Oracle.ManagedDataAccess.Client
 
         public OracleTransaction BeginTransaction()
         {
+            if (State != ConnectionState.Open)
+            {
+                throw new InvalidOperationException("Connection must be open for this operation");
+            }
             Transaction = new OracleTransaction(this, OracleCommand.Run(() => Inner.BeginTransaction()));
             return Transaction;
         }
