@@ -230,5 +230,77 @@ namespace sebimtftransfer.Tests
             Assert.StartsWith("Error during Transfer Transaction.You have an error in your SQL syntax", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
         }
+    
+        private const string Pledgecolumns = "pledge_amt:System.Double,isin,folio_no:System.Int32,beneficiary_clientcd,pro_pagent_id,pledge_execution_date:System.DateTime,pledge_entry_date:System.DateTime,sta_message,sta_blocking_reasoncode,plg_message,remarks,haircut_type,entry_by,book_type:System.Int32";
+
+        private static object[] Pledgerow(double tnAmount, string tcIsin, int tnFolio)
+        {
+            return new object[] { tnAmount, tcIsin, tnFolio, "C001", "PA1", new DateTime(2026, 12, 14), new DateTime(2026, 12, 14), "OK", "R0", "PLEDGED", "", "VAR", "U1", 1 };
+        }
+
+        [Fact]
+        public void UpdateSebimtfotpPledge_stores_each_pledge_of_the_file()
+        {
+            StandIn.Exec("DELETE FROM vision.sebimtfpledge_action_seq", "DELETE FROM vision.sebimtfotppledge", "DELETE FROM apperrorlog",
+                "INSERT INTO vision.sebimtfpledge_action_seq VALUES (501)");
+            string lcFile = StandIn.Xmlfile(Pledgecolumns, Pledgerow(1000, "INE001A01036", 11), Pledgerow(0, "INE002A01018", 12), Pledgerow(250.5, "INE002A01018", 12));
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            Assert.Equal("Success", new Transactiontransfer().UpdateSebimtfotpPledge(loLdcommon, lcFile, "10.0.0.1", "WEB", 1));
+
+            DataTable ldRows = StandIn.Query("SELECT firm_number, sebimtfpostpledgeid, isin, folio_no, pledge_amt, aggr_num, valid_till_date, entry_by, entry_mid FROM vision.sebimtfotppledge ORDER BY isin");
+            Assert.Equal(2, ldRows.Rows.Count);
+            Assert.Equal(new object[] { "0001", 501m, "INE001A01036", 11m, 1000m, "TBINE001A01036", new DateTime(2999, 12, 31), "TEST", "10.0.0.1" }, ldRows.Rows[0].ItemArray);
+            Assert.Equal(250.5m, ldRows.Rows[1]["PLEDGE_AMT"]);
+            Assert.Equal(0, StandIn.Query("SELECT * FROM apperrorlog").Rows.Count);
+            Assert.Null(loLdcommon.gcConn);
+        }
+    
+        [Fact]
+        public void SebimtfOtpSquareoffposition_nets_the_opening_traded_and_square_off_quantities()
+        {
+            StandIn.Exec("DELETE FROM mtf_transaction", "DELETE FROM client1", "DELETE FROM ism_participantprocessstatus1",
+                "INSERT INTO client1 (cl_code, cl_name, firm_number, branch_code, brok_sub_applicable, pro_cli, family) VALUES ('C1', 'ALPHA', '0001', 'HB1', 'Y', 'C', 11)",
+                "INSERT INTO ism_participantprocessstatus1 VALUES ('HB1', NULL, 'C', 'Y')",
+                "INSERT INTO mtf_transaction VALUES ('C', 'C1', 'S1', 'EQ', 'INE1', 'T1', DATE '2026-12-13', 1, 100)",
+                "INSERT INTO mtf_transaction VALUES ('C', 'C1', 'S1', 'EQ', 'INE1', 'T1', DATE '2026-12-14', 2, 30)");
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            DataTable ldResult = new Transactiontransfer().SebimtfOtpSquareoffposition(loLdcommon, mdDay, "", 0, mdDay, "0");
+
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "A", "HB1", "C1", "INE1", 100m, -30m, -30m, 40m }, new[] { ldRow["GRP"], ldRow["BRANCH_CODE"], ldRow["CL_CODE"], ldRow["ISIN"], ldRow["OPENING_QTY"], ldRow["TRADED_QTY"], ldRow["SQUAREOFF_QTY"], ldRow["NET_QTY"] });
+            Assert.Null(loLdcommon.gcConn);
+
+            // a sub-branch login that filters by two families
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "H01";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchho = new[] { "B1", "" };
+            loLdcommon.gaSubbranchcode = new[] { "11", "12", "" };
+            Assert.Equal("C1", new Transactiontransfer().SebimtfOtpSquareoffposition(loLdcommon, mdDay, "", 0, mdDay, "0")?.Rows[0]["CL_CODE"]);
+        }
+
+        [Fact]
+        public void SebimtfOtpTradeSquareoffsave_records_the_acknowledgement_once()
+        {
+            StandIn.Exec("DELETE FROM speed_os_entry_log", "INSERT INTO speed_os_entry_log (lh_id, clm_mtf_slot_id, lh_source) VALUES ('R1', '0001', 'S')");
+            string lcFile = StandIn.Xmlfile("proc_status,proc_req_no,proc_order_no,proc_source,proc_error_code:System.Int32", new object[] { "A", "R1", "O1", "S", 0 });
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            Assert.Equal("", new Transactiontransfer().SebimtfOtpTradeSquareoffsave(loLdcommon, lcFile));
+
+            DataRow ldRow = StandIn.Query("SELECT lh_status, lh_errcode, lh_order, lh_orderno FROM speed_os_entry_log").Rows[0];
+            Assert.Equal(new object[] { "A", 0m, "O1" }, new[] { ldRow[0], ldRow[1], ldRow[2] });
+            Assert.NotEqual(DBNull.Value, ldRow[3]);
+            Assert.Null(loLdcommon.gcConn);
+
+            // acknowledged already: a second file changes nothing
+            loLdcommon = StandIn.Session();
+            Assert.Equal("", new Transactiontransfer().SebimtfOtpTradeSquareoffsave(loLdcommon, lcFile));
+            Assert.Equal(ldRow[3], StandIn.Query("SELECT lh_orderno FROM speed_os_entry_log").Rows[0][0]);
+        }
     }
 }

@@ -102,7 +102,7 @@ namespace sebimtftransfer
                                     {
                                         if (loLdcommon.gaSubbranchcode[branchcnt + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranchcode1 = lcSubbranchcode1 + ", ";
+                                            lcSubbranchcode1 = lcSubbranchcode1 + " OR ";
                                         }
                                         else
                                         {

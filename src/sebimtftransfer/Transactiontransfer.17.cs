@@ -121,6 +121,7 @@ namespace sebimtftransfer
 
                     var loTestTran = loOracleCommand.Parameters.Add(oPROC_STATUS);
                     loOracleCommand.Parameters.Add(oPROC_REQ_NO);
+                    loOracleCommand.BindByName = true;
                     int ln = loOracleCommand.ExecuteNonQuery();
 
                 }
@@ -197,7 +198,7 @@ namespace sebimtftransfer
                 // This runs on every path, success or failure, so the caller's connection and data
                 // adapter are always disposed and set to null and cannot be reused after this
                 // call.
-                loLdcommon.moDataadapter.Dispose(); loLdcommon.moDataadapter = null;
+                loLdcommon.moDataadapter?.Dispose(); loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose(); ; loLdcommon.gcConn = null;
             }
         }

@@ -64,7 +64,10 @@ CREATE TABLE deliverydp (eqboid VARCHAR2(16), ddpmid NUMBER(10), rcheno VARCHAR2
 
 -- A client: its depository and bank, its identity, and its branch, family and dealers.
 CREATE TABLE client1 (
-  ddpmid NUMBER(10), bankcode VARCHAR2(10), idenno VARCHAR2(20), idencode VARCHAR2(2)
+  ddpmid NUMBER(10), bankcode VARCHAR2(10), idenno VARCHAR2(20), idencode VARCHAR2(2), cl_code VARCHAR2(10),
+  cl_name VARCHAR2(60), firm_number VARCHAR2(4), branch_code VARCHAR2(10), brok_sub_applicable VARCHAR2(1),
+  pro_cli VARCHAR2(1), family NUMBER(10), sub_family NUMBER(10), cust_dealer NUMBER(10), cur_dealer NUMBER(10),
+  teamleader NUMBER(10), introducer NUMBER(10), relationship NUMBER(10)
 );
 
 CREATE TABLE sebimtf_bankwise_mapping (b_bankcode VARCHAR2(10), sebimtfcode VARCHAR2(10));
@@ -287,3 +290,63 @@ CREATE TABLE tomas.tebi_order (
 CREATE VIEW tregulatoryrejreq AS SELECT * FROM tomas.tregulatoryrejreq;
 
 CREATE VIEW tebi_order AS SELECT * FROM tomas.tebi_order;
+
+-- UpdateSebimtfotpPledge: the pledge action number (one row, read as seq_no) and the OTP pledge
+-- confirmations; apperrorhandle records an application error that a PL/SQL block catches.
+CREATE TABLE vision.sebimtfpledge_action_seq (seq_no NUMBER(12));
+
+CREATE TABLE vision.sebimtfotppledge (
+  firm_number VARCHAR2(4), sebimtfpostpledgeid NUMBER(12), book_type NUMBER(4), isin VARCHAR2(12), beneficiaryid VARCHAR2(20),
+  haircut_type VARCHAR2(10), folio_no NUMBER(10), pro_pagent_id VARCHAR2(20), pledge_execution_date DATE,
+  pledge_entry_date DATE, pledge_amt NUMBER, sta_message VARCHAR2(200), sta_blocking_reasoncode VARCHAR2(20),
+  plg_message VARCHAR2(200), aggr_num VARCHAR2(20), remarks VARCHAR2(200), pledge_entry_by VARCHAR2(20),
+  valid_till_date DATE, entry_done_at VARCHAR2(30), entry_by VARCHAR2(20), entry_mid VARCHAR2(30)
+);
+
+CREATE TABLE apperrorlog (errormessage VARCHAR2(4000), errorvalue VARCHAR2(4000), errordate DATE);
+
+CREATE OR REPLACE PROCEDURE apperrorhandle(tcErrormessage VARCHAR2, tcErrorvalue VARCHAR2)
+IS
+BEGIN
+  INSERT INTO apperrorlog (errormessage, errorvalue, errordate) VALUES (tcErrormessage, tcErrorvalue, SYSDATE);
+END;
+/
+
+-- SebimtfOtpSquareoffposition: MTF trades and pledges, the clients (client1 above), the square-off
+-- estimates, the participants' process status, the custodians and the opening positions.
+CREATE TABLE mtf_transaction (
+  pro_cli_oid VARCHAR2(1), cl_code VARCHAR2(10), scrip_cd VARCHAR2(12), series VARCHAR2(2), isin VARCHAR2(12),
+  settlement_type VARCHAR2(2), trade_date DATE, sell_buy NUMBER(1), qty NUMBER
+);
+
+CREATE TABLE mtf_pledge_transaction (
+  pro_cli_oid VARCHAR2(1), cl_code VARCHAR2(10), scrip_cd VARCHAR2(12), series VARCHAR2(2), isin VARCHAR2(12),
+  settlement_type VARCHAR2(2), pledge_date DATE, sell_buy NUMBER(1), qty NUMBER
+);
+
+CREATE TABLE fcpcommodityestimatesqoffsummary (
+  clicode_mtf VARCHAR2(10), settlement_type_mtf VARCHAR2(2), trade_date DATE, scrip_cd VARCHAR2(12), series VARCHAR2(2),
+  isin VARCHAR2(12), position1 NUMBER, position5 NUMBER
+);
+
+CREATE TABLE fcpcommodityestimatesummary (
+  clicode_mtf VARCHAR2(10), settlement_type_mtf VARCHAR2(2), scrip_cd VARCHAR2(12), series VARCHAR2(2), isin VARCHAR2(12),
+  position1 NUMBER, position2 NUMBER
+);
+
+CREATE TABLE ism_participantprocessstatus1 (branch_code VARCHAR2(10), processed_flag VARCHAR2(1), pro_cli VARCHAR2(1), risk_process VARCHAR2(1));
+
+CREATE TABLE vw_ism_custodiansetting (custodian_clicode VARCHAR2(10), custodian_status VARCHAR2(1));
+
+CREATE TABLE mtf_opening_position (
+  cl_code VARCHAR2(10), scrip_cd VARCHAR2(12), series VARCHAR2(2), isin VARCHAR2(12), settlement_type VARCHAR2(2),
+  opening_qty NUMBER, firm_number VARCHAR2(4)
+);
+
+-- SebimtfOtpTradeSquareoffsave: the square-off orders sent, acknowledged with an internal order number.
+CREATE TABLE speed_os_entry_log (
+  lh_id VARCHAR2(20), clm_mtf_slot_id VARCHAR2(4), lh_source VARCHAR2(10), lh_status VARCHAR2(10), lh_errcode NUMBER(6),
+  lh_order VARCHAR2(20), lh_orderno NUMBER(12)
+);
+
+CREATE SEQUENCE c1trans.internal_seq_no_s START WITH 1000;
