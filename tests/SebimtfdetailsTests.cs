@@ -90,7 +90,7 @@ namespace sebimtftransfer.Tests
         {
             StandIn.Exec("DELETE FROM setupparameters", "DELETE FROM seriesmaster", "DELETE FROM imtf_documentnumber",
                 "INSERT INTO setupparameters VALUES ('0001', 5, 'MTF', 'Y')",
-                "INSERT INTO seriesmaster VALUES ('0001', 'JV', 'ETR', 'F', 12, DATE '2026-12-01')",
+                "INSERT INTO seriesmaster (firmnumber, series, source, orientation, startingmonth) VALUES ('0001', 'JV', 'ETR', 'F', 12)",
                 "INSERT INTO imtf_documentnumber VALUES ('0001', '2026', 'JV', 'T1', 42, 99)");
             string lcFile = StandIn.Xmlfile("amount:System.Double,amtsoff:System.Double,ledgerbalance:System.Double,AccountCode,accountingcode",
                 new object[] { 0, 3000, -2000.5, "AC1", "ACG1" },

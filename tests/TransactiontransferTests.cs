@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -301,6 +302,33 @@ namespace sebimtftransfer.Tests
             loLdcommon = StandIn.Session();
             Assert.Equal("", new Transactiontransfer().SebimtfOtpTradeSquareoffsave(loLdcommon, lcFile));
             Assert.Equal(ldRow[3], StandIn.Query("SELECT lh_orderno FROM speed_os_entry_log").Rows[0][0]);
+        }
+    
+        [Fact]
+        public void SebiMtfOtpSqoffjv_writes_the_square_off_vouchers_of_each_settlement_type()
+        {
+            StandIn.Exec("DELETE FROM setupparameters", "DELETE FROM seriesmaster", "DELETE FROM firmsettings", "DELETE FROM security_acc",
+                "INSERT INTO setupparameters VALUES ('0001', 5, 'MTF', 'Y')",
+                "INSERT INTO seriesmaster (firmnumber, seriescode, seriestype, seriesmonth) VALUES ('0001', 'AB', 'DR', 12)",
+                "INSERT INTO firmsettings VALUES ('0001', '2026', 5, 'CDS-ID12345678')",
+                "INSERT INTO security_acc VALUES ('12345678', 42)");
+            string lcFile = StandIn.Xmlfile("chgsettlementtype,chgquantitytrf:System.Int32,CHGMKTTYPEQTY:System.Double,CHGkeyisin", new object[] { "T1", 10, 4, "INE1" });
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            string lcOutput;
+
+            bool llResult = new Transactiontransfer().SebiMtfOtpSqoffjv(mdDay, loLdcommon, 1, Path.GetTempPath(), "AB", "T", "NSE", "n1", "n2", new Ldmasters.ldclasslibrary(), "n3", "n4", "OFF1", out lcOutput, 5, "", lcFile);
+
+            Assert.True(llResult, loLdcommon.gcErrormessage);
+            Assert.Equal("#156155#1", loLdcommon.gcErrormessage);
+            // 10 / 4 x 10 = 25, debited and credited to the ISIN and the offset account
+            Assert.Equal(new[]
+            {
+                "200,JV/AB   0000042,14/12/2026,NSE,CDSL,T1,INE1,25,MTF SQOFF DR,n1,n2,n3,n4,,5,FCC,",
+                "200,JV/AB   0000042,14/12/2026,NSE,CDSL,T1,OFF1,25,MTF SQOFF CR,n1,n2,n3,n4,,5,FCC,",
+                "200,JV/AB   0000042,14/12/2026,NSE,CDSL,T1,INE1,25,MTF SQOFF CR,n1,n2,n3,n4,,,FCC,",
+                "200,JV/AB   0000042,14/12/2026,NSE,CDSL,T1,OFF1,25,MTF SQOFF DR,n1,n2,n3,n4,,,FCC,"
+            }, File.ReadAllLines(lcOutput));
+            Assert.Null(loLdcommon.gcConn);
         }
     }
 }

@@ -66,12 +66,12 @@ namespace sebimtftransfer
                 loSqoffdataset = new DataTable();
 
                 // Setup parameters for this data session. The error-message convention treats a
-                // "#0" prefix as success; any other prefix aborts.
+                // "HC" prefix as success; any other prefix aborts.
                 loLdcommon.getsetupparameters(tnDatasessionid, 5);
 
                 // Substring(0, 2) throws if gcErrormessage is shorter than two characters. The
                 // catch block then reports that failure.
-                if (loLdcommon.gcErrormessage.Substring(0, 2) != "#0") 
+                if (loLdcommon.gcErrormessage.Substring(0, 2) != "HC") 
                 {
                     if (loLdcommon.gcConn != null)
                     {
@@ -166,9 +166,9 @@ namespace sebimtftransfer
 
                 // Single quotes in the series code are doubled before it is placed in the filter
                 // text, and a null code becomes an empty string.
-                loTempdataset = loLdmasters.getSeriesmaster(1, tnDatasessionid, " seriesmaster.*,seriesforexchange.exchcode ", " seriescode='" + (tcSeriescode ?? string.Empty).Replace("'", "''") + "' ", "seriestype", tcBackend, loLdcommon);
+                loTempdataset = loLdmasters.getSeriesmaster(1, tnDatasessionid, "", " and seriescode='" + (tcSeriescode ?? string.Empty).Replace("'", "''") + "' ", "seriestype", tcBackend, loLdcommon);
 
-                if (loLdcommon.gcErrormessage.Substring(0, 2) != "#0") 
+                if (loLdcommon.gcErrormessage.Substring(0, 2) != "HC") 
                 {
                     if (loLdcommon.gcConn != null)
                     {
@@ -388,7 +388,7 @@ namespace sebimtftransfer
                                                             " then substr(accountoptions,5,8)    " +
                                                             " else '' " +
                                                             " end acc from firmsettings where firmnumber = :firmnumber and financialyear = :financialyear" +
-                                                            " and planCode = :plancode) x where acc <>'') ";
+                                                            " and planCode = :plancode) x where acc is not null) ";
 
                                 OracleCommand loCommand = new OracleCommand(lcSqlstring, loLdcommon.gcConn);
                                 // BindByName makes the :firmnumber, :financialyear and :plancode
@@ -482,7 +482,7 @@ namespace sebimtftransfer
                                                             " then substr(accountoptions,5,8)    " +
                                                             " else '' " +
                                                             " end acc from firmsettings where firmnumber = :firmnumber and financialyear = :financialyear" +
-                                                            " and planCode = :plancode) x where acc <>'') ";
+                                                            " and planCode = :plancode) x where acc is not null) ";
 
                                 loCommand = new OracleCommand(lcSqlstring, loLdcommon.gcConn);
                                 loCommand.BindByName = true;
@@ -674,7 +674,7 @@ namespace sebimtftransfer
             {
                 // Runs on every return path. moDataadapter is set only by the account lookups, so
                 // it is null when the method leaves before them, and Dispose on it then throws.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -24,7 +24,11 @@ CREATE TABLE seriesmaster (
   source         VARCHAR2(10),
   orientation    CHAR(1),
   startingmonth  NUMBER(2),
-  startingdate   DATE
+  startingdate   DATE,
+  seriescode     VARCHAR2(10),
+  seriestype     VARCHAR2(2),
+  seriesmonth    NUMBER(2),
+  seriesdate     DATE
 );
 
 CREATE TABLE settlementmaster (

@@ -350,3 +350,9 @@ CREATE TABLE speed_os_entry_log (
 );
 
 CREATE SEQUENCE c1trans.internal_seq_no_s START WITH 1000;
+
+-- SebiMtfOtpSqoffjv: the firm's settings of a plan (its depository account in accountoptions) and
+-- the security accounts they name.
+CREATE TABLE firmsettings (firmnumber VARCHAR2(4), financialyear VARCHAR2(9), plancode NUMBER(4), accountoptions VARCHAR2(60));
+
+CREATE TABLE security_acc (account_no VARCHAR2(20), account_id NUMBER(10));
