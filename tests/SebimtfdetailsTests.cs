@@ -348,7 +348,7 @@ namespace sebimtftransfer.Tests
         {
             StandIn.Exec("DELETE FROM data", "DELETE FROM account", "DELETE FROM account_type_master", "DELETE FROM city_master", "DELETE FROM transaction_details",
                 "INSERT INTO data (banknumber, clientcode, pan, account_type, branch_city) VALUES ('0001', 'C1', 'P1', 'A1', 'MUM')",
-                "INSERT INTO account VALUES ('0001', 'C1', 'Asha', 'Rao', 'AR', 'P1')",
+                "INSERT INTO account (banknumber, clientcode, clientname, extra_col3, extra_col18, pan) VALUES ('0001', 'C1', 'Asha', 'Rao', 'AR', 'P1')",
                 "INSERT INTO account_type_master VALUES ('A1', 'A')",
                 "INSERT INTO city_master VALUES ('MUM')",
                 "INSERT INTO transaction_details VALUES ('0001', 'C1', 'P1', 'B1', 2026, 10)");

@@ -330,5 +330,38 @@ namespace sebimtftransfer.Tests
             }, File.ReadAllLines(lcOutput));
             Assert.Null(loLdcommon.gcConn);
         }
+    
+        [Fact]
+        public void GetSebimtfOtpPledgeconfirmation_stops_at_its_first_hidden_string()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            Assert.Throws<System.Resources.MissingManifestResourceException>(() => new Transactiontransfer().getSebimtfOtpPledgeconfirmation(1, loLdcommon, mdDay, mdDay, 0, 0, mdDay, 0, 0, 0, 0));
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void SebimtfOtpTradeSquareoff_stops_at_columns_its_trades_view_never_selects()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            Assert.Null(new Transactiontransfer().SebimtfOtpTradeSquareoff(loLdcommon, mdDay, "", "0", ""));
+            Assert.StartsWith("Unknown column 'trades.firmnumberweb'", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void Malphodoexport_writes_the_transfer_line_then_stops_at_its_first_hidden_string()
+        {
+            StandIn.Exec("DELETE FROM destinationtable");
+            string lcFolder = Path.Combine(Path.GetTempPath(), "malphodo" + Guid.NewGuid().ToString("N")) + "/";
+            string lcFile = StandIn.Xmlfile("TM-Amount:System.Double,TM-Data-Field,TM-ID-Debtor,TM-Veh", new object[] { 12.5, "D1", "DEB1", "V1" });
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+
+            Assert.Null(new Transactiontransfer().Malphodoexport(loLdcommon, lcFile, lcFolder));
+
+            Assert.StartsWith("System Error: Could not find the resource", loLdcommon.gcErrormessage);
+            string lcTransfer = Directory.GetFiles(lcFolder, "Malphodo_2*").Single();
+            Assert.Equal(new[] { "<TM-Amount>12.5</TM-Amount>12.5</TM-Amount>D1</TM-Data-Field>DEB1</TM-ID-Debtor>" }, File.ReadAllLines(lcTransfer));
+            Assert.Null(loLdcommon.gcConn);
+        }
     }
 }

@@ -344,8 +344,8 @@ namespace sebimtftransfer
                         lcSquery = lcSquery + " and (DELETED <> '*' or DELETED Is NULL)";
                         lcSquery = lcSquery + " and trades.ecn is null";
                         lcSquery = lcSquery + " and trades.squareoffuniqueid is not null";
-                        lcSquery = lcSquery + " group by trades.firmnumber , account.mobileno, trades.accountnumber, trades.squareoffuniqueid, trades.settlementcode, trades.privatebroker, trades.brokersettlementdate, trades.branchcode, trades.dealercode, trades.dealerprice, trades.dealernetamount, trades.dealeraccruedate, trades.dealeraccruetbinomalbit1, trades.dealeraccruetbtoplambit2, trades.userrefbit2, trades.dealerpricenominal, ksd1.ksd, ksd2.ksd, trades.transactiondate, account.customercode, mstibtaccount.ibtaccnumber, mstftaccount.maxirel , MSTDEALER.uetsdealer, trades.marketcode ";
-                        lcSquery = lcSquery + ", isin ";
+                        lcSquery = lcSquery + " group by trades.firmnumber , account.mobileno, trades.accountnumber, trades.squareoffuniqueid, trades.settlementcode, trades.privatebroker, trades.brokersettlementdate, trades.branchcode, trades.dealercode, trades.dealerprice, trades.dealernetamount, trades.dealeraccruedate, trades.dealeraccruetbinomalbit1, trades.dealeraccruetbtoplambit2, trades.userrefbit2, trades.dealerpricenominal, trades.dealernetamountnominal, ksd1.ksd, ksd2.ksd, trades.transactiondate, account.customercode, mstibtaccount.ibtaccnumber, mstftaccount.maxirel , MSTDEALER.uetsdealer, trades.marketcode ";
+                        lcSquery = lcSquery + ", trades.isin ";
                         lcSquery = lcSquery + ", mstftaccount.status";
                         lcSquery = lcSquery + " order by    ";
                         lcSquery = lcSquery + " case when trades.ibtaccnumber is null then 999";

@@ -308,7 +308,7 @@ namespace sebimtftransfer
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        lcLineinfo = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, "line").Index + 6);
+                        lcLineinfo = ex.StackTrace.Substring(Regex.Match(ex.StackTrace, "line").Index + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = "System Error: " + ex.Message + Environment.NewLine + "Error occured while processing " + MethodBase.GetCurrentMethod().Name + " \n" + lcLineinfo;

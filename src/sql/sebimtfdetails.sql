@@ -270,7 +270,8 @@ CREATE TABLE data (
 
 CREATE TABLE account (
   banknumber VARCHAR2(4), clientcode VARCHAR2(10), clientname VARCHAR2(60), extra_col3 VARCHAR2(60),
-  extra_col18 VARCHAR2(60), pan VARCHAR2(10)
+  extra_col18 VARCHAR2(60), pan VARCHAR2(10), firmnumberweb VARCHAR2(4), accountnumber VARCHAR2(20),
+  customercode VARCHAR2(20), mobileno VARCHAR2(20), closed VARCHAR2(1)
 );
 
 CREATE TABLE account_type_master (account_type VARCHAR2(10), ac_type CHAR(1));

@@ -356,3 +356,63 @@ CREATE SEQUENCE c1trans.internal_seq_no_s START WITH 1000;
 CREATE TABLE firmsettings (firmnumber VARCHAR2(4), financialyear VARCHAR2(9), plancode NUMBER(4), accountoptions VARCHAR2(60));
 
 CREATE TABLE security_acc (account_no VARCHAR2(20), account_id NUMBER(10));
+
+-- Malphodoexport: the export files already made.
+CREATE TABLE destinationtable (filepath VARCHAR2(260));
+
+-- SebimtfOtpTradeSquareoff: the trades to square off (tratrade; seslemek.sqatradetotal for firm
+-- 0000), the market companies and their settlement, and the firm's masters (account is with
+-- getClientlisttable's tables).
+CREATE TABLE tratrade (
+  squareoffuniqueid VARCHAR2(20), baseisin VARCHAR2(12), firmnumber VARCHAR2(4), firmnumberwlp VARCHAR2(4),
+  marketcompanynumber VARCHAR2(10), brokersettlementdate DATE, accountnumber VARCHAR2(20), settlementcode VARCHAR2(10),
+  privatebroker VARCHAR2(10), dealercode VARCHAR2(10), squareoffnetamountcs NUMBER, squareoffdealerpricecs NUMBER,
+  squareoffdealeraccruedate VARCHAR2(6), transactiondate DATE, branchcode VARCHAR2(10), isin VARCHAR2(12), juharibp NUMBER(1),
+  cost NUMBER, juhar VARCHAR2(10)
+);
+
+CREATE TABLE seslemek.sqatradetotal (
+  squareoffuniqueid VARCHAR2(20), baseisin VARCHAR2(12), firmnumber VARCHAR2(4), firmnumberwlp VARCHAR2(4),
+  marketcompanynumber VARCHAR2(10), brokersettlementdate DATE, accountnumber VARCHAR2(20), settlementcode VARCHAR2(10),
+  privatebroker VARCHAR2(10), branchcode VARCHAR2(10), dealercode VARCHAR2(10), dealerprice NUMBER, netamount NUMBER,
+  dealeraccruedate VARCHAR2(6), transactiondate DATE, isin VARCHAR2(12)
+);
+
+CREATE TABLE sysparam (paramname VARCHAR2(30), paramvalue VARCHAR2(60));
+
+CREATE TABLE tramarketcompany (
+  marketcompanynumber VARCHAR2(10), marketcompany VARCHAR2(10), marketcode VARCHAR2(10), mstmarketkey VARCHAR2(10),
+  settlementdate DATE, settlementtype NUMBER(1)
+);
+
+CREATE TABLE mstfirm (firmnumber VARCHAR2(4));
+
+CREATE TABLE mstdealer (firmnumber VARCHAR2(4), dealercode VARCHAR2(10), branchcode VARCHAR2(10), uetsdealer VARCHAR2(10), display NUMBER(1));
+
+CREATE TABLE mstmarket (exchangecode VARCHAR2(10), mstfirmkey VARCHAR2(10), mstmarketkey VARCHAR2(10), settlementtype VARCHAR2(10));
+
+CREATE TABLE mstsecurities (isin VARCHAR2(12), symbolcode VARCHAR2(20), reissuerformerisin VARCHAR2(12), marketcode VARCHAR2(10));
+
+CREATE TABLE mstbranch (branchcode VARCHAR2(10));
+
+CREATE TABLE mstftaccount (firmnumberweb VARCHAR2(4), accountnumberweb VARCHAR2(20), status VARCHAR2(1), maxirel NUMBER(1));
+
+CREATE TABLE mstibtstate (firmkey VARCHAR2(10), mstmarketkey VARCHAR2(10), ibtaccnumber VARCHAR2(20), state VARCHAR2(1), status VARCHAR2(1));
+
+CREATE TABLE tramkdaccounttransfer (mstmarketkey_ VARCHAR2(10), marketcompanynumber VARCHAR2(10), ksd VARCHAR2(20));
+
+-- Days from the first date to the second.
+CREATE OR REPLACE FUNCTION days_between(d1 DATE, d2 DATE) RETURN NUMBER
+IS
+BEGIN
+  RETURN d2 - d1;
+END;
+/
+
+-- The net amount of a trade: its sign times its absolute amount.
+CREATE OR REPLACE FUNCTION filternetamount(nominalprice NUMBER, price NUMBER, amountsign NUMBER, amount NUMBER) RETURN NUMBER
+IS
+BEGIN
+  RETURN amountsign * amount;
+END;
+/
