@@ -154,11 +154,9 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     loValue = ((Array)loValue).GetValue(tnRow);
                 }
-                if (loValue is string && OracleSql.Defaultdate((string)loValue) != null)
-                {
-                    // Oracle reads a text in its default date format as a date where one is compared or stored.
-                    loValue = OracleSql.Defaultdate((string)loValue);
-                }
+                // Oracle reads a text in its default date format as a date where one is compared or stored.
+                DateTime? ldDate = loValue is string ? OracleSql.Defaultdate((string)loValue) : null;
+                loValue = ldDate ?? loValue;
                 loCommand.Parameters.AddWithValue("@p" + i, loValue ?? DBNull.Value);
             }
             return loCommand;

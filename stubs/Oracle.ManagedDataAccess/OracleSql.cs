@@ -24,6 +24,9 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static readonly string[] maBlockend = { "GROUP", "ORDER", "HAVING", "UNION", "MINUS", "INTERSECT", "CONNECT", "START" };
 
+        // The calls that Call rewrites; the others are emitted as written.
+        private static readonly string[] maCalls = { "TO_DATE", "TRUNC", "TO_CHAR", "INSTR" };
+
         private enum Kind { Space, Comment, Text, Name, Word, Number, Other }
 
         private sealed class Token
@@ -367,7 +370,7 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 Token loToken = taTokens[i];
                 int lnNext = Skip(taTokens, i, 1);
-                if (loToken.Kind == Kind.Word && lnNext >= 0 && lnNext < tnTo && Is(taTokens[lnNext], "("))
+                if (IsWord(loToken, maCalls) && lnNext >= 0 && lnNext < tnTo && Is(taTokens[lnNext], "("))
                 {
                     int lnClose = Match(taTokens, lnNext);
                     List<List<Token>> laArgs = Split(taTokens, lnNext + 1, lnClose, t => Is(t, ","));
