@@ -247,7 +247,7 @@ namespace sebimtftransfer.Tests
             StandIn.Exec("DELETE FROM securities.settlement_dates_v", "DELETE FROM os_bal", "DELETE FROM securities.scrip_prices", "DELETE FROM securities.securities",
                 "DELETE FROM securities.accountinfo", "DELETE FROM securities.account_grp", "DELETE FROM securities.sub_broker",
                 "INSERT INTO securities.settlement_dates_v VALUES ('0001', 1234, DATE '2026-12-14')",
-                "INSERT INTO os_bal (custodian_code, contract_no, trd_type, product_code, security_code, user_id, startdate, enddate, securityinfo_posn, tradeno) VALUES ('0001', 1234, 'P', 7, 'S1', 'U1', DATE '2026-12-01', DATE '2026-12-31', 100, 5)",
+                "INSERT INTO os_bal (custodian_code, contract_no, trd_type, product_code, security_code, user_id, startdate, enddate, securityinfo_posn, boktype, bargainnumber, tradeno) VALUES ('0001', 1234, 'P', 7, 'S1', 'U1', DATE '2026-12-01', DATE '2026-12-31', 100, 'N', 'B77', 5)",
                 // a sale: not listed
                 "INSERT INTO os_bal (custodian_code, contract_no, trd_type, product_code, security_code, user_id, startdate, enddate, securityinfo_posn, tradeno) VALUES ('0001', 1234, 'S', 7, 'S1', 'U1', DATE '2026-12-01', DATE '2026-12-31', 40, 6)",
                 "INSERT INTO securities.scrip_prices VALUES ('S1')",
@@ -262,7 +262,7 @@ namespace sebimtftransfer.Tests
 
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
             DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { "SB", 100m, -5m, "INE1" }, new[] { ldRow["SUBBROKERID"], ldRow["NONELIGIBLEPOSITION"], ldRow["ORDERNUMBER"], ldRow["ISIN"] });
+            Assert.Equal(new object[] { "SB", 100m, "NB77-5", "INE1" }, new[] { ldRow["SUBBROKERID"], ldRow["NONELIGIBLEPOSITION"], ldRow["ORDERNUMBER"], ldRow["ISIN"] });
             string[] laLines = File.ReadAllLines(lcFile);
             Assert.Equal(3, laLines.Length);
             Assert.StartsWith("1§01-12-2026", laLines[0]);

@@ -19,7 +19,7 @@ namespace Ldcommon
         public const string CQDD_NO = "CQDD_NO";
         public const string EXECUTING = "EXECUTING";
         public const string INTERNALREFERENCENUMBER = "INTERNALREFERENCENUMBER";
-        public static readonly string MonthName = DateTime.Today.ToString("MMMM", CultureInfo.InvariantCulture);
+        public static string MonthName => DateTime.Today.ToString("MMMM", CultureInfo.InvariantCulture);
         public const string NARRATION = "NARRATION";
         public const string PANNO = "PANNO";
         public const string PANNOOFBUYER = "PANNOOFBUYER";

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using BLL;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Reflection;
+using riskdetails;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
@@ -81,8 +82,8 @@ namespace Mtfshortfall
                 string lcIntroducercash = string.Empty;
 
                 // gcBranchid must be non-empty, because Substring throws on an empty string and
-                // the error lands in the catch. Ids not starting with C, and C99, leave every
-                // filter empty.
+                // the error lands in the catch. Ids not starting with C, and C99, leave lcBranch
+                // as the always-true " 1=1" and every other filter empty.
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "C")
                 {
                     if (loLdcommon.gcBranchid != "C99")
@@ -117,14 +118,12 @@ namespace Mtfshortfall
                                         // after it are ignored.
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            lcBranch = lcBranch + "";
                                             lcDealercash = lcDealercash + "=";
                                             lcGrouped = lcGrouped + "=";
                                             lcIntroducercash = lcIntroducercash + "=";
                                         }
                                         else
                                         {
-                                            lcBranch = lcBranch + "";
                                             lcDealercash = lcDealercash + "''";
                                             lcGrouped = lcGrouped + "''";
                                             lcIntroducercash = lcIntroducercash + "''";
@@ -910,7 +909,7 @@ namespace Mtfshortfall
 
                 #region MTF Datasource
                 // Active backup agreements changed on or before tdVardate contribute only
-                // zero-valued columns, with product code '0'. This gives such parties a row in the
+                // zero-valued columns, with product code 0. This gives such parties a row in the
                 // grouping.
                 lcSql1 = lcSql1 + " Union ALL";
                 lcSql1 = lcSql1 + " select 0 as product_code, ";
@@ -957,8 +956,7 @@ namespace Mtfshortfall
                 lcSql1 = lcSql1 + " where ";
                 // From here on, every use of lcBranch filters on alias A instead of b. Later arms
                 // that alias mtf_agreement_backup, v_client_level_ or v_scrip_level_ as A are
-                // filtered on that source's Branch_cd. Arms that filter on b must come before this
-                // line.
+                // filtered on that source's Branch_cd; arms that filter on b turn A. back into b.
                 lcBranch = lcBranch.Replace("b.", "A.");
                 lcSql1 = lcSql1 + "" + lcBranch + "";
                 lcSql1 = lcSql1 + " and a.atv = 1 ";

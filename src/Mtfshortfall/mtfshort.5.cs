@@ -126,8 +126,8 @@ namespace Mtfshortfall
                 lcSqlcommand = string.Empty;
 
                 // nameof yields the member's identifier text, so each nameof(E.X) puts the literal
-                // X into the SQL; renaming a member of E changes the query. Chr(34) is a double
-                // quote and Chr(39) a single quote.
+                // X into the SQL; renaming a member of E changes the query. Chr(39) is a single
+                // quote.
                 lcSqlcommand = $@"{nameof(E.SELECT)} {nameof(E.DISTINCT)} {Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.QUANTITY)} {nameof(E.MIT_firmnumber)},";
                 lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.DELIVERY_SETTLEMENTIDENTIFIER)} {nameof(E.MIT_settlementid)},";
                 lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.SECURITYCODE)} {nameof(E.MIT_securityno)},";

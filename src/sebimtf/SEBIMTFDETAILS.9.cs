@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
+using Ldcommon;
 
 #endregion
 
@@ -277,10 +278,7 @@ namespace sebimtf
                 lcSqlStmt = lcSqlStmt + " ,CURSOR1.user_id AS USERCODE ";
                 lcSqlStmt = lcSqlStmt + " ,NULL as USERNAME ";
                 lcSqlStmt = lcSqlStmt + " ,account_grp.group_name AS GROUP1 ";
-                // TO_NUMBER is applied to a value that contains '-', so this conversion depends on
-                // what the database accepts for that value; a failure raises an exception that
-                // ends in the catch block.
-                lcSqlStmt = lcSqlStmt + " ,TO_NUMBER(CURSOR1.boktype || CURSOR1.bargainnumber || '-' || CURSOR1.tradeno) AS ORDERNUMBER ";
+                lcSqlStmt = lcSqlStmt + " ,CURSOR1.boktype || CURSOR1.bargainnumber || '-' || CURSOR1.tradeno AS ORDERNUMBER ";
                 lcSqlStmt = lcSqlStmt + " ,ACCOUNTINFO.pan_no AS CLIENTPAN ";
                 lcSqlStmt = lcSqlStmt + " ,ACCOUNTINFO.introducer AS CTCLIDCHILD";
                 lcSqlStmt = lcSqlStmt + " ,ACCOUNTINFO.pan_no AS CTCLIDCHILDPAN";
@@ -608,8 +606,7 @@ namespace sebimtf
                 // This always runs, even after the early returns. It disposes the shared adapter
                 // and connection and sets both fields to null, so loLdcommon needs a new
                 // connection before it is used again. moDataadapter is created only after the
-                // validation checks, so an exception on Dispose here is possible when an early
-                // return happens before it exists.
+                // validation checks, so it is still null after an early return.
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();

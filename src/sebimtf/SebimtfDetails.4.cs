@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.CodeDom;
+using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
 namespace sebimtf

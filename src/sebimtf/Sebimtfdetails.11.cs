@@ -9,6 +9,7 @@ using Ldcommon;
 using Constants = Ldcommon.Constants;
 using System.Linq;
 using System.Text.RegularExpressions;
+using BLL;
 namespace sebimtf
 {
     public partial class Sebimtfdetails : BLL.BllDisposable

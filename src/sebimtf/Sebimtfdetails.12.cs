@@ -75,9 +75,8 @@ namespace sebimtf
                     {
                       for (int lnA = 0, loopTo = loLdcommon.gaSubbranchho.Length - 1; lnA <= loopTo; lnA++)
                       {
-                        // The filter opens with "(1=1" and each code is ORed onto it. The closing
-                        // parenthesis is not written here; the query text after the splice
-                        // supplies it.
+                        // The filter opens with "(1=1" and each code is ORed onto it. No closing
+                        // parenthesis is written for it.
                         lcBranchfilter = lcBranchfilter + " or B.EmDm_Branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnA]) + "'";
                         // A blank next entry marks the end of the used part of the array. " AND
                         // 1=2" is appended and the loop stops, so later slots are never read.

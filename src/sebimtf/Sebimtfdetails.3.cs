@@ -8,7 +8,9 @@ using Microsoft.VisualBasic.CompilerServices;
 using Oracle.ManagedDataAccess.Client;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using riskdetails;
 using Ldcommon;
+using BLL;
 namespace sebimtf
 {
     public partial class Sebimtfdetails : BLL.BllDisposable

@@ -213,14 +213,14 @@ namespace sebimtf
              
                     // Array binding runs the UPDATE once per element in a single round trip.
                     // ArrayBindCount must equal the length of every bound array. With 3 valid
-                    // lines, the count is 3 and each of the four arrays holds 3 values.
+                    // lines, the count is 3 and each of the seven arrays holds 3 values.
                     oDBComUpdate.ArrayBindCount = Convert.ToInt32(upd_Undertakingno.Count());
                     pUndertakingno.Value = (upd_Undertakingno.ToArray());
                     pSebimname.Value = (upd_Sebimname.ToArray());
                     pSebimCMPeriodTitle.Value = (upd_SebimCMPeriodTitle.ToArray());
                     pBonusamount.Value = (upd_Bonusamount.ToArray());
                
-                // Makes sure no parameters remain before the four arrays are added.
+                // Makes sure no parameters remain before the seven arrays are added.
                 oDBComUpdate.Parameters?.Clear();
                 oDBComUpdate.Parameters.Add(pUndertakingno);
                 oDBComUpdate.Parameters.Add(pSebimname);
@@ -233,7 +233,7 @@ namespace sebimtf
                 // updates nothing and raises no error.
                 oDBComUpdate.ExecuteNonQuery();
                 // Summary query in two stages. The inner select groups per scheme-detail row and
-                // sums the unit transfers. The outer select groups again by the report columns and
+                // sums the amounts and unit transfers. The outer select groups again by the report columns and
                 // sums the amounts, giving one row per fund, report period and switch date. ORDER
                 // BY uses only the GROUP_ aliases, so row order within equal groups is not fixed.
                 strSQL = "";
@@ -241,7 +241,6 @@ namespace sebimtf
                 strSQL = strSQL + "   GROUP_1 PRODUCTTYPE, ";
                 strSQL = strSQL + "GROUP_2 COMPANYCODE, ";
                 strSQL = strSQL + "GROUP_3 COMPANYNAME, ";
-                strSQL = strSQL + "";
                 strSQL = strSQL + "SEBIMNAME, ";
                 strSQL = strSQL + "GROUP_4 DURATION, ";
                 strSQL = strSQL + "GROUP_5, ";

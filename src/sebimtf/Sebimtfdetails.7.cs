@@ -6,6 +6,7 @@ using System.Reflection;
 using BLL;
 using Ldcommon;
 using ftpservertransfer;
+using OracleErrortrap;
 
 namespace sebimtf
 {

@@ -1,4 +1,5 @@
 using Oracle.ManagedDataAccess.Client;
+using BLL;
 
 namespace sebimtf
 {

@@ -2,6 +2,8 @@ namespace sebimtf
 {
     #region  import
     using BLL;
+    using Ldcommon;
+    using Ldmasters;
     using System;
     using System.Data;
     using System.IO;
@@ -13,6 +15,7 @@ namespace sebimtf
     using Oracle.ManagedDataAccess.Client;
     using _ = StringProtection.EncryptedStrings;
     using System.Net.Mail;
+    using riskdetails;
 
 
 

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Data;
 using Microsoft.VisualBasic;
+using BLL;
+using Ldcommon;
+using Ldmasters;
 using System.Reflection;
 using System.Text.RegularExpressions;
 

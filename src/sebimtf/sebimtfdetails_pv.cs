@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Common;
 using System.Collections.Generic;

@@ -1,5 +1,8 @@
+using BLL;
+using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using System;
+using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Data;
 using System.Data.Common;
@@ -14,6 +17,7 @@ using System.Text.RegularExpressions;
 using System.Timers;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
+using sebimtftransfer;
 namespace sebimtftransfer
 {
     public partial class Transactiontransfer : BLL.BllDisposable

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Diagnostics;
 using System.Reflection;
 using System.Security.Cryptography;
+using riskdetails;
 using Microsoft.VisualBasic;
 
 namespace sebimtftransfer

@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using BLL;
 using Ldcommon;
+using Metadata;
 using Oracle.ManagedDataAccess.Client;
 
 namespace sebimtftransfer

@@ -6,6 +6,7 @@ using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using BLL;
 using System.Data;
+using riskdetails;
 using System.Text.RegularExpressions;
 
 namespace sebimtftransfer

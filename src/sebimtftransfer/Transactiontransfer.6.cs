@@ -2,6 +2,7 @@ using BLL;
 using Ldcommon;
 using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;
+using riskdetails;
 using System;
 using System.Data;
 using System.Diagnostics;

@@ -4,6 +4,8 @@ using Oracle.ManagedDataAccess.Client;
 using System.Diagnostics;
 using System.Reflection;
 using System.Transactions;
+using BLL;
+using Ldcommon;
 using System.Text.RegularExpressions;
 namespace sebimtftransfer
 {

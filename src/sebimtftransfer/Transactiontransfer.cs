@@ -1,3 +1,4 @@
+using BLL;
 using Microsoft.VisualBasic;
 using System;
 

@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.IO;
+using Ldmasters;
+using Ldcommon;
 using System.Text.RegularExpressions;
 
 namespace sebimtftransfer
@@ -673,7 +675,7 @@ namespace sebimtftransfer
             finally
             {
                 // Runs on every return path. moDataadapter is set only by the account lookups, so
-                // it is null when the method leaves before them, and Dispose on it then throws.
+                // it is still null when the method leaves before them.
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();

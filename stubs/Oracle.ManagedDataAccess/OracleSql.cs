@@ -5,7 +5,7 @@
 //   e.g. '14-DEC-2026') becomes a date, as Oracle converts it where a date is compared or stored;
 // - TO_DATE (with the masks' dd, mm, mon, yyyy, rrrr, yy, rr, hh24, mi, ss, or Oracle's default
 //   DD-MON-RR) becomes ora_to_date of stubs/oracle/standin.sql; TRUNC(date); TO_CHAR(x);
-//   INSTR with 3 or 4 arguments; date + n and date - n in days;
+//   INSTR with 3 arguments; date + n and date - n in days;
 // - Oracle's (+) outer joins become LEFT JOINs of the query block they stand in;
 // - "--text" comments, IN 'x' without brackets, a number glued to a keyword (=7AND) and
 //   table@link (read on the same server).
@@ -423,14 +423,9 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 return "CONCAT(" + taArgs[0] + ")";
             }
-            if (tcName == "INSTR" && (taArgs.Count == 3 || (taArgs.Count == 4 && Regex.IsMatch(taArgs[3], @"^\d+$"))))
+            if (tcName == "INSTR" && taArgs.Count == 3)
             {
-                string lcPosition = "NULLIF(LOCATE(" + taArgs[1] + ", " + taArgs[0] + ", " + taArgs[2] + "), 0)";
-                for (int n = 2; taArgs.Count == 4 && n <= int.Parse(taArgs[3]); n++)
-                {
-                    lcPosition = "NULLIF(LOCATE(" + taArgs[1] + ", " + taArgs[0] + ", " + lcPosition + " + 1), 0)";
-                }
-                return "IFNULL(" + lcPosition + ", 0)";
+                return "LOCATE(" + taArgs[1] + ", " + taArgs[0] + ", " + taArgs[2] + ")";
             }
             return null;
         }
@@ -447,7 +442,7 @@ namespace Oracle.ManagedDataAccess.Client
             if (Is(loToken, ")"))
             {
                 int lnName = Skip(taTokens, Match(taTokens, tnIndex), -1);
-                return lnName >= 0 && IsWord(taTokens[lnName], "TO_DATE", "TRUNC", "LAST_DAY", "ADD_MONTHS");
+                return lnName >= 0 && IsWord(taTokens[lnName], "TO_DATE", "TRUNC");
             }
             int lnSign = Skip(taTokens, tnIndex, -1);
             if (loToken.Kind == Kind.Number && lnSign >= 0 && (Is(taTokens[lnSign], "+") || Is(taTokens[lnSign], "-")))
