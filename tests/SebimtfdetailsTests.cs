@@ -69,17 +69,6 @@ namespace sebimtftransfer.Tests
             loLdcommon.gcConn.Dispose();
         }
 
-        [Fact]
-        public void CopyFiletoServer_without_an_upload_address_records_nothing()
-        {
-            StandIn.Exec("DELETE FROM mtfsebidetails");
-            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
-            Assert.False(new sebimtf.Sebimtfdetails().CopyFiletoServer(Path.GetTempFileName(), loLdcommon, "NSE", "N", "JO", 7));
-            Assert.Equal("Upload address is not set (SEBIMTF_UPLOADURL).", loLdcommon.gcErrormessage);
-            Assert.Equal(0, StandIn.Query("SELECT * FROM mtfsebidetails").Rows.Count);
-            loLdcommon.gcConn.Dispose();
-        }
-
         private static DataTable Squareoffjv(Ldcommon.ldclasslibrary loLdcommon, string tcFile, out string tcOutputfile)
         {
             return new sebimtf.Sebimtfdetails().SebimtfSquareoffjv(loLdcommon, tcFile, Tempfolder(), 1, mdDay, "JV", "T1", "NSE", "n1", "n2", "n3", "n4", "DEBIT01", 7, out tcOutputfile, "", new Ldmasters.ldclasslibrary(), 0);

@@ -67,12 +67,18 @@ namespace sebimtftransfer.Tests
             return lcFile;
         }
 
-        internal static DataTable Query(string tcSql)
+        // taValues are bound to the statement's placeholders by position.
+        internal static DataTable Query(string tcSql, params object[] taValues)
         {
             using (OracleConnection loConn = Open())
             {
                 DataTable ldResult = new DataTable();
-                new OracleDataAdapter(tcSql, loConn).Fill(ldResult);
+                OracleDataAdapter loAdapter = new OracleDataAdapter(tcSql, loConn);
+                foreach (object loValue in taValues)
+                {
+                    loAdapter.SelectCommand.Parameters.Add("p", loValue);
+                }
+                loAdapter.Fill(ldResult);
                 return ldResult;
             }
         }

@@ -46,6 +46,8 @@ namespace sebimtftransfer.Tests
         {
             StandIn.Exec("DELETE FROM settlement", "DELETE FROM eqmaster", "DELETE FROM deliverydp", "DELETE FROM client1", "DELETE FROM sebimtf_bankwise_mapping", "DELETE FROM stockper", "DELETE FROM sebim_exp_margin",
                 "INSERT INTO settlement (firmnumber, acctno, exchangecode, scripcode, booktypecode, settlementno, cleardate, inputdate, trtype, orderno, acctype, cltaggrtype, umid, producttype, transtranid, qty) VALUES ('0001', 'AC1', 'NSE', 'S1', 'N', 101, DATE '2026-12-01', DATE '2026-12-01', 8, '0000000000', 'CL', 'P', 'U1', 'EQ', 'T1', 10)",
+                // umid, delorout and umrefid all null: their three blanks are not one blank, so it is listed too
+                "INSERT INTO settlement (firmnumber, acctno, exchangecode, scripcode, booktypecode, settlementno, cleardate, inputdate, trtype, orderno, acctype, cltaggrtype, umid, producttype, transtranid, qty) VALUES ('0001', 'AC2', 'NSE', 'S1', 'N', 101, DATE '2026-12-01', DATE '2026-12-01', 8, '0000000000', 'CL', 'P', NULL, 'EQ', 'T2', 10)",
                 "INSERT INTO eqmaster VALUES ('NSE', 'S1', 'eq', 'E1', 'INE1', 'CM')",
                 "INSERT INTO deliverydp VALUES ('E1', 5, 'R1')",
                 "INSERT INTO client1 (ddpmid, bankcode, idenno, idencode) VALUES (5, 'BK1', 'ID1', '01')",
@@ -56,7 +58,8 @@ namespace sebimtftransfer.Tests
             DataTable ldResult = Globalpositions(loLdcommon, 7, "EQ", 1);
 
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
-            DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "T1", "T2" }, ldResult.Rows.Cast<DataRow>().Select(r => r["TRACTID"]).OrderBy(t => t).ToArray());
+            DataRow ldRow = ldResult.Select("TRACTID = 'T1'").Single();
             Assert.Equal(new object[] { "HL", "T1", "AC1", "R1", 5m, "SB1", "BK1", "ID1", "INE1" },
                 new[] { ldRow["DATATYPE"], ldRow["TRACTID"], ldRow["ACCTNO"], ldRow["EQPBOID"], ldRow["NUMBERCODE"], ldRow["BANKCODE"], ldRow["SEBIMTF_BANKCODE"], ldRow["IDENNO"], ldRow["ISINCODE"] });
             Assert.Null(loLdcommon.gcConn);
@@ -254,6 +257,17 @@ namespace sebimtftransfer.Tests
             Assert.Equal(new object[] { "0001", 501m, "INE001A01036", 11m, 1000m, "TBINE001A01036", new DateTime(2999, 12, 31), "TEST", "10.0.0.1" }, ldRows.Rows[0].ItemArray);
             Assert.Equal(250.5m, ldRows.Rows[1]["PLEDGE_AMT"]);
             Assert.Equal(0, StandIn.Query("SELECT * FROM apperrorlog").Rows.Count);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void UpdateSebimtfotpPledge_with_only_zero_amounts_inserts_nothing()
+        {
+            StandIn.Exec("DELETE FROM vision.sebimtfotppledge");
+            string lcFile = StandIn.Xmlfile(Pledgecolumns, Pledgerow(0, "INE001A01036", 1));
+            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            Assert.Equal("Success", new Transactiontransfer().UpdateSebimtfotpPledge(loLdcommon, lcFile, "", "", 0));
+            Assert.Equal(0, StandIn.Query("SELECT * FROM vision.sebimtfotppledge").Rows.Count);
             Assert.Null(loLdcommon.gcConn);
         }
     

@@ -157,6 +157,12 @@ namespace Oracle.ManagedDataAccess.Client
                 // Oracle reads a text in its default date format as a date where one is compared or stored.
                 DateTime? ldDate = loValue is string ? OracleSql.Defaultdate((string)loValue) : null;
                 loValue = ldDate ?? loValue;
+                // Oracle compares a CHAR bind with a CHAR column blank-padded; MariaDB's CHAR
+                // columns hold no trailing blanks, so a CHAR bind loses its own.
+                if ((laBound[i].OracleDbType == OracleDbType.Char || laBound[i].OracleDbType == OracleDbType.NChar) && loValue is string)
+                {
+                    loValue = ((string)loValue).TrimEnd(' ');
+                }
                 loCommand.Parameters.AddWithValue("@p" + i, loValue ?? DBNull.Value);
             }
             return loCommand;

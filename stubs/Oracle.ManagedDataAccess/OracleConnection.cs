@@ -53,7 +53,7 @@ namespace Oracle.ManagedDataAccess.Client
             OracleCommand.Run(() =>
             {
                 Inner.Open();
-                using (MySqlCommand loMode = new MySqlCommand("SET SESSION sql_mode = 'ORACLE,EMPTY_STRING_IS_NULL,ONLY_FULL_GROUP_BY'", Inner))
+                using (MySqlCommand loMode = new MySqlCommand("SET SESSION sql_mode = 'ORACLE,EMPTY_STRING_IS_NULL,ONLY_FULL_GROUP_BY,STRICT_ALL_TABLES'; SET NAMES utf8mb4 COLLATE utf8mb4_nopad_bin", Inner))
                 {
                     loMode.ExecuteNonQuery();
                 }
