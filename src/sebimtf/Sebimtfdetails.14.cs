@@ -278,7 +278,7 @@ namespace sebimtf
                 {
                     if (Regex.Match(ex.StackTrace, ResourceText.Get(125924)).Index > 0)
                     {
-                        lineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourceText.Get(125935), 0) + 6));
+                        int.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(ResourceText.Get(125935), 0) + 6), @"^\d+").Value, out lineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = ResourceText.Get(125948) + ex.Message + Environment.NewLine + ResourceText.Get(125995) + System.Reflection.MethodBase.GetCurrentMethod().Name + ResourceText.Get(126014) + lineNumber.ToString();
