@@ -244,7 +244,7 @@ namespace sebimtf
                     sqlstring += StringTable.Get(462546);
                     sqlstring += StringTable.Get(462667);
                     sqlstring = sqlstring + StringTable.Get(462794) + loLdcommon.gcFirmnumber + StringTable.Get(646);
-                    sqlstring = sqlstring + StringTable.Get(45287) + loLdcommon.gnFinancialyear.ToString() + StringTable.Get(6739) + lcDealerfilter;
+                    sqlstring = sqlstring + StringTable.Get(45287) + loLdcommon.gnFinancialyear.ToString() + StringTable.Get(6739) + lcDealerfilter + lcDealer1filter;
                     sqlstring += StringTable.Get(462863);
                     sqlstring += StringTable.Get(462896);
                     sqlstring += StringTable.Get(65136);
@@ -470,7 +470,7 @@ namespace sebimtf
                     sqlstring += StringTable.Get(462546);
                     sqlstring += StringTable.Get(462667);
                     sqlstring = sqlstring + StringTable.Get(462794) + loLdcommon.gcFirmnumber + StringTable.Get(646);
-                    sqlstring = sqlstring + StringTable.Get(45287) + loLdcommon.gnFinancialyear.ToString() + StringTable.Get(6739);
+                    sqlstring = sqlstring + StringTable.Get(45287) + loLdcommon.gnFinancialyear.ToString() + StringTable.Get(6739) + lcDealerfilter + lcDealer1filter;
                     sqlstring += StringTable.Get(462863);
                     sqlstring += StringTable.Get(462896);
                     sqlstring += StringTable.Get(477243);
@@ -868,7 +868,7 @@ namespace sebimtf
                     sqlstring += StringTable.Get(462546);
                     sqlstring += StringTable.Get(462667);
                     sqlstring = sqlstring + StringTable.Get(462794) + loLdcommon.gcFirmnumber + StringTable.Get(646);
-                    sqlstring = sqlstring + StringTable.Get(45287) + loLdcommon.gnFinancialyear.ToString() + StringTable.Get(6739);
+                    sqlstring = sqlstring + StringTable.Get(45287) + loLdcommon.gnFinancialyear.ToString() + StringTable.Get(6739) + lcDealerfilter + lcDealer1filter;
                     sqlstring += StringTable.Get(462863);
                     sqlstring += StringTable.Get(462896);
                     sqlstring += StringTable.Get(477243);
