@@ -95,7 +95,7 @@ namespace sebimtftransfer.Tests
             Assert.Equal(new[] { "D DEBIT01 7", "C ACG1 7", "C DEBIT01 0", "D ACG1 0" },
                 ldResult.Rows.Cast<DataRow>().Select(r => r["TXNDC"] + " " + r["ACCOUNTINGCODE"] + " " + r["PRODUCTCODE"]));
             Assert.All(ldResult.Rows.Cast<DataRow>(), r => Assert.Equal(2000.5m, r["AMOUNT"]));
-            Assert.All(ldResult.Rows.Cast<DataRow>(), r => Assert.Equal("JV   0000042", r["JV_DOCUMENTNO"]));
+            Assert.Equal(new[] { "JV   0000042", "JV   0000042", "JV   0000043", "JV   0000043" }, ldResult.Rows.Cast<DataRow>().Select(r => (string)r["JV_DOCUMENTNO"]));
             string[] laRecords = File.ReadAllText(lcOutput).Split("\n" + Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(4, laRecords.Length);
             Assert.Equal("JV   0000042|14/Dec/2026|NSE|AC1|DEBIT01|2000.5|D|n1|n2|n3|n4|CRP|7", laRecords[0]);

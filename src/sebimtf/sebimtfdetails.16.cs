@@ -376,7 +376,7 @@ namespace sebimtf
                                 return null;
                             }
 
-                            lcSerialnumber = Convert.ToInt32(loSeriesmaster.Rows[0]["fm_serialnumber"]);
+                            lcSerialnumber = lcSerialnumber_str.Length == 0 ? Convert.ToInt32(loSeriesmaster.Rows[0]["fm_serialnumber"]) : lcSerialnumber + 1;
                             lcSerialnumber_str = lcSerialnumber.ToString().Trim();
                             // The document number is the series code padded right to 5 characters
                             // plus the serial number padded left with zeros to 7. For example,
@@ -427,7 +427,7 @@ namespace sebimtf
                                 }
                                 return null;
                             }
-                            lcSerialnumber = Convert.ToInt32(loSeriesmaster.Rows[0]["fm_serialnumber"]);
+                            lcSerialnumber = lcSerialnumber + 1;
                             lcSerialnumber_str = lcSerialnumber.ToString().Trim();
                             lcLinestring_2 = tcSeriescode.PadRight(5, ' ') + lcSerialnumber_str.PadLeft(7, '0');
 
