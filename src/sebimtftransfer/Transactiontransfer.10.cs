@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -26,16 +27,9 @@ namespace sebimtftransfer
 		public DataTable SaveSebimtfsqoffposition(Ldcommon.ldclasslibrary loLdcommon, string tcExchangecode, string tcBooktypecode, int tnSettlement, string tcSqExchangecode, string tcSqbooktypcode, int tnSqsettlement, int tnProductcode, DateTime tdTransactiondate, int tnIgnoremargincheck, int tnSebimtfinboth, string tcT1Booktypecode, int tnT1Settlement, string tcT1Sqbooktypcode, int tnT1Sqsettlement)
 		{
 			string lcSqlstatement = string.Empty;
-            // The transaction is started before the open-state check, so the connection must
-            // already be open when this method is called.
-            OracleTransaction oTrn = loLdcommon.gcConn.BeginTransaction();
-            OracleCommand bulkUpdateCommand = loLdcommon.gcConn.CreateCommand();
-            // Every statement executed through this command is bound to oTrn. This is what keeps
-            // the update and the insert in a single unit of work.
-            bulkUpdateCommand.Transaction = oTrn;
-            // Binding by name lets :ltSettnum and the other repeated placeholders appear many
-            // times in the SQL while being added only once.
-            bulkUpdateCommand.BindByName = true;
+            // The transaction is started after the open-state check inside the try block.
+            OracleTransaction oTrn = null;
+            OracleCommand bulkUpdateCommand = null;
             try
 			{
 				if (((IDbConnection) loLdcommon.gcConn).State != ConnectionState.Open)
@@ -43,6 +37,14 @@ namespace sebimtftransfer
 					loLdcommon.gcErrormessage = "Connection Closed";
 					return null;
 				}
+				oTrn = loLdcommon.gcConn.BeginTransaction();
+				bulkUpdateCommand = loLdcommon.gcConn.CreateCommand();
+				// Every statement executed through this command is bound to oTrn. This is what keeps
+				// the update and the insert in a single unit of work.
+				bulkUpdateCommand.Transaction = oTrn;
+				// Binding by name lets :ltSettnum and the other repeated placeholders appear many
+				// times in the SQL while being added only once.
+				bulkUpdateCommand.BindByName = true;
 
 				// A 32-bit process on a 64-bit OS stops here with an error message, before any
 				// query runs.
@@ -736,10 +738,9 @@ namespace sebimtftransfer
 					lcSqlstatement += " ,:ltSettlmnttype,:ltTradestrategy,:ltSettlmntnumber,:ltSegment,:ltBooktype";
 					lcSqlstatement += " ," + tnProductcode.ToString();
 					lcSqlstatement += " ," + tnProductcode.ToString();
-					// The date is rendered with the month abbreviation of the current culture.
-					// Oracle parses it with the session's NLS date language, so the two must agree
-					// for TO_DATE to succeed.
-					lcSqlstatement += " ,TO_DATE('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY'))";
+					// The date is rendered with a numeric month in the invariant culture, so
+					// TO_DATE does not depend on the session's NLS date language.
+					lcSqlstatement += " ,TO_DATE('" + tdTransactiondate.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture) + "','DD-MM-YYYY'))";
 
 					((IDbCommand) bulkUpdateCommand).CommandText = lcSqlstatement;
                     bulkUpdateCommand.ArrayBindCount = Convert.ToInt32(t1TcTransactionNumberArrayList.Count());
