@@ -291,6 +291,7 @@ namespace sebimtftransfer
                         lnAccountnumbers.Add(Convert.ToInt64(loTest.Rows[loloopcount]["accountnumber"]));
                         lnAccountnumbers1.Add(Convert.ToInt64(loTest.Rows[loloopcount]["parity_firm_no"]));
                         lnTradequantity.Add(Convert.ToDouble(t1qty));
+                        lctradenumber = Convert.ToString(loTest.Rows[loloopcount]["billinstrument"]);
                         lcBillinstrument.Add(lctradenumber);
                     }
 
