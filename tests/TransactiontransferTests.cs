@@ -374,7 +374,7 @@ namespace sebimtftransfer.Tests
 
             Assert.StartsWith("System Error: Could not find the resource", loLdcommon.gcErrormessage);
             string lcTransfer = Directory.GetFiles(lcFolder, "Malphodo_2*").Single();
-            Assert.Equal(new[] { "<TM-Amount>12.5</TM-Amount>12.5</TM-Amount>D1</TM-Data-Field>DEB1</TM-ID-Debtor>" }, File.ReadAllLines(lcTransfer));
+            Assert.Equal(new[] { "<TM-Amount>12.5</TM-Amount><TM-Data-Field>D1</TM-Data-Field><TM-ID-Debtor>DEB1</TM-ID-Debtor>" }, File.ReadAllLines(lcTransfer));
             Assert.Null(loLdcommon.gcConn);
         }
     }

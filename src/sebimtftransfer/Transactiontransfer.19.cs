@@ -173,10 +173,9 @@ namespace sebimtftransfer
                                 "<TM-Amount>",
                                 Convert.ToString(ldtSource.Rows[i]["TM-Amount"]),
                                 "</TM-Amount>",
-                                Convert.ToString(ldtSource.Rows[i]["TM-Amount"]),
-                                "</TM-Amount>",
+                                "<TM-Data-Field>",
                                 Convert.ToString(ldtSource.Rows[i]["TM-Data-Field"]).Trim(),
-                                "</TM-Data-Field>",
+                                "</TM-Data-Field><TM-ID-Debtor>",
                                 Convert.ToString(ldtSource.Rows[i]["TM-ID-Debtor"]).Trim(),
                                 "</TM-ID-Debtor>"
                             }));
@@ -199,6 +198,7 @@ namespace sebimtftransfer
                             }));
                         }
                     }
+                    lilineno++;
                 }
                 // Both writers are closed before the second pass reopens the variables, so the
                 // first pair of files is flushed.
@@ -250,10 +250,9 @@ namespace sebimtftransfer
                                 "<TM-Amount>",
                                 Convert.ToString(ldtSource.Rows[j]["TM-Amount"]),
                                 "</TM-Amount>",
-                                Convert.ToString(ldtSource.Rows[j]["TM-Amount"]),
-                                "</TM-Amount>",
+                                "<TM-Data-Field>",
                                 Convert.ToString(ldtSource.Rows[j]["TM-Data-Field"]).Trim(),
-                                "</TM-Data-Field>",
+                                "</TM-Data-Field><TM-ID-Debtor>",
                                 Convert.ToString(ldtSource.Rows[j]["TM-ID-Debtor"]).Trim(),
                                 "</TM-ID-Debtor>'"
                             }));
@@ -276,6 +275,7 @@ namespace sebimtftransfer
                             }));
                         }
                     }
+                    lilineno++;
                 }
                 if (Streamwr != null)
                 {
