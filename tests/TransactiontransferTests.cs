@@ -14,10 +14,10 @@ namespace sebimtftransfer.Tests
         {
             StandIn.Exec(
                 "DELETE FROM vsebimgu", "DELETE FROM cust_rel",
-                "INSERT INTO cust_rel (sendorg_id, cust_code) VALUES ('0001', 'C001')",
+                "INSERT INTO cust_rel (sendorg_id, cust_code, row_num, mgr_emp) VALUES ('0001', 'C001', 1, 'F1')",
                 "INSERT INTO cust_rel (sendorg_id, cust_code) VALUES ('0001', 'C002')",
                 // transferable: eligible, unchecked, shares to transfer, valued before the date
-                "INSERT INTO vsebimgu (business_id, row_num, stock_code, cust_code, vardate, source_type, checkok, chk_notenufamt, chk_todaybuy, chk_todaysell, transfer_shares, data_kind, trans_flg, elim_onnrmlstk, stoch_flg, sendorg_id, chk_limamt, product) VALUES ('2', 1, 'INE001A01036', 'C001', '2026/12/10', '1', '0', '0', '0', '0', 100, 'S', '0', '1', '0', '0001', '0', '1')",
+                "INSERT INTO vsebimgu (business_id, row_num, stock_code, cust_code, vardate, source_type, checkok, chk_notenufamt, chk_todaybuy, chk_todaysell, transfer_shares, data_kind, trans_flg, elim_onnrmlstk, stoch_flg, sendorg_id, chk_limamt, product, branch_id) VALUES ('2', 1, 'INE001A01036', 'C001', '2026/12/10', '1', '0', '0', '0', '0', 100, 'S', '0', '1', '0', '0001', '0', '1', 'B01')",
                 // no shares to transfer
                 "INSERT INTO vsebimgu (business_id, row_num, stock_code, cust_code, vardate, source_type, checkok, chk_notenufamt, chk_todaybuy, chk_todaysell, transfer_shares, data_kind, trans_flg, elim_onnrmlstk, stoch_flg, sendorg_id, chk_limamt, product) VALUES ('2', 2, 'INE001A01036', 'C002', '2026/12/10', '1', '0', '0', '0', '0', 0, 'S', '0', '1', '0', '0001', '0', '1')",
                 // valued after the date
@@ -27,11 +27,24 @@ namespace sebimtftransfer.Tests
             DataTable ldResult = new Transactiontransfer().Sebimtfnormalstocks(loLdcommon, 1, "S", 1, new DateTime(2026, 12, 14), 1, 0, 0);
 
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
-            // both halves of the UNION ALL read vsebimgu, so the one transferable row comes twice
-            Assert.Equal(2, ldResult.Rows.Count);
-            Assert.All(ldResult.Rows.Cast<DataRow>(), r => Assert.Equal("C001", r["CUST_CODE"]));
+            Assert.Equal(new object[] { "C001" }, ldResult.Rows.Cast<DataRow>().Select(r => r["CUST_CODE"]));
             Assert.Equal(100m, ldResult.Rows[0]["TRANSFER_SHARES"]);
             Assert.Null(loLdcommon.gcConn);
+
+            // a branch login sees its own branch only; with sub-branches, only the clients of its families
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "0000001";
+            loLdcommon.gcBranchcode = "B02";
+            Assert.Equal(0, new Transactiontransfer().Sebimtfnormalstocks(loLdcommon, 1, "S", 1, new DateTime(2026, 12, 14), 1, 0, 0).Rows.Count);
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "0000001";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "B02", "B01" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "F2", "F1" };
+            ldResult = new Transactiontransfer().Sebimtfnormalstocks(loLdcommon, 1, "S", 1, new DateTime(2026, 12, 14), 1, 0, 0);
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal(1, ldResult.Rows.Count);
         }
     
         private static readonly DateTime mdDay = new DateTime(2026, 12, 14);

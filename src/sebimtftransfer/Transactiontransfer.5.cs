@@ -82,7 +82,7 @@ namespace sebimtftransfer
                         {
                             lcUserfilter = "Branch_id IN(";
                             // Entries are joined with commas until the first blank entry, and the
-                            // closing parenthesis is added only when a blank entry follows. For
+                            // list is closed after the loop when no blank entry follows. For
                             // example, {"A","B",""} gives Branch_id IN('A','B').
                             for (int lnS = 0; lnS <= loLdcommon.gaSubbranchho.Length - 1; lnS++)
                             {
@@ -103,6 +103,7 @@ namespace sebimtftransfer
                                 }
                                 #endregion
                             }
+                            if (!lcUserfilter.EndsWith(")")) { lcUserfilter += ")"; }
                             // The first flag set in this order decides the column: family,
                             // sub-family, dealer, current dealer, team leader, introducer, and
                             // otherwise relationship. Later flags are ignored when an earlier one
@@ -111,8 +112,8 @@ namespace sebimtftransfer
                             {
                                 int lnS = 0;
                                 lcDepfilter += " AND Row_num IN(SELECT DISTINCT Row_num FROM CUST_REL WHERE (";
-                                // Same join rule as the branch list: the join stops at the first
-                                // blank gaSubbranchcode entry.
+                                // Entries are joined with OR; as with the branch list, the join
+                                // stops at the first blank gaSubbranchcode entry.
                                 for (lnS = 0; lnS <= loLdcommon.gaSubbranchcode.Length - 1; lnS++)
                                 {
                                     //Familyfilterischeck
@@ -150,16 +151,17 @@ namespace sebimtftransfer
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnS + 1].Trim() != string.Empty)
                                         {
-                                            lcDepfilter += ",";
+                                            lcDepfilter += " OR ";
                                         }
                                         else
                                         {
-                                            lcDepfilter += ")";
+                                            lcDepfilter += "))";
                                             break;
                                         }
                                         //gaSubbranchcode(lnS+1)isnothing break;the for loop
                                     }
                                 }
+                                if (!lcDepfilter.EndsWith(")")) { lcDepfilter += "))"; }
                             }
 
                             #endregion gnSubho=1
@@ -168,7 +170,7 @@ namespace sebimtftransfer
                         {
                             #region gnSubho<>1
                             //如果無勾選Query向下所有營業員先去掉目前預設登人來控制Query範圍
-                            lcUserfilter = "Branch_id IN(" + "'" + loLdcommon.gcBranchcode + "'";
+                            lcUserfilter = "Branch_id IN(" + "'" + loLdcommon.gcBranchcode + "')";
                             #endregion gnSubho<>1
 
                         }
@@ -250,7 +252,9 @@ namespace sebimtftransfer
                 {
                     lcSql += "AND Stoch_flg <> '1' ";
                 }
-                lcSql += "UNION ALL ";
+                if (lcUserfilter != string.Empty) { lcSql += "AND " + lcUserfilter + " "; }
+                lcSql += lcDepfilter + " ";
+                lcSql += "UNION ";
                 lcSql += "SELECT ";
                 lcSql += "Business_id ";
                 lcSql += ",Local_memo ";
@@ -287,6 +291,8 @@ namespace sebimtftransfer
                 {
                     lcSql += "AND Stoch_flg <> '1' ";
                 }
+                if (lcUserfilter != string.Empty) { lcSql += "AND " + lcUserfilter + " "; }
+                lcSql += lcDepfilter + " ";
                 lcSql += ") A ";
                 // Row_num is kept between 0 and 250 inclusive.
                 lcSql += "WHERE ((Row_num>=0 ";

@@ -26,6 +26,7 @@ CREATE TABLE vsebimgu (
   trans_flg        CHAR(1),
   remarks          VARCHAR2(100),
   depart_id        VARCHAR2(10),
+  branch_id        VARCHAR2(10),
   elim_onnrmlstk   CHAR(1),
   stoch_flg        CHAR(1),
   sendorg_id       VARCHAR2(4),
