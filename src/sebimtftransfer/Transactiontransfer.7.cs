@@ -88,11 +88,11 @@ namespace sebimtftransfer
                             lcsqlstring2 = " SELECT BRANCHCODE FROM (Select TRIM(BRANCHCODE) AS BRANCHCODE FROM BRANCH ";
                             for (int lsubbranchhoncount = 0; lsubbranchhoncount <= loLdcommon.gaSubbranchho.Length - 1; lsubbranchhoncount++)
                             {
-                                lcsqlstring2 = lcsqlstring2 + "  WHERE TRIM(SUBHO1) ='" + loLdcommon.gaSubbranchho[lsubbranchhoncount] + "'";
+                                lcsqlstring2 = lcsqlstring2 + (lsubbranchhoncount == 0 ? "  WHERE" : "") + " TRIM(SUBHO1) ='" + loLdcommon.gaSubbranchho[lsubbranchhoncount] + "'";
                                 // The loop adds an OR only when the next entry is non-blank. At
                                 // the first blank entry it closes the bracket and stops, so the
                                 // array is read as a list ending at its first blank. With no blank
-                                // entry, no closing bracket is added.
+                                // entry, the bracket is closed after the loop.
                                 if (lsubbranchhoncount + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[lsubbranchhoncount + 1].Trim() != string.Empty)
@@ -104,6 +104,8 @@ namespace sebimtftransfer
                                     }
                                 }
                             }
+                            if (!lcsqlstring2.TrimEnd().EndsWith(")"))
+                                lcsqlstring2 += "  ) ";
                             // Only one filter column is used per entry. When several flags are 1,
                             // the priority is family, subfamily, dealer, current dealer, team
                             // leader, introducer, then relationship manager.
@@ -142,6 +144,8 @@ namespace sebimtftransfer
                                         }
                                     }
                                 }
+                                if (!lcsqlstring3.TrimEnd().EndsWith(")"))
+                                    lcsqlstring3 += " ) ";
                             }
 
                         }
@@ -200,6 +204,8 @@ namespace sebimtftransfer
                 // formats must stay in step. In a .NET custom format, "/" becomes the current
                 // culture's date separator.
                 lcSqlcmd = lcSqlcmd + "  (PLACEDATE <=TO_DATE('" + tdVardate.ToString("dd/MM/yyyy") + "' ,'DD/MM/YYYY')) AND B.PRODUCTCODE = " + tnProductcode;
+                if (lcsqlstring2 != string.Empty)
+                    lcSqlcmd = lcSqlcmd + " AND TRIM(B.BRANCHCODE) IN (" + lcsqlstring2 + lcsqlstring3 + ")";
                 // A non-zero tnApplyelmonNormalstk makes the condition true for every row. Zero
                 // restricts rows to record types SME, NOR and ELM. The same switch is repeated in
                 // all three branches.
@@ -268,6 +274,8 @@ namespace sebimtftransfer
                 lcSqlcmd = lcSqlcmd + " (BILLTYPE='LOCAL' OR (PRODUCTCODE='26' AND DEPOSITORYCODE=TRIM(DEPOSITORYNAME))) ";
                 lcSqlcmd = lcSqlcmd + " AND (" + tnApplyelmonNormalstk.ToString() + " <> 0 OR RECTYPE IN ('SME', 'NOR' , 'ELM' ))";
                 lcSqlcmd = lcSqlcmd + "  AND  B.PRODUCTCODE = " + tnProductcode;
+                if (lcsqlstring2 != string.Empty)
+                    lcSqlcmd = lcSqlcmd + " AND TRIM(B.BRANCHCODE) IN (" + lcsqlstring2 + lcsqlstring3 + ")";
                 // ETRCEID must be null or one of 1 and 27. Other exchange ids are left out of this
                 // branch.
                 lcSqlcmd = lcSqlcmd + " AND (ETRCEID IS NULL OR ETRCEID IN(1,27))";
@@ -320,6 +328,8 @@ namespace sebimtftransfer
                 lcSqlcmd += "(BILLTYPE='LOCAL' OR (PRODUCTCODE='26' AND DEPOSITORYCODE=TRIM(DEPOSITORYNAME))) ";
                 lcSqlcmd = lcSqlcmd + " AND (" + tnApplyelmonNormalstk.ToString() + " <> 0 OR RECTYPE IN ('SME', 'NOR' , 'ELM'))";
                 lcSqlcmd += "  AND  B.PRODUCTCODE = " + tnProductcode;
+                if (lcsqlstring2 != string.Empty)
+                    lcSqlcmd = lcSqlcmd + " AND TRIM(B.BRANCHCODE) IN (" + lcsqlstring2 + lcsqlstring3 + ")";
                 lcSqlcmd = lcSqlcmd + " AND (BROKERAGERATE > 0) ";
 
                 // This branch accepts product type E only through GETPRODUCTTYPE, although the
