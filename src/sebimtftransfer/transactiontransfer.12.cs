@@ -100,9 +100,9 @@ namespace sebimtftransfer
                     {
                         scheme.Add(Convert.ToString(loSebimtfexecution.Rows[lnCounter]["SEBIMACCOUNTCODE"]));
                         taxlotheader.Add(Convert.ToDouble(loSebimtfexecution.Rows[lnCounter]["JOBNUMBER"]));
-                        // Convert.ToInt16 limits TAXLOTSEQ to the range -32768..32767. A larger
+                        // Convert.ToInt32 limits TAXLOTSEQ to the 32-bit integer range. A larger
                         // value throws OverflowException and ends the method with a null result.
-                        taxlotseq.Add(Convert.ToInt16(loSebimtfexecution.Rows[lnCounter]["TAXLOTSEQ"]));
+                        taxlotseq.Add(Convert.ToInt32(loSebimtfexecution.Rows[lnCounter]["TAXLOTSEQ"]));
                     }
                 }
 
@@ -142,9 +142,10 @@ namespace sebimtftransfer
                            SET remorderqty=f.orderqty-f.executedqty-f.rejectedqty
                              WHERE f.taxlotseq = :pn_taxlotseq";
                     loCommand.Parameters?.Clear();
-                    // Resetting ArrayBindCount to 0 makes the next execution a single call instead
-                    // of an array call.
-                    loCommand.ArrayBindCount = 0;
+                    // ArrayBindCount is set to the number of tax lots, so the update runs once for
+                    // each tax lot sequence read from the file.
+                    loCommand.ArrayBindCount = taxlotseq.Count;
+                    loCommand.Parameters.Add(new OracleParameter("pn_taxlotseq", OracleDbType.Int32) { Value = taxlotseq.ToArray() });
                     loCommand.CommandType = CommandType.Text;
                     loCommand.ExecuteNonQuery();
                     pcScheme?.Dispose();
