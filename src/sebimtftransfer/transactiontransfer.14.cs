@@ -532,7 +532,7 @@ namespace sebimtftransfer
                 {
                     if (Regex.Match(ex.StackTrace, @" [a-z]:\\.*:line [0-9]+").Index > 0)
                     {
-                        errorLineNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        errorLineNo = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line ([0-9]+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Class:Transactiontransfer " + ex.Message + Environment.NewLine + "Method Name:" + System.Reflection.MethodInfo.GetCurrentMethod().Name + ",ErrorLine No:" + errorLineNo.ToString();
