@@ -404,16 +404,15 @@ namespace Mtfshortfall
                 int lnline = 0;
                 if (loSqlTrns != null)
                     loSqlTrns.Rollback();
-                // The line number is read from the last stack-trace frame, which carries ":line n"
+                // The line number is read from the stack trace, whose frames carry ":line n"
                 // only when debug symbols are deployed. Otherwise lnline stays 0 and is reported
                 // as line 0.
                 if (Regex.IsMatch(oLex.StackTrace, @":line \d+$"))
                 {
-                    // The Substring starts at the first ":line" in the trace, so it yields a
-                    // number only when the trace has a single frame with line information. A
-                    // second such frame would make the conversion throw from inside this catch.
+                    // The Substring starts at the first ":line" in the trace, so with several
+                    // frames the number read is that of the first frame with line information.
                     if (Regex.Match(oLex.StackTrace, @":line \d+$").Index > 0)
-                        lnline = Convert.ToInt32(oLex.StackTrace.Substring(oLex.StackTrace.IndexOf(":line", 0) + 6));
+                        Int32.TryParse(Regex.Match(oLex.StackTrace.Substring(oLex.StackTrace.IndexOf(":line", 0) + 6), "^\\d+").Value, out lnline);
                 }
                 loLdcommon.gcErrormessage = "Error occured. " + oLex.Message + Environment.NewLine + "Source : " + MethodBase.GetCurrentMethod().Name + " , On Line : " + lnline.ToString();
                 // The error log receives the full stack trace, while gcErrormessage carries only

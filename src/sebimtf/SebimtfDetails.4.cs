@@ -404,14 +404,14 @@ namespace sebimtf
             catch (Exception loEr)
             {
                 var lnColnum = 0;
-                // The catch takes the text that starts 6 characters after the first "line" in the
+                // The catch takes the digits that start 6 characters after the first "line" in the
                 // stack trace as the reported line number. It stays 0 when no frame for this
                 // method is found.
                 if (Regex.IsMatch(loEr.StackTrace, "(at.*?\\.SebimtfSquareoffsave\\(\\))"))
                 {
                     if (System.Convert.ToDouble(Regex.Match(loEr.StackTrace, "(at.*?\\.SebimtfSquareoffsave\\(\\))").Index) > 0)
                     {
-                        lnColnum = System.Convert.ToInt32(loEr.StackTrace.Substring(loEr.StackTrace.IndexOf("line", 0) + 6));
+                        Int32.TryParse(Regex.Match(loEr.StackTrace.Substring(loEr.StackTrace.IndexOf("line", 0) + 6), "^\\d+").Value, out lnColnum);
                     }
                 }
                 loLdcommon.gcErrormessage = "Application error: " + loEr.Message + System.Environment.NewLine + "Module " + System.Reflection.MethodBase.GetCurrentMethod().Name + ". line " + lnColnum;

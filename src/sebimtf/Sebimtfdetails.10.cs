@@ -359,10 +359,9 @@ AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTminu
                     // trace.
                     if (Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index) > 0)
                     {
-                        // This skips "line" plus two more characters and converts the rest to a
-                        // number. If that conversion throws inside the catch block, the exception
-                        // propagates to the caller.
-                        lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        // This skips "line" plus two more characters and reads the digits that
+                        // follow as the number.
+                        Int32.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6), "^\\d+").Value, out lnErrorLine);
                     }
                 }
                 // The message combines a fixed prefix, the exception message, the method name and

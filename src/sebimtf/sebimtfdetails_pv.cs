@@ -374,7 +374,7 @@ namespace sebimtf
                 {
                     if ((System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line").Index > 0))
                     {
-                        nLineNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        Int32.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6), "^\\d+").Value, out nLineNo);
                     }
 
                 }

@@ -913,7 +913,7 @@ namespace sebimtftransfer
 				{
 					if (Conversion.Val(Regex.Match(ex.StackTrace, @" in .+:line \d").Index) > 0)
 					{
-						errorline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+						Int32.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6), "^\\d+").Value, out errorline);
 					}
 				}
 				loLdcommon.gcErrormessage = "Error during Transfer Transaction." + ex.Message + Environment.NewLine + "Method Name: " + MethodInfo.GetCurrentMethod().Name + "Line No: " + errorline;

@@ -391,7 +391,7 @@ namespace sebimtftransfer
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace, @"line (\d+)").Index) > 0)
                     {
-                        liLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5));
+                        Int32.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5), "^\\d+").Value, out liLineNumber);
                     }
                 }
                 loLdcommon.gcErrormessage = ex.Message + Environment.NewLine + " function : " + MethodBase.GetCurrentMethod().Name + " - line : " + liLineNumber.ToString();

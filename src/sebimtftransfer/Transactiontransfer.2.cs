@@ -249,12 +249,12 @@ return loDatatable;
 }
 catch (Exception ex)
 {
-// This pulls the trailing ":line N" number out of the stack trace for the message. It stays 0 when
-// the trace has no such suffix.
+// This pulls the number after the first ":line" out of the stack trace for the message. It stays 0
+// when the trace does not end with a ":line N" suffix.
 int RowNumber = 0;
 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
 if (Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index) > 0)
-RowNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+Int32.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6), "^\\d+").Value, out RowNumber);
 loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Error Line: " + MethodBase.GetCurrentMethod().Name + " " + RowNumber;
 if (loLdcommon.gcConn.State == ConnectionState.Open)
 loLdcommon.gcConn.Close();

@@ -289,10 +289,9 @@ namespace sebimtftransfer
                 {
                     if (System.Convert.ToDouble(Regex.Match(lopixp_Err.StackTrace, "Ldcommon.cs").Index) > 0)
                     {
-                        // The text after the file name must convert to an integer. Otherwise this
-                        // throws inside the catch, and the method exits with that exception and no
-                        // log entry.
-                        LiLineno = Convert.ToInt32(lopixp_Err.StackTrace.Substring(lopixp_Err.StackTrace.IndexOf("Ldcommon.cs", 0) + 6));
+                        // The digits that start 6 characters into the file name are read as the
+                        // line number; without such digits it stays 0.
+                        Int32.TryParse(Regex.Match(lopixp_Err.StackTrace.Substring(lopixp_Err.StackTrace.IndexOf("Ldcommon.cs", 0) + 6), "^\\d+").Value, out LiLineno);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Message : " + lopixp_Err.Message + Environment.NewLine + "Procedure Name----" + MethodBase.GetCurrentMethod().Name + " && Error Line No : " + LiLineno.ToString();
