@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -161,7 +162,7 @@ namespace Mtfshortfall
                     lcreturn = lcreturn + " AND FIRMNUMBER=:N_FIRMNUMBER";
                     lcreturn = lcreturn + " AND ISINCODE in (:N_ISINCODE)";
                     lcreturn = lcreturn + " AND ISINEXCHG='NSE'";
-                    lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'";
+                    lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     lcreturn = lcreturn + " AND TRANSTYPE in (:N_TRANSTYPE)";
                     lcreturn = lcreturn + " AND routputcount = 2";
                     loSqlCommand.CommandText = lcreturn;
@@ -201,7 +202,7 @@ namespace Mtfshortfall
                     lcreturn = lcreturn + " AND FIRMNUMBER=:N_FIRMNUMBER";
                     lcreturn = lcreturn + " AND ISINCODE in (:N_ISINCODE)";
                     lcreturn = lcreturn + " AND ISINEXCH='NSE'";
-                    lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'";
+                    lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                     // A pay-in row is rewritten only when its current holding is below the
                     // quantity in the file. For type '00' the holding is demat plus free, with
                     // nulls counted as 0. For type '02' it is the collateral quantity from
@@ -293,7 +294,7 @@ namespace Mtfshortfall
                             lcreturn = lcreturn + " AND FIRMNUMBER=:N_FIRMNUMBER";
                             lcreturn = lcreturn + " AND ISINCODE in (:N_ISINCODE)";
                             lcreturn = lcreturn + " AND ISINEXCHG='NSE'";
-                            lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'";
+                            lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                             lcreturn = lcreturn + " AND TRANSTYPE in (:N_TRANSTYPE)";
                             lcreturn = lcreturn + " AND routputcount = 2";
                             loSqlCommand.CommandText = lcreturn;
@@ -323,7 +324,7 @@ namespace Mtfshortfall
                             lcreturn = lcreturn + " AND FIRMNUMBER=:N_FIRMNUMBER";
                             lcreturn = lcreturn + " AND ISINCODE in (:N_ISINCODE)";
                             lcreturn = lcreturn + " AND ISINEXCH='NSE'";
-                            lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'";
+                            lcreturn = lcreturn + " AND TRANSDATE='" + tdTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                             lcreturn = lcreturn + " AND transtype in (:N_TRANSTYPE)";
 
                             loSqlCommand.CommandText = lcreturn;

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.CodeDom;
@@ -216,10 +217,10 @@ namespace sebimtf
                   "INSERT INTO OVERRIDE(DPID,KEYFIELD,KEYFIELD1,KEYFIELD2,PRODUCTCODE,SQLPROCESS,TRANSACTIONDATE,TRANSACTIONNUMBER,TYPE) SELECT 'Override',firmnumber,'SEBITMC/TMC/NSD/P/CIR/2021/625','','Customer Order Margin','UPDATE',:firmnumber";
           
  
-                // The date is embedded as a dd/MMM/yyyy literal. The month abbreviation comes from
-                // the current culture.
+                // The date is embedded as a dd/MMM/yyyy literal with the invariant culture's
+                // English month abbreviation.
                 lcStringupd = lcStringupd + ",'" +
-                              tdTransactiondate.ToString("dd/MMM/yyyy") + "'";
+                              tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "'";
 
           
                 lcStringupd = lcStringupd + ",0 from firm where 1=2";

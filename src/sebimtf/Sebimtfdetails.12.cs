@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Ldcommon;
@@ -195,23 +196,23 @@ namespace sebimtf
               lcSql = lcSql + "emdm_rematamt,emdm_branchcode,emdm_demattrasec,emdm_rematrasec ";
               // Dates are sent as dd/MMM/yyyy literals, paired with the dd/Mon/yyyy format mask.
               // demat type T rows are excluded.
-              lcSql = lcSql + "from emdmtable where emdm_dtmdemat >= to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy') and emdm_demattype <> 'T' ) b,";
+              lcSql = lcSql + "from emdmtable where emdm_dtmdemat >= to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/Mon/yyyy') and emdm_demattype <> 'T' ) b,";
 
-              lcSql = lcSql + "(select Uh_Firmnumber,Uh_Head_Unq_No,Uh_Subbroker,Uh_Name,Uh_Type," + "'" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' edate ";
+              lcSql = lcSql + "(select Uh_Firmnumber,Uh_Head_Unq_No,Uh_Subbroker,Uh_Name,Uh_Type," + "'" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "' edate ";
               // Holder records count only if they were changed on or before the demat date,
               // compared by day.
-              lcSql = lcSql + "from UCC_holder where TRUNC(UH_ChangeDate) <= TO_DATE('" + tdDematdate.ToString("dd/MMM/yyyy") + "','DD/Mon/YYYY') ) C,";
+              lcSql = lcSql + "from UCC_holder where TRUNC(UH_ChangeDate) <= TO_DATE('" + tdDematdate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','DD/Mon/YYYY') ) C,";
 
               lcSql = lcSql + "(select distinct idfirm,inclintypofcnt, ";
               lcSql = lcSql + "ic_first_name,ic_vch_middle,ic_last_name,idclient from ";
               lcSql = lcSql + "(select Wpm.Idfirm, Wpm.inclintypofcnt,Wpm.ic_first_name,Wpm.ic_vch_middle,Wpm.ic_last_name,Wpm.Id_type_family||Wpm.Idclient idclient ";
               lcSql = lcSql + "from emdmtable Wpm where emdm_firmnumber = '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
-              lcSql = lcSql + "and emdm_dtmdemat <= to_date('" + tdDematdate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy') ";
+              lcSql = lcSql + "and emdm_dtmdemat <= to_date('" + tdDematdate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/Mon/yyyy') ";
               lcSql = lcSql + " " + lcBranchfilter;
               lcSql = lcSql + ") nc ) m,";
 
               lcSql = lcSql + " ucc_branchmaster F where (F.Uh_Firmnumber='" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "'";
-              lcSql = lcSql + " and to_date('" + tdDematdate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy')>=b.Emdm_Dtmdemat ";
+              lcSql = lcSql + " and to_date('" + tdDematdate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/Mon/yyyy')>=b.Emdm_Dtmdemat ";
               // The branch filter is reused against the branch master by renaming the column, so
               // the same branch codes limit both tables.
               lcSql = lcSql + " " + lcBranchfilter.Replace("B.EmDm_Branchcode", "F.Uh_Branchcode");

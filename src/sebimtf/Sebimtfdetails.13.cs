@@ -1,6 +1,7 @@
 using System;
 using Oracle.ManagedDataAccess.Client; 
 using System.Data;
+using System.Globalization;
 using System.Text.RegularExpressions;
 namespace sebimtf
 {
@@ -106,13 +107,13 @@ namespace sebimtf
 			switch(tnAngleselection)
 			{case 1:
 				l_strsqlqry=l_strsqlqry+@" WITH D_TABLE AS(";
-				// Dates are formatted "dd-MMM-yyyy" under the current culture, so the month
-				// abbreviation follows that culture. Oracle must accept it for the session's date
-				// language.
-				l_strsqlqry=l_strsqlqry+@" SELECT  '"+tdStartTransactiondate.ToString("dd-MMM-yyyy")+@"' AS SELFRDATE,";
+				// Dates are formatted "dd-MMM-yyyy" under the invariant culture, so the month
+				// abbreviation is English whatever the process culture. Oracle must accept it for
+				// the session's date language.
+				l_strsqlqry=l_strsqlqry+@" SELECT  '"+tdStartTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"' AS SELFRDATE,";
 				l_strsqlqry=l_strsqlqry+@" TO_CHAR(SEBIMTFPRINTDATE,'DD-MM-YYYY')AS SEBIMTFPRINTDATE1,";
-				l_strsqlqry=l_strsqlqry+@" '"+tdEndTransactiondate.ToString("dd-MMM-yyyy")+@"' AS SELTODATE FROM FIRM_YEAR_MANDATORY_DETAILS";
-				l_strsqlqry=l_strsqlqry+@" WHERE SEBIMTFPRINTDATE >= '"+tdStartTransactiondate.ToString("dd-MMM-yyyy")+@"' AND SEBIMTFPRINTDATE IS NOT NULL)";
+				l_strsqlqry=l_strsqlqry+@" '"+tdEndTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"' AS SELTODATE FROM FIRM_YEAR_MANDATORY_DETAILS";
+				l_strsqlqry=l_strsqlqry+@" WHERE SEBIMTFPRINTDATE >= '"+tdStartTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"' AND SEBIMTFPRINTDATE IS NOT NULL)";
 				l_strsqlqry=l_strsqlqry+@" SELECT DISTINCT";
 				l_strsqlqry=l_strsqlqry+@" LEDSECTION.SHORT_NAME PARTY_NAME1, DOMGLACCODES.LEDGER_NAME, PARTY_CODE, IAMC_CODE FUNDINGISSUER, SET_ISIN_CODE ||'-'|| SCHEME_NAME SEBI_MTF_PRODUCT_DESC, SEBIMTFPRINTDATE1 AS SEBIMTFHLDDATE FROM ( SELECT";
 				l_strsqlqry=l_strsqlqry+@" MCLT007.POA_STORE_CODE IAMC_CODE";
@@ -143,7 +144,7 @@ namespace sebimtf
 				l_strsqlqry=l_strsqlqry+@" AND MCLT.FINANCIAL_YEAR = "+loLdcommon.gnFinancialyear.ToString()+@" ";
 				// Only POA mode 'S' rows realised on or before the end date are kept. The start
 				// date does not bound this subquery.
-				l_strsqlqry=l_strsqlqry+@" AND MCLT007.POA_MODE_CODE = 'S' AND TO_DATE(MCLT007.POA_REALISATION_DATE)<= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy")+@"')"+l_stronukcode;
+				l_strsqlqry=l_strsqlqry+@" AND MCLT007.POA_MODE_CODE = 'S' AND TO_DATE(MCLT007.POA_REALISATION_DATE)<= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"')"+l_stronukcode;
 				l_strsqlqry=l_strsqlqry+@" )";
 				l_strsqlqry=l_strsqlqry+@" A";
 				l_strsqlqry=l_strsqlqry+@" LEFT OUTER JOIN (";
@@ -174,7 +175,7 @@ namespace sebimtf
 				}
 				l_strsqlqry=l_strsqlqry+@" WHERE MCLT.FIRM_NUMBER = '"+SqlText(loLdcommon.gcFirmnumber)+"'";
 				l_strsqlqry=l_strsqlqry+@" AND MCLT.FINANCIAL_YEAR = "+loLdcommon.gnFinancialyear.ToString()+@" ";
-				l_strsqlqry=l_strsqlqry+@" AND MCLT007.POA_MODE_CODE = 'S' AND TO_DATE(MCLT007.POA_REALISATION_DATE)<= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy")+@"')"+l_stronukcode;
+				l_strsqlqry=l_strsqlqry+@" AND MCLT007.POA_MODE_CODE = 'S' AND TO_DATE(MCLT007.POA_REALISATION_DATE)<= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"')"+l_stronukcode;
 				l_strsqlqry=l_strsqlqry+@" )";
 				// A and B are matched on batch number alone, so a batch number shared across
 				// exchanges pairs those rows too.
@@ -210,8 +211,8 @@ namespace sebimtf
 				l_strsqlqry=l_strsqlqry+@" WHERE FIRMYEARMANDATORY.FIRM_NUMBER = '"+SqlText(loLdcommon.gcFirmnumber)+"'";
 				l_strsqlqry=l_strsqlqry+@" AND SEBIMTFPRINTDATE IS NOT NULL";
 				// The print date filter is inclusive at both ends of the requested range.
-				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) >= TO_DATE('"+tdStartTransactiondate.ToString("dd-MMM-yyyy")+@"')";
-				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) <= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy")+@"')";
+				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) >= TO_DATE('"+tdStartTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"')";
+				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) <= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"')";
 				l_strsqlqry=l_strsqlqry+@" INNER JOIN (";
 				l_strsqlqry=l_strsqlqry+@" SELECT BR_GRP_CODE, BR_GRP_NAME FROM DOMBROKERGRPMSTRINFORMATION";
 				l_strsqlqry=l_strsqlqry+@" ) BRGRP ON BRGRP.BR_GRP_CODE = PRINTATTORNEY.THIRD_PARTY_CODE";
@@ -363,12 +364,12 @@ namespace sebimtf
 				l_strsqlqry=l_strsqlqry+@" , SEBIMTFPRINTDATE";
 				break;case 2:
 				l_strsqlqry=l_strsqlqry+@" WITH D_TABLE AS(";
-				l_strsqlqry=l_strsqlqry+@" SELECT  '"+tdStartTransactiondate.ToString("dd-MMM-yyyy")+@"' AS SELFRDATE,";
+				l_strsqlqry=l_strsqlqry+@" SELECT  '"+tdStartTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"' AS SELFRDATE,";
 				l_strsqlqry=l_strsqlqry+@" TO_CHAR(SEBIMTFPRINTDATE,'DD-MM-YYYY')AS SEBIMTFPRINTDATE1,";
-				l_strsqlqry=l_strsqlqry+@" '"+tdEndTransactiondate.ToString("dd-MMM-yyyy")+@"' AS SELTODATE FROM FIRM_YEAR_MANDATORY_DETAILS";
+				l_strsqlqry=l_strsqlqry+@" '"+tdEndTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"' AS SELTODATE FROM FIRM_YEAR_MANDATORY_DETAILS";
 				// The CTE compares the print date to a date string, which relies on Oracle's
 				// implicit conversion under the session date format.
-				l_strsqlqry=l_strsqlqry+@" WHERE SEBIMTFPRINTDATE >= '"+tdStartTransactiondate.ToString("dd-MMM-yyyy")+@"' AND SEBIMTFPRINTDATE IS NOT NULL)";
+				l_strsqlqry=l_strsqlqry+@" WHERE SEBIMTFPRINTDATE >= '"+tdStartTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"' AND SEBIMTFPRINTDATE IS NOT NULL)";
 				l_strsqlqry=l_strsqlqry+@" SELECT";
 				l_strsqlqry=l_strsqlqry+@" DISTINCT PRINTATTORNEY.THIRD_PARTY_CODE BENID";
 				l_strsqlqry=l_strsqlqry+@" , PRINTATTORNEY.SCHEME_CODE PRODUCT";
@@ -389,8 +390,8 @@ namespace sebimtf
 				}
 				l_strsqlqry=l_strsqlqry+@" WHERE FIRMYEARMANDATORY.FIRM_NUMBER = '"+SqlText(loLdcommon.gcFirmnumber)+"'";
 				l_strsqlqry=l_strsqlqry+@" AND SEBIMTFPRINTDATE IS NOT NULL";
-				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) >= TO_DATE('"+tdStartTransactiondate.ToString("dd-MMM-yyyy")+@"')";
-				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) <= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy")+@"')";
+				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) >= TO_DATE('"+tdStartTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"')";
+				l_strsqlqry=l_strsqlqry+@" AND TO_DATE(SEBIMTFPRINTDATE) <= TO_DATE('"+tdEndTransactiondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture)+@"')";
 				l_strsqlqry=l_strsqlqry+@" LEFT JOIN DOMGLACCODES  ON DOMGLACCODES.GLACC_CODE = PRINTATTORNEY.ACCOUNT_GLACC_CODE2";
 				l_strsqlqry=l_strsqlqry+@" LEFT JOIN DOMSCHEMECODE ON PRINTATTORNEY.SCHEME_CODE = DOMSCHEMECODE.SCHEME_CODE";
 				l_strsqlqry=l_strsqlqry+@" LEFT JOIN (";

@@ -170,7 +170,7 @@ namespace sebimtf
                         lcEmailstring += " a.dpcode as fdpcode,a.dpid as fdpid";
                         lcEmailstring = lcEmailstring + " from emailawbserverlist_details a where a.firmnumber='" + lcFirmnumber + "'";
                         lcEmailstring += " and a.documentid=4";
-                        lcEmailstring = lcEmailstring + " and a.reportingdate='" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
+                        lcEmailstring = lcEmailstring + " and a.reportingdate='" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' ";
                         lcEmailstring += " and trim(a.clientcode) in (";
                         lcEmailstring += " select distinct trim(clientcode) from (";
                         lcEmailstring += " select tempclient as clientcode,bankrefno as bounceref,firmnumber,transacdate,openflag";
@@ -181,7 +181,7 @@ namespace sebimtf
                         lcEmailstring += " ) bc";
                         lcEmailstring += " where openflag<>2";
                         lcEmailstring = lcEmailstring + " and bounceref is not null" + lcEmailidrrecipient;
-                        lcEmailstring = lcEmailstring + " and transacdate='" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
+                        lcEmailstring = lcEmailstring + " and transacdate='" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' ";
                         lcEmailstring += " ) and trim(a.clientcode) not in (";
                         lcEmailstring += " select distinct trim(clientcode) from (";
                         lcEmailstring += " select";
@@ -190,7 +190,7 @@ namespace sebimtf
                         lcEmailstring = lcEmailstring + " where firmnumber='" + lcFirmnumber + "'";
                         lcEmailstring = lcEmailstring + " and resolvedflag=1" + lcEmailidrrecipient + " ";
                         lcEmailstring += " ) rs";
-                        lcEmailstring = lcEmailstring + " where transacdate='" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
+                        lcEmailstring = lcEmailstring + " where transacdate='" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' ";
                         lcEmailstring += " ))";
                     }
                     else if (tnPrintonlyFailures == 1)
@@ -206,7 +206,7 @@ namespace sebimtf
                         lcEmailstring += " a.dpcode as fdpcode,a.dpid as fdpid";
                         lcEmailstring = lcEmailstring + " from emailawbserverlist_details a where a.firmnumber='" + lcFirmnumber + "'";
                         lcEmailstring = lcEmailstring + " and nvl(a.founduploaded,0)=0" + lcEmailidrrecipient;
-                        lcEmailstring = lcEmailstring + " and transacdate='" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
+                        lcEmailstring = lcEmailstring + " and transacdate='" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' ";
                         lcEmailstring += " and a.documentid=4)";
                     }
 
@@ -217,7 +217,7 @@ namespace sebimtf
                     lcCommandText += "fxfoliono,fxfoliobal,fxfoliovaltn,invno,invdate,schemecode, ";
                     lcCommandText += "schemedesc,frequency103,contractnumber,branch_code,bouncescodeno,nvl(ISNFO,'NFO') isnfo,productcode, ";
                     lcCommandText = lcCommandText + "productdescription,ampsbank_name,returnrec,upname,upcode as uploadcode,ladder,return_chqamt,SUBDOMAINCODE,'" + lcFirmnumber + "'";
-                    lcCommandText = lcCommandText + " as firmcode,'" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
+                    lcCommandText = lcCommandText + " as firmcode,'" + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + "' ";
                     lcCommandText += "as reportdate from ( ";
                     lcCommandText = lcCommandText + " " + lcEmailstring;
                     lcCommandText += " select";

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
@@ -125,29 +126,29 @@ namespace sebimtftransfer
 
                 lcSqlcmd = string.Empty;
                 lcSqlcmd = lcSqlcmd + " SELECT 'A' grp, M.branch_code, M.cl_code, M.cl_name, A.scrip_cd, A.series, A.isin, A.settlement_type, " + "        SUM (DECODE (A.position_type, 'O', A.net_qty, 0)) opening_qty, SUM (DECODE (A.position_type, 'T', A.net_qty, 0)) traded_qty, " + "        SUM (DECODE (A.position_type, 'S', A.net_qty, 0)) squareoff_qty, SUM (A.net_qty) net_qty " + "   FROM ( ";
-                lcSqlcmd = lcSqlcmd + "  SELECT 'O' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY') position_date, " + tnIgnoreOpening.ToString() + " ignore_opening, ";
+                lcSqlcmd = lcSqlcmd + "  SELECT 'O' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY') position_date, " + tnIgnoreOpening.ToString() + " ignore_opening, ";
                 lcSqlcmd = lcSqlcmd + "         T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date, " + "         SUM (DECODE (T.sell_buy, 1, T.qty, -1 * T.qty)) net_qty " + "    FROM mtf_transaction T " + "   WHERE T.pro_cli_oid = 'C' " + "   GROUP BY T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date ";
                 lcSqlcmd = lcSqlcmd + "  UNION ALL ";
-                lcSqlcmd = lcSqlcmd + "  SELECT 'T' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
+                lcSqlcmd = lcSqlcmd + "  SELECT 'T' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
                 lcSqlcmd = lcSqlcmd + "         T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date, " + "         SUM (DECODE (T.sell_buy, 1, T.qty, -1 * T.qty)) net_qty " + "    FROM mtf_transaction T " + "   WHERE T.pro_cli_oid = 'C' " + "   GROUP BY T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date ";
                 lcSqlcmd = lcSqlcmd + "  UNION ALL ";
-                lcSqlcmd = lcSqlcmd + "  SELECT 'T' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
+                lcSqlcmd = lcSqlcmd + "  SELECT 'T' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
                 lcSqlcmd = lcSqlcmd + "         T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.pledge_date trade_date, " + "         SUM (DECODE (T.sell_buy, 1, T.qty, -1 * T.qty)) net_qty " + "    FROM mtf_pledge_transaction T " + "   WHERE T.pro_cli_oid = 'C' " + "   GROUP BY T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.pledge_date ";
                 lcSqlcmd = lcSqlcmd + "  UNION ALL ";
                 if (tnIgnoreOpening == 0)
                 {
-                    lcSqlcmd = lcSqlcmd + "  SELECT 'S' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
+                    lcSqlcmd = lcSqlcmd + "  SELECT 'S' position_type, TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
                     lcSqlcmd = lcSqlcmd + "         T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date, " + "         SUM (DECODE (T.sell_buy, 1, T.qty, -1 * T.qty)) net_qty " + "    FROM mtf_transaction T " + "   WHERE T.pro_cli_oid = 'C' " + "   GROUP BY T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date ";
                 }
                 else
                 {
-                    lcSqlcmd = lcSqlcmd + "  SELECT 'T' position_type, TO_DATE ('" + tdSquareoffdate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
+                    lcSqlcmd = lcSqlcmd + "  SELECT 'T' position_type, TO_DATE ('" + tdSquareoffdate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY') position_date, 0 ignore_opening, ";
                     lcSqlcmd = lcSqlcmd + "         T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date, " + "         SUM (DECODE (T.sell_buy, 1, T.qty, -1 * T.qty)) net_qty " + "    FROM mtf_transaction T " + "   WHERE T.pro_cli_oid = 'C' " + "   GROUP BY T.cl_code, T.scrip_cd, T.series, T.isin, T.settlement_type, T.trade_date ";
                 }
                 lcSqlcmd = lcSqlcmd + "        ) A, client1 M " + "  WHERE A.cl_code = M.cl_code " + "    AND (A.position_type <> 'O' OR A.ignore_opening = 0) " + "    AND ((A.position_type = 'O' AND A.trade_date < A.position_date) OR (A.position_type <> 'O' AND A.trade_date = A.position_date)) ";
                 lcSqlcmd = lcSqlcmd + "    AND M.firm_number = '" + lcFirmnumber + "'" + lcSubbranchcode;
                 lcSqlcmd = lcSqlcmd + "    AND M.brok_sub_applicable = 'Y' " + "    AND NOT EXISTS (SELECT 1 FROM FCPCOMMODITYESTIMATESQOFFSUMMARY RR " + "                     WHERE RR.clicode_mtf = M.cl_code AND RR.settlement_type_mtf = A.settlement_type ";
-                lcSqlcmd = lcSqlcmd + "                       AND RR.trade_date = TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "', 'DD/MON/YYYY')) ";
+                lcSqlcmd = lcSqlcmd + "                       AND RR.trade_date = TO_DATE ('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "', 'DD/MON/YYYY')) ";
                 lcSqlcmd = lcSqlcmd + "    AND M.pro_cli = 'C' ";
                 if ((tcStatuscheck.Trim()) == "0")
                 {

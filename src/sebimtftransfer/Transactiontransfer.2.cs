@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
+using System.Globalization;
 using System.Reflection;
 using Microsoft.VisualBasic;
 using BLL;
@@ -228,14 +229,14 @@ loCommand.Parameters.Add("pT1settlement", OracleDbType.Varchar2).Value = tnT1Set
 if (tnMarksebimtffirst == 1)
 {
 // The format must line up with Oracle's 'dd/mon/yyyy' in the SQL. The fifth of March becomes
-// "05/Mar/" plus the four-digit year. The month text comes from the current culture, so it has to
-// be one Oracle accepts.
-loCommand.Parameters.Add("pVardate", OracleDbType.Varchar2).Value = tdVardate.ToString("dd/MMM/yyyy");
-loCommand.Parameters.Add("pFundedstockdate", OracleDbType.Varchar2).Value = tdFundedstockdate.ToString("dd/MMM/yyyy");
+// "05/Mar/" plus the four-digit year. The month text comes from the invariant culture, whatever
+// the process culture.
+loCommand.Parameters.Add("pVardate", OracleDbType.Varchar2).Value = tdVardate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture);
+loCommand.Parameters.Add("pFundedstockdate", OracleDbType.Varchar2).Value = tdFundedstockdate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture);
 }
 else
 {
-loCommand.Parameters.Add("pTransactiondate", OracleDbType.Varchar2).Value = tdTransactiondate.ToString("dd/MMM/yyyy");
+loCommand.Parameters.Add("pTransactiondate", OracleDbType.Varchar2).Value = tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture);
 }
 
 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);

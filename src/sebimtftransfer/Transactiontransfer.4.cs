@@ -1,6 +1,7 @@
 using System;
 using System;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
@@ -163,13 +164,13 @@ namespace sebimtftransfer
                 lcsql = lcsql + "'' invoicedate,0 clientrefnumber,3 transcode,3 originaltranscode,a.transactiondate transactiondate, ";
                 // Each C# "dd-MMM-yyyy" string is paired with the Oracle mask 'dd-Mon-yyyy'. If
                 // either side changes, the other must change to match, or to_date will fail.
-                lcsql = lcsql + "to_date('" + tdFundedstockdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') settlementdate,";
-                lcsql = lcsql + "to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') duedate,";
+                lcsql = lcsql + "to_date('" + tdFundedstockdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') settlementdate,";
+                lcsql = lcsql + "to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') duedate,";
                 lcsql = lcsql + "(-1*actualquantity) quantity,quantity Originalquantity,(-1*AMOUNT) amount,0 invoiceamount,DIVIDENDRATE*(-1*quantity) charges,tardcode tardcode,tardcode terminalcode,a.productcode productcode, ";
                 lcsql = lcsql + "productsubtype  producttype, 0 faceprice, 0 stockprice, 'O' buyselltag,0 exchangerate,";
                 lcsql = lcsql + "0 prepaymentaction,0 prepaymentrate,0 prepaymentdays,0 curramount,";
                 lcsql = lcsql + "0 penalrate,0 intrate,a.productcode securitycode,0 creditdeliveryaction,0 debitdeliveryaction,0 enterdvp,servicetax,";
-                lcsql = lcsql + "junamount,0 exchangetransactionno,0 datasource,'' optionaction,to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') vardate,to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') sqoffdate,1 varperiod,faceprice facepricerd,acqrate acqrate, ";
+                lcsql = lcsql + "junamount,0 exchangetransactionno,0 datasource,'' optionaction,to_date('" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') vardate,to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') sqoffdate,1 varperiod,faceprice facepricerd,acqrate acqrate, ";
                 lcsql = lcsql + "loanamount loanamount, f.sharedplid, ";
                 lcsql = lcsql + "0 gainamount, SHORTTERM*(-1*quantity) shortterm from stockmovements a, stockmaster c ,family f  ";
                 lcsql = lcsql + "where f.firmnumber = :firmnumber and 1 = 1 ";
@@ -184,16 +185,16 @@ namespace sebimtftransfer
                 }
                 else
                 {
-                    lcsql = lcsql + " and paymentdate <= to_date('" + tdFundedstockdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy')";
+                    lcsql = lcsql + " and paymentdate <= to_date('" + tdFundedstockdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy')";
                 }
                 // A row is kept unless its square-off flag is 'Y' and it was paid on or before
                 // tdSqoffdate. A null or 'N' flag always passes. The same rule applies to sqoff2
                 // on the next line.
-                lcsql = lcsql + " and (sqoff1 is null or sqoff1 = 'N' or  (sqoff1 = 'Y' and paymentdate > to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy')))";
-                lcsql = lcsql + " and (sqoff2 is null or sqoff2 = 'N' or  (sqoff2 = 'Y' and paymentdate > to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy')))";
+                lcsql = lcsql + " and (sqoff1 is null or sqoff1 = 'N' or  (sqoff1 = 'Y' and paymentdate > to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy')))";
+                lcsql = lcsql + " and (sqoff2 is null or sqoff2 = 'N' or  (sqoff2 = 'Y' and paymentdate > to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy')))";
                 lcsql = lcsql + " and sebitransferdt is not null ";
                 lcsql = lcsql + " and a.firmnumber = :firmnumber and c.firmnumber = :firmnumber";
-                lcsql = lcsql + " AND a.transactiondate <= to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy')";
+                lcsql = lcsql + " AND a.transactiondate <= to_date('" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy')";
                 lcsql = lcsql + " AND (c.productcode, producttype) IN ";
                 lcsql = lcsql + " (SELECT productcode, producttype FROM stocksystems WHERE firmnumber = :firmnumber and ";
                 lcsql = lcsql + " productcode = " + tnProductcode.ToString() + " and producttype ='T' ";
@@ -222,14 +223,14 @@ namespace sebimtftransfer
                 lcsql = lcsql + "'' invoicedate,0 clientrefnumber,3 transcode,3 originaltranscode,";
                 // In this branch, transactiondate is the var date and not the row's own date. The
                 // row's own date survives only through serialnumberdate and settlementdate.
-                lcsql = lcsql + "to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') transactiondate,";
+                lcsql = lcsql + "to_date('" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') transactiondate,";
                 lcsql = lcsql + "(CASE WHEN transactiondate < '01-APR-2007' THEN to_date('01-APR-2007') ELSE transactiondate END) settlementdate,";
-                lcsql = lcsql + "to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') duedate,";
+                lcsql = lcsql + "to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') duedate,";
                 lcsql = lcsql + "(actualquantity) quantity,quantity Originalquantity,AMOUNT amount,0 invoiceamount,DIVIDENDRATE*(quantity) charges,tardcode tardcode,tardcode terminalcode,a.productcode productcode, ";
                 lcsql = lcsql + "productsubtype  producttype, 0 faceprice, 0 stockprice, 'O' buyselltag,0 exchangerate,";
                 lcsql = lcsql + "0 prepaymentaction,0 prepaymentrate,0 prepaymentdays,0 curramount,";
                 lcsql = lcsql + "0 penalrate,0 intrate,a.productcode securitycode,0 creditdeliveryaction,0 debitdeliveryaction,0 enterdvp,servicetax,";
-                lcsql = lcsql + "junamount,0 exchangetransactionno,0 datasource,'' optionaction,to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') vardate,to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') sqoffdate,1 varperiod,faceprice facepricerd,acqrate acqrate, ";
+                lcsql = lcsql + "junamount,0 exchangetransactionno,0 datasource,'' optionaction,to_date('" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') vardate,to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') sqoffdate,1 varperiod,faceprice facepricerd,acqrate acqrate, ";
                 lcsql = lcsql + "loanamount loanamount, f.sharedplid, ";
                 lcsql = lcsql + "0 gainamount, SHORTTERM*(quantity) shortterm from stockmovements a, stockmaster c ,family f  ";
                 lcsql = lcsql + "where f.firmnumber = :firmnumber and 1 = 1 ";
@@ -240,7 +241,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + " and sebitransferdt is not null ";
                 lcsql = lcsql + " and a.firmnumber = :firmnumber and c.firmnumber = :firmnumber";
                 lcsql = lcsql + " and (paymentdate is null) ";
-                lcsql = lcsql + " AND a.transactiondate <= to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy')";
+                lcsql = lcsql + " AND a.transactiondate <= to_date('" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy')";
                 lcsql = lcsql + " AND (c.productcode, producttype) IN ";
                 lcsql = lcsql + " (SELECT productcode, producttype FROM stocksystems WHERE firmnumber = :firmnumber and ";
                 lcsql = lcsql + " productcode = " + tnProductcode.ToString() + " and producttype ='T' ";
@@ -282,7 +283,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + "0 faceprice, 0 stockprice, 'B' buyselltag,0 exchangerate,";
                 lcsql = lcsql + "PREPAYMENTACTION prepaymentaction,0 prepaymentrate,0 prepaymentdays,0 curramount,";
                 lcsql = lcsql + "0 penalrate,0 intrate,a.productcode securitycode,0 creditdeliveryaction,0 debitdeliveryaction,0 enterdvp,servicetax,";
-                lcsql = lcsql + " junamount,0 exchangetransactionno,0 datasource,'' optionaction,created vardate,to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') sqoffdate,";
+                lcsql = lcsql + " junamount,0 exchangetransactionno,0 datasource,'' optionaction,created vardate,to_date('" + tdSqoffdate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') sqoffdate,";
                 lcsql = lcsql + " 1 varperiod,faceprice facepricerd,acqrate acqrate, loanamount loanamount, f.sharedplid, ";
                 lcsql = lcsql + "0 gainamount,0 shortterm ";
                 lcsql = lcsql + "  FROM stockmovements a, stockmaster c ,family f WHERE f.firmnumber = :firmnumber and 1 = 1 ";
@@ -294,7 +295,7 @@ namespace sebimtftransfer
                 // Pledge movements are kept only when they are unpledged ('D') or when recorddata
                 // starts with "PLD". Rows with no pledge link always pass.
                 lcsql = lcsql + " AND ((a.pledgestockmovement is null) or (a.pledgestockmovement is not null and pledgeaction = 'D')  or (a.pledgestockmovement is not null and pledgeaction <> 'D' and substr(a.recorddata,1,3) = 'PLD')   ) ";
-                lcsql = lcsql + " AND a.transactiondate <= to_date('" + tdVardate.ToString("dd-MMM-yyyy") + "','dd-Mon-yyyy') ";
+                lcsql = lcsql + " AND a.transactiondate <= to_date('" + tdVardate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "','dd-Mon-yyyy') ";
                 lcsql = lcsql + " AND (c.productcode, producttype) IN ";
                 lcsql = lcsql + " (SELECT productcode, producttype FROM stocksystems WHERE firmnumber = :firmnumber and ";
                 lcsql = lcsql + " productcode = " + tnProductcode.ToString() + " and producttype ='T' ";

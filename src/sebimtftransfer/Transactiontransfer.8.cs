@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using System.Transactions;
 using BLL;
@@ -103,7 +104,7 @@ namespace sebimtftransfer
                 lcCommandtext += "";
                 lcCommandtext += ", in_bcode   => '" + loLdcommon.gcFirmnumber + "'";
                 lcCommandtext += ", in_compyr  => " + loLdcommon.gnFinancialyear + "";
-                lcCommandtext += ", in_spandt  => '" + tdSpandate.ToString("dd-MMM-yyyy") + "'";
+                lcCommandtext += ", in_spandt  => '" + tdSpandate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                 lcCommandtext += ", include_fo => " + tnIncludefo + "";
                 lcCommandtext += "); ";
                 lcCommandtext += "end;";
@@ -129,7 +130,7 @@ namespace sebimtftransfer
                 lcCommandtext += "";
                 lcCommandtext += "";
                 lcCommandtext += ", in_bcode   => '" + loLdcommon.gcFirmnumber + "'";
-                lcCommandtext += "" + tdFinancedate.ToString("dd-MMM-yyyy") + "'";
+                lcCommandtext += "" + tdFinancedate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "'";
                 lcCommandtext += ", in_compyr  => " + loLdcommon.gnFinancialyear + "";
                 lcCommandtext += ", include_fo => " + tnIncludefo + "";
                 lcCommandtext += "" + tnIncludemarginac + "";
