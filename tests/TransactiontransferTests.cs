@@ -116,7 +116,7 @@ namespace sebimtftransfer.Tests
         public void Sebimtffundedstocks_reverses_the_funded_stock_movement()
         {
             StandIn.Exec("DELETE FROM stockmovements", "DELETE FROM stockmaster", "DELETE FROM family", "DELETE FROM stocksystems", "DELETE FROM cmbpsbroker",
-                "INSERT INTO family (firmnumber, jiffykey, familycode) VALUES ('0001', 'J1', 'F1')",
+                "INSERT INTO family (firmnumber, jiffykey, familycode, branchcode) VALUES ('0001', 'J1', 'F1', 'B01')",
                 "INSERT INTO stockmovements (firmnumber, familycode, fundcode, productcode, productsubtype, producttype, transactiontype, transactiondate, actualquantity, quantity, amount, sebitransferdt) VALUES ('0001', 'F1', 11, 7, 1, 'T', 'FSTO', DATE '2026-11-10', 100, 100, 5000, DATE '2026-11-11')",
                 // not yet transferred to SEBI MTF
                 "INSERT INTO stockmovements (firmnumber, familycode, fundcode, productcode, productsubtype, producttype, transactiontype, transactiondate, actualquantity, quantity, amount) VALUES ('0001', 'F1', 11, 7, 1, 'T', 'FSTO', DATE '2026-11-10', 50, 50, 2500)",
@@ -131,6 +131,21 @@ namespace sebimtftransfer.Tests
             DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { -100m, -5000m, "O", 3m, 8m, "J1" }, new[] { ldRow["QUANTITY"], ldRow["AMOUNT"], ldRow["BUYSELLTAG"], ldRow["TRANSCODE"], ldRow["SERIALNUMBER"], ldRow["JIFFYKEY"] });
             Assert.Null(loLdcommon.gcConn);
+
+            // a branch login sees its own branch only; with sub-branches, only its families
+            foreach (var loCase in new[] { (0, new[] { "B02" }, new[] { "F1" }, 0), (1, new[] { "B02", "B01" }, new[] { "F2", "F1" }, 1), (1, new[] { "B01" }, new[] { "F2" }, 0) })
+            {
+                loLdcommon = StandIn.Session();
+                loLdcommon.gcBranchid = "S1";
+                loLdcommon.gcBranchcode = loCase.Item2[0];
+                loLdcommon.gnSubho = loCase.Item1;
+                loLdcommon.gaSubbranchho = loCase.Item2;
+                loLdcommon.gnDealerfilter = 1;
+                loLdcommon.gaSubbranchcode = loCase.Item3;
+                ldResult = new Transactiontransfer().Sebimtffundedstocks(loLdcommon, 11, "T", mdDay, mdDay, mdDay, mdDay.AddDays(-30), 0);
+                Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+                Assert.Equal(loCase.Item4, ldResult.Rows.Count);
+            }
         }
     
         private const string Poakeys = "firmnumber, accountnumber, exchangesegmentcode, productcode, class2code, isincode";

@@ -77,9 +77,9 @@ namespace sebimtftransfer
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            lcBranchpos = "trim(branchcode) in  (";
+                            lcBranchpos = " AND trim(f.branchcode) in  (";
                             // The list stops at the first blank entry. For example, {"A","B",""}
-                            // gives trim(branchcode) in  ('A','B').
+                            // gives " AND trim(f.branchcode) in  ('A','B')".
                             for (int i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
                                 lcBranchpos = lcBranchpos + "'" + loLdcommon.gaSubbranchho[i] + "'";
@@ -96,10 +96,11 @@ namespace sebimtftransfer
                                     }
                                 }
                             }
+                            if (!lcBranchpos.EndsWith(")")) lcBranchpos = lcBranchpos + ")";
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 int i = 0;
-                                lcfamilypos = "trim(familycode) in  (";
+                                lcfamilypos = " AND trim(f.familycode) in  (";
                                 // This follows the same rule as the branch list: codes are quoted,
                                 // joined with commas, and closed at the first blank entry. Every
                                 // filter flag adds the code in the same way.
@@ -146,11 +147,12 @@ namespace sebimtftransfer
                                         }
                                     }
                                 }
+                                if (!lcfamilypos.EndsWith(")")) lcfamilypos = lcfamilypos + ")";
                             }
                         }
                         else
                         {
-                            lcBranchpos = "trim(branchcode) in  ('" + loLdcommon.gcBranchcode + "')";
+                            lcBranchpos = " AND trim(f.branchcode) in  ('" + loLdcommon.gcBranchcode + "')";
                         }
                     }
                 }
@@ -174,7 +176,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + "loanamount loanamount, f.sharedplid, ";
                 lcsql = lcsql + "0 gainamount, SHORTTERM*(-1*quantity) shortterm from stockmovements a, stockmaster c ,family f  ";
                 lcsql = lcsql + "where f.firmnumber = :firmnumber and 1 = 1 ";
-                lcsql = lcsql + "AND f.familycode = a.familycode ";
+                lcsql = lcsql + "AND f.familycode = a.familycode " + lcBranchpos + lcfamilypos;
                 lcsql = lcsql + "AND a.fundcode = c.productcode ";
                 lcsql = lcsql + "AND a.transactiontype IN ('FSTO')";
                 // When tnFundedstockatcost is 0, there is no paymentdate limit. Any other value
@@ -234,7 +236,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + "loanamount loanamount, f.sharedplid, ";
                 lcsql = lcsql + "0 gainamount, SHORTTERM*(quantity) shortterm from stockmovements a, stockmaster c ,family f  ";
                 lcsql = lcsql + "where f.firmnumber = :firmnumber and 1 = 1 ";
-                lcsql = lcsql + "AND f.familycode = a.familycode ";
+                lcsql = lcsql + "AND f.familycode = a.familycode " + lcBranchpos + lcfamilypos;
                 lcsql = lcsql + "AND a.fundcode = c.productcode ";
                 lcsql = lcsql + "AND a.transactiontype IN ('SO1','SO2') ";
                 lcsql = lcsql + "AND a.originalbonustransum = 'BON' ";
@@ -287,7 +289,7 @@ namespace sebimtftransfer
                 lcsql = lcsql + " 1 varperiod,faceprice facepricerd,acqrate acqrate, loanamount loanamount, f.sharedplid, ";
                 lcsql = lcsql + "0 gainamount,0 shortterm ";
                 lcsql = lcsql + "  FROM stockmovements a, stockmaster c ,family f WHERE f.firmnumber = :firmnumber and 1 = 1 ";
-                lcsql = lcsql + "and f.familycode = a.familycode ";
+                lcsql = lcsql + "and f.familycode = a.familycode " + lcBranchpos + lcfamilypos;
                 lcsql = lcsql + "AND a.fundcode = c.productcode ";
                 lcsql = lcsql + "AND a.transactiontype in ('STO') ";
                 lcsql = lcsql + " and sebitransferdt is not null ";
