@@ -33,7 +33,7 @@ namespace Mtfshortfall
                 // A 32-bit process on a 64-bit OS is refused; on a 32-bit OS this check passes.
                 if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
                 {
-                    loLdcommon.gcErrormessage = nameof(E.DataService_App_Is_32_bit_instead_of_64_bit);
+                    loLdcommon.gcErrormessage = nameof(MalphodoNames.DataService_App_Is_32_bit_instead_of_64_bit);
                     return null;
                 }
 
@@ -41,21 +41,21 @@ namespace Mtfshortfall
                 // The caller must open the connection beforehand; this method never opens it.
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = nameof(E.Connection_is_not_open);
+                    loLdcommon.gcErrormessage = nameof(MalphodoNames.Connection_is_not_open);
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                     return null;
                 }
 
                 if (string.IsNullOrEmpty(tcSebimtfxmlfile))
                 {
-                    loLdcommon.gcErrormessage = nameof(E.DataService_XML_file_not_provided);
+                    loLdcommon.gcErrormessage = nameof(MalphodoNames.DataService_XML_file_not_provided);
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                     return null;
                 }
 
                 if (!File.Exists(tcSebimtfxmlfile))
                 {
-                    loLdcommon.gcErrormessage = nameof(E.DataService_XML_file_not_exist1) + tcSebimtfxmlfile +nameof(E.DataService_XML_file_not_exist2);
+                    loLdcommon.gcErrormessage = nameof(MalphodoNames.DataService_XML_file_not_exist1) + tcSebimtfxmlfile +nameof(MalphodoNames.DataService_XML_file_not_exist2);
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                     return null;
                 }
@@ -72,18 +72,18 @@ namespace Mtfshortfall
                 // together, so index i in each belongs to the same security.
                 for (int i = 0; i <= loSebimtfxml.Rows.Count - 1; i++)
                 {
-                    if (Convert.ToDouble(loSebimtfxml.Rows[i][nameof(E.TOTRSKTOBECOLT)]) > 0)
+                    if (Convert.ToDouble(loSebimtfxml.Rows[i][nameof(MalphodoNames.TOTRSKTOBECOLT)]) > 0)
                     {
-                        laMaxpoidisin.Add(Convert.ToString(loSebimtfxml.Rows[i][nameof(E.ISIN)]));
-                        laMaxpovalueatrisk.Add(Math.Abs(Convert.ToDouble(loSebimtfxml.Rows[i][nameof(E.TOTRSKTOBECOLT)])));
+                        laMaxpoidisin.Add(Convert.ToString(loSebimtfxml.Rows[i][nameof(MalphodoNames.ISIN)]));
+                        laMaxpovalueatrisk.Add(Math.Abs(Convert.ToDouble(loSebimtfxml.Rows[i][nameof(MalphodoNames.TOTRSKTOBECOLT)])));
                     }
                 }
                 // With no positive risk rows nothing is written and null is returned.
                 if (laMaxpoidisin.Count != 0)
                 {
-                    OracleParameter loPoArrayIsin = new OracleParameter(nameof(E.MAX_POI_ISIN), OracleDbType.Char, 10, ParameterDirection.Input);
-                    OracleParameter loMaxPOIVAR = new OracleParameter(nameof(E.MAX_POI_VAR), OracleDbType.Double);
-                    lcSqlcommand = nameof(E.UPDATE_SEBIMTFPORISK);
+                    OracleParameter loPoArrayIsin = new OracleParameter(nameof(MalphodoNames.MAX_POI_ISIN), OracleDbType.Char, 10, ParameterDirection.Input);
+                    OracleParameter loMaxPOIVAR = new OracleParameter(nameof(MalphodoNames.MAX_POI_VAR), OracleDbType.Double);
+                    lcSqlcommand = nameof(MalphodoNames.UPDATE_SEBIMTFPORISK);
                     loCommand.CommandText = lcSqlcommand;
                     loCommand.CommandType = CommandType.StoredProcedure;
                     // Parameters are matched by name, not by the order they are added.
@@ -101,7 +101,7 @@ namespace Mtfshortfall
                     // The gap recompute runs after the risk update so it sees the new values. The
                     // command object is reused, so the array count is reset to 0 and the
                     // parameters cleared for this unparameterized statement.
-                    loCommand.CommandText = nameof(E.UPDATE_MTFSHORTFALLGAP);
+                    loCommand.CommandText = nameof(MalphodoNames.UPDATE_MTFSHORTFALLGAP);
                     loCommand.Parameters.Clear();
                     loCommand.ArrayBindCount = 0;
                     loCommand.CommandType = CommandType.StoredProcedure;
@@ -113,7 +113,7 @@ namespace Mtfshortfall
                 }
                 else
                 {
-                    loLdcommon.gcErrormessage = nameof(E.DataService_No_DeliveryObligation_found_forshortfall_calculation);
+                    loLdcommon.gcErrormessage = nameof(MalphodoNames.DataService_No_DeliveryObligation_found_forshortfall_calculation);
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                     loSebimtfxml?.Rows?.Clear();
                     loSebimtfxml?.Dispose();
@@ -125,106 +125,106 @@ namespace Mtfshortfall
                 laMaxpovalueatrisk?.Clear();
                 lcSqlcommand = string.Empty;
 
-                // nameof yields the member's identifier text, so each nameof(E.X) puts the literal
+                // nameof yields the member's identifier text, so each nameof(MalphodoNames.X) puts the literal
                 // X into the SQL; renaming a member of E changes the query. Chr(39) is a single
                 // quote.
-                lcSqlcommand = $@"{nameof(E.SELECT)} {nameof(E.DISTINCT)} {Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.QUANTITY)} {nameof(E.MIT_firmnumber)},";
-                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.DELIVERY_SETTLEMENTIDENTIFIER)} {nameof(E.MIT_settlementid)},";
-                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.SECURITYCODE)} {nameof(E.MIT_securityno)},";
-                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.FROM_DATE)} {nameof(E.MIT_fromdate)},";
-                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(E.TO_DATE)} {nameof(E.MIT_todate)},";
+                lcSqlcommand = $@"{nameof(MalphodoNames.SELECT)} {nameof(MalphodoNames.DISTINCT)} {Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(MalphodoNames.QUANTITY)} {nameof(MalphodoNames.MIT_firmnumber)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(MalphodoNames.DELIVERY_SETTLEMENTIDENTIFIER)} {nameof(MalphodoNames.MIT_settlementid)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(MalphodoNames.SECURITYCODE)} {nameof(MalphodoNames.MIT_securityno)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(MalphodoNames.FROM_DATE)} {nameof(MalphodoNames.MIT_fromdate)},";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||MOD1.{nameof(MalphodoNames.TO_DATE)} {nameof(MalphodoNames.MIT_todate)},";
                 lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)}||CASE ";
                 // Shortfall types are folded: D stays D, P and TD become P, L and TL become L. Any
                 // other value gives NULL from the CASE.
-                lcSqlcommand += $@"WHEN MOD1.{nameof(E.TYPEOFSHORTFALL)} IN {Strings.Chr(39)}{nameof(E.D)}{Strings.Chr(39)} THEN {Strings.Chr(39)}{nameof(E.D)}{Strings.Chr(39)} ";
-                lcSqlcommand += $@"WHEN MOD1.{nameof(E.TYPEOFSHORTFALL)} IN ({Strings.Chr(39)}{nameof(E.P)}{Strings.Chr(39)},{Strings.Chr(39)}{nameof(E.TD)}{Strings.Chr(39)}) THEN {Strings.Chr(39)}{nameof(E.P)}{Strings.Chr(39)}";
-                lcSqlcommand += $@"WHEN MOD1.{nameof(E.TYPEOFSHORTFALL)} IN ({Strings.Chr(39)}{nameof(E.L)}{Strings.Chr(39)},{Strings.Chr(39)}{nameof(E.TL)}{Strings.Chr(39)})  THEN {Strings.Chr(39)}{nameof(E.L)}{Strings.Chr(39)} END||";
-                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)} {nameof(E.MIT_typeofshortfall)},";
+                lcSqlcommand += $@"WHEN MOD1.{nameof(MalphodoNames.TYPEOFSHORTFALL)} IN {Strings.Chr(39)}{nameof(MalphodoNames.D)}{Strings.Chr(39)} THEN {Strings.Chr(39)}{nameof(MalphodoNames.D)}{Strings.Chr(39)} ";
+                lcSqlcommand += $@"WHEN MOD1.{nameof(MalphodoNames.TYPEOFSHORTFALL)} IN ({Strings.Chr(39)}{nameof(MalphodoNames.P)}{Strings.Chr(39)},{Strings.Chr(39)}{nameof(MalphodoNames.TD)}{Strings.Chr(39)}) THEN {Strings.Chr(39)}{nameof(MalphodoNames.P)}{Strings.Chr(39)}";
+                lcSqlcommand += $@"WHEN MOD1.{nameof(MalphodoNames.TYPEOFSHORTFALL)} IN ({Strings.Chr(39)}{nameof(MalphodoNames.L)}{Strings.Chr(39)},{Strings.Chr(39)}{nameof(MalphodoNames.TL)}{Strings.Chr(39)})  THEN {Strings.Chr(39)}{nameof(MalphodoNames.L)}{Strings.Chr(39)} END||";
+                lcSqlcommand += $@"{Strings.Chr(39)} ### {Strings.Chr(39)} {nameof(MalphodoNames.MIT_typeofshortfall)},";
                 // Numeric outputs are rounded to 5 decimal places.
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.SHORTFALLQTY)},5) {nameof(E.MIT_shortfallqty)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.SHORTFALLVALUETOBECOL)},5) {nameof(E.MIT_shortfallvalue)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.MARKETPRICEPERSHARE)},5) {nameof(E.MIT_marketprice)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.OBLIGATIONRISKPERUNIT)},5) {nameof(E.MIT_risk)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.TOTALRISKTOBECOL)},5) {nameof(E.MIT_totalrisk)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.SETTLEMENTSTATUS)} {nameof(E.MIT_settlementstatus)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.QUANTITY)},5) {nameof(E.MIT_quantity)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.CASHMARKETVALUESHORTFALL)},5) {nameof(E.MIT_cashmktvalueshortfall)},";
-                lcSqlcommand += $@"{nameof(E.ROUND_FUN)}(MOD1.{nameof(E.TRANSACTIONPRICE)},5) {nameof(E.MIT_transactionprice)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.DELRECFLAG)} {nameof(E.MIT_delrecflag)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.PARTICIPANTSTATUS)} {nameof(E.MIT_participantstatus)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BUYSELLINDICATOR)} {nameof(E.MIT_buysellindicator)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.CPCODE)} {nameof(E.MIT_cpcode)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.ORDERTYPE)} {nameof(E.MIT_ordertype)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.PROVISIONOFSECTION)} {nameof(E.MIT_usrtxt)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.GROUPCODE)} {nameof(E.MIT_groupid)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.ERRORCODE)} {nameof(E.MIT_errorcode)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_INSTRUMENTCATEGORY)} {nameof(E.MIT_ScripType)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_REMARKS)} {nameof(E.MIT_Remarks)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.BASE_COL_FROMDATE)} {nameof(E.MIT_FINSEC_DOWNLOAD_DATE)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.MIT_SETTLEMENTTYPE)} {nameof(E.MIT_SETTLEMENT_TYPE)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.DELEVERY_OBLIG_REF_NUM)} {nameof(E.MIT_DelAdvanceNumber)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.TRANSACTIONDATE)} {nameof(E.MIT_TransDate)},";
-                lcSqlcommand += $@"MOD1.{nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)} {nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)}";
-                lcSqlcommand += $@" {nameof(E.FROM)} ";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.SHORTFALLQTY)},5) {nameof(MalphodoNames.MIT_shortfallqty)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.SHORTFALLVALUETOBECOL)},5) {nameof(MalphodoNames.MIT_shortfallvalue)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.MARKETPRICEPERSHARE)},5) {nameof(MalphodoNames.MIT_marketprice)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.OBLIGATIONRISKPERUNIT)},5) {nameof(MalphodoNames.MIT_risk)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.TOTALRISKTOBECOL)},5) {nameof(MalphodoNames.MIT_totalrisk)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.SETTLEMENTSTATUS)} {nameof(MalphodoNames.MIT_settlementstatus)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.QUANTITY)},5) {nameof(MalphodoNames.MIT_quantity)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.CASHMARKETVALUESHORTFALL)},5) {nameof(MalphodoNames.MIT_cashmktvalueshortfall)},";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ROUND_FUN)}(MOD1.{nameof(MalphodoNames.TRANSACTIONPRICE)},5) {nameof(MalphodoNames.MIT_transactionprice)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.DELRECFLAG)} {nameof(MalphodoNames.MIT_delrecflag)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.PARTICIPANTSTATUS)} {nameof(MalphodoNames.MIT_participantstatus)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.BUYSELLINDICATOR)} {nameof(MalphodoNames.MIT_buysellindicator)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.CPCODE)} {nameof(MalphodoNames.MIT_cpcode)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.ORDERTYPE)} {nameof(MalphodoNames.MIT_ordertype)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.PROVISIONOFSECTION)} {nameof(MalphodoNames.MIT_usrtxt)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.GROUPCODE)} {nameof(MalphodoNames.MIT_groupid)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.ERRORCODE)} {nameof(MalphodoNames.MIT_errorcode)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.BASE_COL_INSTRUMENTCATEGORY)} {nameof(MalphodoNames.MIT_ScripType)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.BASE_COL_REMARKS)} {nameof(MalphodoNames.MIT_Remarks)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.BASE_COL_FROMDATE)} {nameof(MalphodoNames.MIT_FINSEC_DOWNLOAD_DATE)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.MIT_SETTLEMENTTYPE)} {nameof(MalphodoNames.MIT_SETTLEMENT_TYPE)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.DELEVERY_OBLIG_REF_NUM)} {nameof(MalphodoNames.MIT_DelAdvanceNumber)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.TRANSACTIONDATE)} {nameof(MalphodoNames.MIT_TransDate)},";
+                lcSqlcommand += $@"MOD1.{nameof(MalphodoNames.MIT_SETTLETOUT_ACTIVITYDATE)} {nameof(MalphodoNames.MIT_SETTLETOUT_ACTIVITYDATE)}";
+                lcSqlcommand += $@" {nameof(MalphodoNames.FROM)} ";
                 // Left outer joins keep every gap row even when no matching base, transaction or
                 // activity row exists; those columns are then null. DISTINCT removes repeats when
                 // a join matches more than one row.
                 lcSqlcommand +=
-                $@"(SELECT DISTINCT {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.QUANTITY)} {nameof(E.QUANTITY)}--Col1 = MTFSHORTFALLQTY 
-                ,{nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SETTLEMENTID)} {nameof(E.DELIVERY_SETTLEMENTIDENTIFIER)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.PROCESSID)} {nameof(E.Processid)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SETTLEMENTSTATUS)} {nameof(E.SETTLEMENTSTATUS)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.CPCODE)} {nameof(E.CPCODE)},--Col4=COUNTER_PARTY_CODE
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.ORDERTYPE)} {nameof(E.ORDERTYPE)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.PROVISIONOFSECTION)} {nameof(E.PROVISIONOFSECTION)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.PARTICIPANTCODE)} {nameof(E.MIT_firmnumber)},--Col8= PARTICIPANTCODE 
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SECURITYCODE)} {nameof(E.SECURITYCODE)},--Col9 = SECURITY_CODE
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SCRIPVALUE)} {nameof(E.SCRIPVALUE)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.GROUPCODE)} {nameof(E.GROUPCODE)}, --Col12 = GROUP_CODE
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.DELRECFLAG)} {nameof(E.DELRECFLAG)}, --Col13 = DELVERY_RECIEVE_FLAG
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.FROM_DATE)} {nameof(E.FROM_DATE)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.TO_DATE)} {nameof(E.TO_DATE)},--Col16
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.TYPEOFSHORTFALL)} {nameof(E.TYPEOFSHORTFALL)},
-                round({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SHORTFALLQTY)},5) {nameof(E.SHORTFALLQTY)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SHORTFALLVALUE)} {nameof(E.SHORTFALLVALUETOBECOL)},--Col19 = MTFSHORTFALLVALUETOBECOLLECT
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.PARTICIPANTSTATUS)} {nameof(E.PARTICIPANTSTATUS)},  --Col20 = PARTICIPANTSTATUS
-                round({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.MARKETPRICEPERSHARE)},5) {nameof(E.MARKETPRICEPERSHARE)}, --Col21 = MARKETPRICEPERSHARE
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.BUYSELLINDICATOR)} {nameof(E.BUYSELLINDICATOR)}, --Col22 =BUYSELLINDICATOR
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.ERRORCODE)} {nameof(E.ERRORCODE)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.TOTALRISKTOBECOLT)} {nameof(E.TOTALRISKTOBECOL)},--Col23 =TOTALRISKTOBECOLT
-                round({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.OBLRSK)},5) {nameof(E.OBLIGATIONRISKPERUNIT)}, --Col24 = OBLRSK
-                round({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SHORTFALLVALUE)},5) {nameof(E.CASHMARKETVALUESHORTFALL)}, --CASHMARKETVALUESHORTFALL
-                round({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.RISKPERC)},5) {nameof(E.RISKPERC)}, --Col25 = RISKPERC
-                round({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.TRANSACTIONPRICE)},5) {nameof(E.TRANSACTIONPRICE)}, --Col26 = TRANSACTIONPRICE
-                {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_INSTRUMENTCATEGORY)} {nameof(E.BASE_COL_INSTRUMENTCATEGORY)},
-                {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_REMARKS)} {nameof(E.BASE_COL_REMARKS)},
-                {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_FROMDATE)} {nameof(E.BASE_COL_FROMDATE)},
-                {nameof(E.Base_col_table)}.{nameof(E.MIT_SETTLEMENTTYPE)} {nameof(E.MIT_SETTLEMENTTYPE)},
-                {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.DELEVERY_OBLIG_REF_NUM)} {nameof(E.DELEVERY_OBLIG_REF_NUM)},
-                {nameof(E.MC_PO_TRAN)}.{nameof(E.TRANSACTIONDATE)} {nameof(E.TRANSACTIONDATE)},
-                {nameof(E.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)} {nameof(E.MIT_SETTLETOUT_ACTIVITYDATE)}
-                FROM {nameof(E.MTF_SHORTFALL_GAP)}
-                LEFT OUTER JOIN {nameof(E.Base_col_table)} ON({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.PARTICIPANTCODE)} = {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_PARTICIPANTCODE)}
-                AND {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SECURITYCODE)} = {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_SECURITY_CODE)}
-                AND {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SETTLEMENTID)} = {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_SETTLEMENTIDENTIFIER)}
-                AND trunc({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.TO_DATE)}) = {nameof(E.Base_col_table)}.{nameof(E.BASE_COL_TO_DATE)})
-                LEFT OUTER JOIN {nameof(E.MC_PO_TRAN)} ON({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.DELEVERY_OBLIG_REF_NUM)} = {nameof(E.MC_PO_TRAN)}.{nameof(E.TRANSACTIONOBLIGATIONREFNO)})
-                LEFT OUTER JOIN {nameof(E.MIT_BSE_ACTIVITY_ALLOCATION)} ON({nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SECURITYCODE)} = {nameof(E.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(E.MIT_SECURITY_NO)}
-                AND {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.PARTICIPANTCODE)} = {nameof(E.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(E.MIT_FIRMNUMBER)}
-                AND {nameof(E.MTF_SHORTFALL_GAP)}.{nameof(E.SETTLEMENTID)} = {nameof(E.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(E.MIT_SETTLEMENT_ID)})) ";
+                $@"(SELECT DISTINCT {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.QUANTITY)} {nameof(MalphodoNames.QUANTITY)}--Col1 = MTFSHORTFALLQTY 
+                ,{nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SETTLEMENTID)} {nameof(MalphodoNames.DELIVERY_SETTLEMENTIDENTIFIER)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.PROCESSID)} {nameof(MalphodoNames.Processid)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SETTLEMENTSTATUS)} {nameof(MalphodoNames.SETTLEMENTSTATUS)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.CPCODE)} {nameof(MalphodoNames.CPCODE)},--Col4=COUNTER_PARTY_CODE
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.ORDERTYPE)} {nameof(MalphodoNames.ORDERTYPE)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.PROVISIONOFSECTION)} {nameof(MalphodoNames.PROVISIONOFSECTION)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.PARTICIPANTCODE)} {nameof(MalphodoNames.MIT_firmnumber)},--Col8= PARTICIPANTCODE 
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SECURITYCODE)} {nameof(MalphodoNames.SECURITYCODE)},--Col9 = SECURITY_CODE
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SCRIPVALUE)} {nameof(MalphodoNames.SCRIPVALUE)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.GROUPCODE)} {nameof(MalphodoNames.GROUPCODE)}, --Col12 = GROUP_CODE
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.DELRECFLAG)} {nameof(MalphodoNames.DELRECFLAG)}, --Col13 = DELVERY_RECIEVE_FLAG
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.FROM_DATE)} {nameof(MalphodoNames.FROM_DATE)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.TO_DATE)} {nameof(MalphodoNames.TO_DATE)},--Col16
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.TYPEOFSHORTFALL)} {nameof(MalphodoNames.TYPEOFSHORTFALL)},
+                round({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SHORTFALLQTY)},5) {nameof(MalphodoNames.SHORTFALLQTY)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SHORTFALLVALUE)} {nameof(MalphodoNames.SHORTFALLVALUETOBECOL)},--Col19 = MTFSHORTFALLVALUETOBECOLLECT
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.PARTICIPANTSTATUS)} {nameof(MalphodoNames.PARTICIPANTSTATUS)},  --Col20 = PARTICIPANTSTATUS
+                round({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.MARKETPRICEPERSHARE)},5) {nameof(MalphodoNames.MARKETPRICEPERSHARE)}, --Col21 = MARKETPRICEPERSHARE
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.BUYSELLINDICATOR)} {nameof(MalphodoNames.BUYSELLINDICATOR)}, --Col22 =BUYSELLINDICATOR
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.ERRORCODE)} {nameof(MalphodoNames.ERRORCODE)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.TOTALRISKTOBECOLT)} {nameof(MalphodoNames.TOTALRISKTOBECOL)},--Col23 =TOTALRISKTOBECOLT
+                round({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.OBLRSK)},5) {nameof(MalphodoNames.OBLIGATIONRISKPERUNIT)}, --Col24 = OBLRSK
+                round({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SHORTFALLVALUE)},5) {nameof(MalphodoNames.CASHMARKETVALUESHORTFALL)}, --CASHMARKETVALUESHORTFALL
+                round({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.RISKPERC)},5) {nameof(MalphodoNames.RISKPERC)}, --Col25 = RISKPERC
+                round({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.TRANSACTIONPRICE)},5) {nameof(MalphodoNames.TRANSACTIONPRICE)}, --Col26 = TRANSACTIONPRICE
+                {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_INSTRUMENTCATEGORY)} {nameof(MalphodoNames.BASE_COL_INSTRUMENTCATEGORY)},
+                {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_REMARKS)} {nameof(MalphodoNames.BASE_COL_REMARKS)},
+                {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_FROMDATE)} {nameof(MalphodoNames.BASE_COL_FROMDATE)},
+                {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.MIT_SETTLEMENTTYPE)} {nameof(MalphodoNames.MIT_SETTLEMENTTYPE)},
+                {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.DELEVERY_OBLIG_REF_NUM)} {nameof(MalphodoNames.DELEVERY_OBLIG_REF_NUM)},
+                {nameof(MalphodoNames.MC_PO_TRAN)}.{nameof(MalphodoNames.TRANSACTIONDATE)} {nameof(MalphodoNames.TRANSACTIONDATE)},
+                {nameof(MalphodoNames.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(MalphodoNames.MIT_SETTLETOUT_ACTIVITYDATE)} {nameof(MalphodoNames.MIT_SETTLETOUT_ACTIVITYDATE)}
+                FROM {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}
+                LEFT OUTER JOIN {nameof(MalphodoNames.Base_col_table)} ON({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.PARTICIPANTCODE)} = {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_PARTICIPANTCODE)}
+                AND {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SECURITYCODE)} = {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_SECURITY_CODE)}
+                AND {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SETTLEMENTID)} = {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_SETTLEMENTIDENTIFIER)}
+                AND trunc({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.TO_DATE)}) = {nameof(MalphodoNames.Base_col_table)}.{nameof(MalphodoNames.BASE_COL_TO_DATE)})
+                LEFT OUTER JOIN {nameof(MalphodoNames.MC_PO_TRAN)} ON({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.DELEVERY_OBLIG_REF_NUM)} = {nameof(MalphodoNames.MC_PO_TRAN)}.{nameof(MalphodoNames.TRANSACTIONOBLIGATIONREFNO)})
+                LEFT OUTER JOIN {nameof(MalphodoNames.MIT_BSE_ACTIVITY_ALLOCATION)} ON({nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SECURITYCODE)} = {nameof(MalphodoNames.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(MalphodoNames.MIT_SECURITY_NO)}
+                AND {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.PARTICIPANTCODE)} = {nameof(MalphodoNames.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(MalphodoNames.MIT_FIRMNUMBER)}
+                AND {nameof(MalphodoNames.MTF_SHORTFALL_GAP)}.{nameof(MalphodoNames.SETTLEMENTID)} = {nameof(MalphodoNames.MIT_BSE_ACTIVITY_ALLOCATION)}.{nameof(MalphodoNames.MIT_SETTLEMENT_ID)})) ";
                 // A row is kept if it has both a positive quantity and a positive shortfall
                 // quantity, or both a positive market price and a positive shortfall value.
                 lcSqlcommand +=
                @" MOD1 WHERE((mod1.QUANTITY > 0 AND mod1.SHORTFALLQTY > 0) OR(mod1.MARKETPRICEPERSHARE > 0 AND mod1.SHORTFALLVALUETOBECOL > 0))";
                 // Sorts by the first output column.
-                lcSqlcommand += $@"{nameof(E.ORDER)} {nameof(E.BY)} 1 {nameof(E.ASC)}";
+                lcSqlcommand += $@"{nameof(MalphodoNames.ORDER)} {nameof(MalphodoNames.BY)} 1 {nameof(MalphodoNames.ASC)}";
 
                 // The adapter is stored on loLdcommon so the finally block can dispose it.
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
                 DataTable loMTFShortfall = new DataTable();
                 int Final = loLdcommon.moDataadapter.Fill(loMTFShortfall);
                 // On success gcErrormessage also carries a message with the row count.
-                loLdcommon.gcErrormessage = nameof(E.DataService_message_Line1) + loMTFShortfall.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = nameof(MalphodoNames.DataService_message_Line1) + loMTFShortfall.Rows.Count.ToString();
                 // The connection is closed before returning; the finally block still disposes it.
                 if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                 lcSqlcommand = null;
@@ -246,11 +246,11 @@ namespace Mtfshortfall
                     }
                 }
 
-                loLdcommon.gcErrormessage = nameof(E.Data_Services) + loEx.Message + Environment.NewLine + nameof(E.Error_occured_in) + System.Reflection.MethodBase.GetCurrentMethod().Name + nameof(E._in_line_number) + lcStrackTrace6;
+                loLdcommon.gcErrormessage = nameof(MalphodoNames.Data_Services) + loEx.Message + Environment.NewLine + nameof(MalphodoNames.Error_occured_in) + System.Reflection.MethodBase.GetCurrentMethod().Name + nameof(MalphodoNames._in_line_number) + lcStrackTrace6;
                  if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                 // lcSqlcommand holds the last statement text built: the update command name if the
                 // update failed, or the select text if the select failed.
-                loLdcommon.WriteToErrorLog(nameof(E.MTF_Shortfall), loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSqlcommand);
+                loLdcommon.WriteToErrorLog(nameof(MalphodoNames.MTF_Shortfall), loEx.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSqlcommand);
                 return null;
             }
             finally

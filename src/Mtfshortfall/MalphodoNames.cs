@@ -3,7 +3,7 @@ namespace Mtfshortfall
     /// <summary>
     /// Names that Malphodo turns into SQL words, column names and messages through nameof.
     /// </summary>
-    internal enum E
+    internal enum MalphodoNames
     {
         DataService_App_Is_32_bit_instead_of_64_bit,
         Connection_is_not_open,
