@@ -256,7 +256,7 @@ namespace sebimtf
               {
                 if (Conversion.Val(Regex.Match(loE.StackTrace, ":line").Index) > 0d)
                 {
-                  Int32.TryParse(Regex.Match(loE.StackTrace.Substring(loE.StackTrace.IndexOf(":line", 0) + 6), "^\\d+").Value, out lnErrorno);   // 68599-Issue Fix
+                  Int32.TryParse(Regex.Match(loE.StackTrace.Substring(loE.StackTrace.IndexOf(":line", 0) + 6), "^\\d+").Value, out lnErrorno);
 
                 }
               }

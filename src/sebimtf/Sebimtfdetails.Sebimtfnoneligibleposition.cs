@@ -15,7 +15,7 @@ using Ldcommon;
 namespace sebimtf
 {
     /// 		<summary>
-    /// 		This class is part of request 440 i.e. Sebi Mtf Details(Non-Eligible Position).
+    /// 		This class is part of Sebi Mtf Details(Non-Eligible Position).
     /// 		In this file, there is one function:
     /// 		a> Sebimtfnoneligibleposition : This function returns Datatable containing the records for Non-Eligible Position.
     ///          It returns dataTable. It accepts following paramters as input by user
