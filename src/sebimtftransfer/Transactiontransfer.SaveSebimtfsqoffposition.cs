@@ -32,7 +32,7 @@ namespace sebimtftransfer
             OracleCommand bulkUpdateCommand = null;
             try
 			{
-				if (((IDbConnection) loLdcommon.gcConn).State != ConnectionState.Open)
+				if (loLdcommon.gcConn.State != ConnectionState.Open)
 				{
 					loLdcommon.gcErrormessage = "Connection Closed";
 					return null;
@@ -54,7 +54,7 @@ namespace sebimtftransfer
 					if (Environment.Is64BitProcess == false)
 					{
 						loLdcommon.gcErrormessage = "This is a 32 bit program. Please target x64 or x86 or AnyCPU";
-						if (((IDbConnection) loLdcommon.gcConn).State == ConnectionState.Open)
+						if (loLdcommon.gcConn.State == ConnectionState.Open)
 						{
 							loLdcommon.gcConn.Close();
 						}
@@ -523,7 +523,7 @@ namespace sebimtftransfer
 				if (getBuytransactionSet.Rows.Count == 0)
 				{
 					loLdcommon.gcErrormessage = "No Records Found!";
-					if (((IDbConnection) loLdcommon.gcConn).State == ConnectionState.Open)
+					if (loLdcommon.gcConn.State == ConnectionState.Open)
 					{
 						loLdcommon.gcConn.Close();
 					}
@@ -700,7 +700,7 @@ namespace sebimtftransfer
 					lcSqlstatement += " AND (lnsell > 0 OR lnbuy > 0)";
 					lcSqlstatement += " AND NOT (TRANSACTION IN (3) AND booktype IN (4))";
 
-					((IDbCommand) bulkUpdateCommand).CommandText = lcSqlstatement;
+					bulkUpdateCommand.CommandText = lcSqlstatement;
 					bulkUpdateCommand.ArrayBindCount = Convert.ToInt32(tcTransactionNumberArrayList.Count());
 					// The same command and the same parameter objects serve both the update and
 					// the insert. Clearing the list first stops the update's parameters from being
@@ -742,7 +742,7 @@ namespace sebimtftransfer
 					// TO_DATE does not depend on the session's NLS date language.
 					lcSqlstatement += " ,TO_DATE('" + tdTransactiondate.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture) + "','DD-MM-YYYY'))";
 
-					((IDbCommand) bulkUpdateCommand).CommandText = lcSqlstatement;
+					bulkUpdateCommand.CommandText = lcSqlstatement;
                     bulkUpdateCommand.ArrayBindCount = Convert.ToInt32(t1TcTransactionNumberArrayList.Count());
 					bulkUpdateCommand.Parameters?.Clear();
 
@@ -795,7 +795,7 @@ namespace sebimtftransfer
 				// by this method.
 				oTrn.Commit();
 
-				if (((IDbConnection) loLdcommon.gcConn).State == ConnectionState.Open)
+				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
 				}
@@ -917,7 +917,7 @@ namespace sebimtftransfer
 					}
 				}
 				loLdcommon.gcErrormessage = "Error during Transfer Transaction." + ex.Message + Environment.NewLine + "Method Name: " + MethodInfo.GetCurrentMethod().Name + "Line No: " + errorline;
-				if (((IDbConnection) loLdcommon.gcConn).State == ConnectionState.Open)
+				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
 					loLdcommon.gcConn.Close();
 				}

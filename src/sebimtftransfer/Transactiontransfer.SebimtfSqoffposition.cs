@@ -26,7 +26,7 @@ namespace sebimtftransfer
 				if (loLdcommon.gcConn.State != ConnectionState.Open)
 				{
 					loLdcommon.gcErrormessage = "Connection should be in open state";
-					return (DataTable)null;
+					return null;
 				}
 				// A 32-bit process on a 64-bit OS is rejected outright. The message tells the
 				// operator to change the IIS application pool setting.
@@ -35,7 +35,7 @@ namespace sebimtftransfer
 					loLdcommon.gcErrormessage = "OLE DB run is forced in 32 bit mode, turn OFF Load IIS in 32-bit mode under Advanced settings of respective Application Pool";
 					if (loLdcommon.gcConn.State == ConnectionState.Open)
 						loLdcommon.gcConn.Close();
-					return (DataTable)null;
+					return null;
 				}
 				// Only firm-level runs are allowed. Any nonzero product code is refused.
 				if (tnProductcode != 0)
@@ -43,7 +43,7 @@ namespace sebimtftransfer
 					loLdcommon.gcErrormessage = "Transfer of product level is blocked";
 					if (loLdcommon.gcConn.State == ConnectionState.Open)
 						loLdcommon.gcConn.Close();
-					return (DataTable)null;
+					return null;
 				}
 				// Trimmed "CP" marks a commodity-broking client, and those are refused.
 				if (tcProducttype.Trim() == "CP")
@@ -51,7 +51,7 @@ namespace sebimtftransfer
 					loLdcommon.gcErrormessage = "This process is specific to Stock Broking Clients. You are proceeding for a Commodity Broking Client.";
 					if (loLdcommon.gcConn.State == ConnectionState.Open)
 						loLdcommon.gcConn.Close();
-					return (DataTable)null;
+					return null;
 				}
 				string lcTempwhere = string.Empty;
 				string lcSubbranchwhere = string.Empty;
@@ -199,7 +199,7 @@ namespace sebimtftransfer
 				// Reads the number after "line:" in the stack trace. When that text is absent, the
 				// line is reported as 0.
 				int tnLine = 0;
-				if (Regex.IsMatch(ex.StackTrace, "line:") && Conversion.Val((object)Regex.Match(ex.StackTrace, "line:").Index) > 0.0)
+				if (Regex.IsMatch(ex.StackTrace, "line:") && Conversion.Val(Regex.Match(ex.StackTrace, "line:").Index) > 0.0)
 					tnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line:", 0) + 6));
 				loLdcommon.gcErrormessage = "Error@ " + ex.Message + Environment.NewLine + "@Procedure " + MethodBase.GetCurrentMethod().Name + ", line:" + tnLine.ToString();
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -208,7 +208,7 @@ namespace sebimtftransfer
 				// logged too. lcSqlline is empty if the failure happened before the query was
 				// built.
 				loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSqlline);
-				return (DataTable)null;
+				return null;
 			}
 			finally
 			{
