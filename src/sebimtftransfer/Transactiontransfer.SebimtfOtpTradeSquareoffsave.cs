@@ -116,10 +116,10 @@ namespace sebimtftransfer
                     // added in need not follow the order of the placeholders in the statement. The
                     // :orderno placeholder appears twice and is fed by this one array.
                     loOracleCommand.Parameters.Add(oPROC_ORDER_NO);
-                    var loTest = loOracleCommand.Parameters.Add(oPROC_SOURCE);
-                    var loTest1 = loOracleCommand.Parameters.Add(oPROC_ERROR_CODE);
+                    loOracleCommand.Parameters.Add(oPROC_SOURCE);
+                    loOracleCommand.Parameters.Add(oPROC_ERROR_CODE);
 
-                    var loTestTran = loOracleCommand.Parameters.Add(oPROC_STATUS);
+                    loOracleCommand.Parameters.Add(oPROC_STATUS);
                     loOracleCommand.Parameters.Add(oPROC_REQ_NO);
                     loOracleCommand.BindByName = true;
                     int ln = loOracleCommand.ExecuteNonQuery();

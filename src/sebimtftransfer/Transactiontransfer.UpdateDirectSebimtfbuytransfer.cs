@@ -131,8 +131,8 @@ namespace sebimtftransfer
                     pcScheme.Value = scheme.ToArray();
                     pnTaxlotheader.Value = taxlotheader.ToArray();
                     loCommand.Parameters?.Clear();
-                    var pcscheme = loCommand.Parameters.Add(pcScheme);
-                    var loParam5 = loCommand.Parameters.Add(pnTaxlotheader);
+                    loCommand.Parameters.Add(pcScheme);
+                    loCommand.Parameters.Add(pnTaxlotheader);
                     var lnCount = loCommand.ExecuteNonQuery();
 
                     // This recomputes the remaining quantity as order quantity minus executed
@@ -570,10 +570,10 @@ namespace sebimtftransfer
                         // used, because every bound parameter must be an array of length
                         // ArrayBindCount.
                         pcFirmnumber.Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, jobnumber.Count).ToArray();
-                        var loParam0 = loCommand.Parameters.Add(pnOrderprice);                        
-                        var loParam2 = loCommand.Parameters.Add(pnJobnumber);
+                        loCommand.Parameters.Add(pnOrderprice);                        
+                        loCommand.Parameters.Add(pnJobnumber);
                         loCommand.Parameters.Add(pcFirmnumber);
-                        var loParam3 = loCommand.Parameters.Add(pnReferencenumber);
+                        loCommand.Parameters.Add(pnReferencenumber);
                         loCommand.ExecuteNonQuery();
                     }
 
@@ -629,23 +629,23 @@ namespace sebimtftransfer
                         pdTransactiondate.Value = Enumerable.Repeat(tdTransactiondate.Date, taxlotquantity.Count).ToArray();
 
                         loCommand.Parameters.Add(pcFirmnumber);
-                        var loParam1 = loCommand.Parameters.Add(pnJobnumber);                       
-                        var loParam3 = loCommand.Parameters.Add(pnReferencenumber);                        
-                        var loParam17 = loCommand.Parameters.Add(pnBoexchangecode);
-                        var loParam18 = loCommand.Parameters.Add(pnBobooktypecode);
-                        var loParam19 = loCommand.Parameters.Add(pnBosettlement);
-                        var loParam43 = loCommand.Parameters.Add(pnClusteraccount);
-                        var loParam38 = loCommand.Parameters.Add(pnScheme);
-                        var loParam29 = loCommand.Parameters.Add(pnOrderprice);
-                        var loParam33 = loCommand.Parameters.Add(pnTradecommission);
-                        var loParam63 = loCommand.Parameters.Add(pnConsideration);
-                        var loParam52 = loCommand.Parameters.Add(pnPortfolio);
-                        var loParam53 = loCommand.Parameters.Add(pnHolder);
-                        var loParam56 = loCommand.Parameters.Add(pnTrustee);
-                        var loParam68 = loCommand.Parameters.Add(pnVenavvalue);
-                        var loParam101 = loCommand.Parameters.Add(pnSqexchangecode);
-                        var loParam102 = loCommand.Parameters.Add(pnSqbooktypecode);
-                        var loParam103 = loCommand.Parameters.Add(pnSqsettlement);
+                        loCommand.Parameters.Add(pnJobnumber);                       
+                        loCommand.Parameters.Add(pnReferencenumber);                        
+                        loCommand.Parameters.Add(pnBoexchangecode);
+                        loCommand.Parameters.Add(pnBobooktypecode);
+                        loCommand.Parameters.Add(pnBosettlement);
+                        loCommand.Parameters.Add(pnClusteraccount);
+                        loCommand.Parameters.Add(pnScheme);
+                        loCommand.Parameters.Add(pnOrderprice);
+                        loCommand.Parameters.Add(pnTradecommission);
+                        loCommand.Parameters.Add(pnConsideration);
+                        loCommand.Parameters.Add(pnPortfolio);
+                        loCommand.Parameters.Add(pnHolder);
+                        loCommand.Parameters.Add(pnTrustee);
+                        loCommand.Parameters.Add(pnVenavvalue);
+                        loCommand.Parameters.Add(pnSqexchangecode);
+                        loCommand.Parameters.Add(pnSqbooktypecode);
+                        loCommand.Parameters.Add(pnSqsettlement);
                         loCommand.Parameters.Add(pdTransactiondate);
                         loCommand.ExecuteNonQuery();
 
