@@ -404,7 +404,7 @@ namespace sebimtf
 
             catch (Exception loEr)
             {
-                var lnColnum = 0;
+                var lnLinenumber = 0;
                 // The catch takes the digits that start 6 characters after the first "line" in the
                 // stack trace as the reported line number. It stays 0 when no frame for this
                 // method is found.
@@ -412,10 +412,10 @@ namespace sebimtf
                 {
                     if (System.Convert.ToDouble(Regex.Match(loEr.StackTrace, "(at.*?\\.SebimtfSquareoffsave\\(\\))").Index) > 0)
                     {
-                        Int32.TryParse(Regex.Match(loEr.StackTrace.Substring(loEr.StackTrace.IndexOf("line", 0) + 6), "^\\d+").Value, out lnColnum);
+                        Int32.TryParse(Regex.Match(loEr.StackTrace.Substring(loEr.StackTrace.IndexOf("line", 0) + 6), "^\\d+").Value, out lnLinenumber);
                     }
                 }
-                loLdcommon.gcErrormessage = "Application error: " + loEr.Message + System.Environment.NewLine + "Module " + System.Reflection.MethodBase.GetCurrentMethod().Name + ". line " + lnColnum;
+                loLdcommon.gcErrormessage = "Application error: " + loEr.Message + System.Environment.NewLine + "Module " + System.Reflection.MethodBase.GetCurrentMethod().Name + ". line " + lnLinenumber;
                 // The rollback runs only while the transaction is still tied to a connection. It
                 // is skipped when the failure happened before BeginTransaction.
                 if (loTra?.Connection != null)

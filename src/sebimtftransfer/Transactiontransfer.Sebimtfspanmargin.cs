@@ -241,16 +241,16 @@ namespace sebimtftransfer
             }
             catch (Exception ex)
             {
-                int fileno = 0;
+                int lnLinenumber = 0;
                 if (Regex.IsMatch(ex.StackTrace, @".cs:line"))
                 {
                     if (Convert.ToInt32(Regex.Match(ex.StackTrace, @".cs:line").Index) > 0)
                     {
-                        fileno = (int)Microsoft.VisualBasic.Conversion.Val(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line", 0) + 9));
+                        lnLinenumber = (int)Microsoft.VisualBasic.Conversion.Val(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line", 0) + 9));
                     }
                 }
 
-                loLdcommon.gcErrormessage = GF.Messages(2) + ex.Message + Environment.NewLine + GF.Messages(3) + MethodBase.GetCurrentMethod().Name + " : line number " + fileno.ToString();//ERROR  IN------------- 2      NOT-FOUND  --------------------------------3   
+                loLdcommon.gcErrormessage = GF.Messages(2) + ex.Message + Environment.NewLine + GF.Messages(3) + MethodBase.GetCurrentMethod().Name + " : line number " + lnLinenumber.ToString();//ERROR  IN------------- 2      NOT-FOUND  --------------------------------3   
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage
                     , loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcCommandtext);

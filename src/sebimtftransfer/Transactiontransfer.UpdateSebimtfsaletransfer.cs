@@ -25,7 +25,7 @@ namespace sebimtftransfer
             tblProdmove = null;
             string lcSqlstatement = string.Empty;
             DataTable loDatatable;
-            DataTable loTest;
+            DataTable loTrades;
             OracleTransaction loOraTran;
             OracleCommand loCommand;
             List<long> lnAccountnumbers;
@@ -57,7 +57,6 @@ namespace sebimtftransfer
             List<string> lcLinktradeno, lcLinksettlement, lcLinkkeys;
             string lcOpenbook;
             double t1qty;
-            string lctradenumber;
             OracleParameter param, param2, param3, param4, param5, param6, param7, param8, param9, param10, param11,
                 param12, param13, param14, param15, param16, param17, param18, param19, param20, param21;
             try
@@ -93,7 +92,7 @@ namespace sebimtftransfer
                     return null;
                 }
 
-                loTest = new DataTable();
+                loTrades = new DataTable();
                 if (tnMarksebimtffirst == 1)
                 {
                     lcSqlstatement = "Select a.firm_no,a.booking_terminal_id,a.book_series_number,a.booktype,";
@@ -214,13 +213,13 @@ namespace sebimtftransfer
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 int nRecs;
-                nRecs = loLdcommon.moDataadapter.Fill(loTest);
-                if (loTest.Rows.Count == 0 && tnCtclDefaultSquareoff == 0)
+                nRecs = loLdcommon.moDataadapter.Fill(loTrades);
+                if (loTrades.Rows.Count == 0 && tnCtclDefaultSquareoff == 0)
                 {
                     loLdcommon.gcErrormessage = "No Trade Names Found for Selected Option";
                     loLdcommon.gcConn.Close();
-                    loTest?.Dispose();
-                    loTest = null;
+                    loTrades?.Dispose();
+                    loTrades = null;
                     tblTradedisplay?.Dispose();
                     tblTradedisplay = null;
                     loDatatable?.Dispose();
@@ -276,74 +275,72 @@ namespace sebimtftransfer
                 lcLinkkeys = new List<string>();
                 lcOpenbook = string.Empty;
                 t1qty = 0;
-                lctradenumber = string.Empty;
 
-                for (int loloopcount = 0; loloopcount <= loTest.Rows.Count - 1; loloopcount++)
+                for (int loloopcount = 0; loloopcount <= loTrades.Rows.Count - 1; loloopcount++)
                 {
                     t1qty = 0;
-                    if (Convert.ToDouble(loTest.Rows[loloopcount]["trade_quantity"]) >= (Convert.ToInt32(loTest.Rows[loloopcount]["closeqty"]) + Convert.ToInt32(loTest.Rows[loloopcount]["totalclosedqty"])))
+                    if (Convert.ToDouble(loTrades.Rows[loloopcount]["trade_quantity"]) >= (Convert.ToInt32(loTrades.Rows[loloopcount]["closeqty"]) + Convert.ToInt32(loTrades.Rows[loloopcount]["totalclosedqty"])))
                     {
-                        t1qty = Convert.ToDouble(loTest.Rows[loloopcount]["trade_quantity"]) - (Convert.ToInt32(loTest.Rows[loloopcount]["closeqty"]) + Convert.ToInt32(loTest.Rows[loloopcount]["totalclosedqty"]));
+                        t1qty = Convert.ToDouble(loTrades.Rows[loloopcount]["trade_quantity"]) - (Convert.ToInt32(loTrades.Rows[loloopcount]["closeqty"]) + Convert.ToInt32(loTrades.Rows[loloopcount]["totalclosedqty"]));
                     }
 
                     if (t1qty > 0)
                     {
-                        lnAccountnumbers.Add(Convert.ToInt64(loTest.Rows[loloopcount]["accountnumber"]));
-                        lnAccountnumbers1.Add(Convert.ToInt64(loTest.Rows[loloopcount]["parity_firm_no"]));
+                        lnAccountnumbers.Add(Convert.ToInt64(loTrades.Rows[loloopcount]["accountnumber"]));
+                        lnAccountnumbers1.Add(Convert.ToInt64(loTrades.Rows[loloopcount]["parity_firm_no"]));
                         lnTradequantity.Add(Convert.ToDouble(t1qty));
-                        lctradenumber = Convert.ToString(loTest.Rows[loloopcount]["billinstrument"]);
-                        lcBillinstrument.Add(lctradenumber);
+                        lcBillinstrument.Add(Convert.ToString(loTrades.Rows[loloopcount]["billinstrument"]));
                     }
 
-                    if (Convert.ToInt32(loTest.Rows[loloopcount]["billingissettlementnumber"]) > 0)
+                    if (Convert.ToInt32(loTrades.Rows[loloopcount]["billingissettlementnumber"]) > 0)
                     {
-                        lnAccountnumber2.Add(Convert.ToInt64(loTest.Rows[loloopcount]["accountnumber"]));
-                        lnAccountnumber3.Add(t1qty == 0 ? Convert.ToInt64(loTest.Rows[loloopcount]["parity_firm_no"]) : 0);
-                        lnTradequantity2.Add(Convert.ToDouble(Convert.ToInt32(loTest.Rows[loloopcount]["closeqty"])));
+                        lnAccountnumber2.Add(Convert.ToInt64(loTrades.Rows[loloopcount]["accountnumber"]));
+                        lnAccountnumber3.Add(t1qty == 0 ? Convert.ToInt64(loTrades.Rows[loloopcount]["parity_firm_no"]) : 0);
+                        lnTradequantity2.Add(Convert.ToDouble(Convert.ToInt32(loTrades.Rows[loloopcount]["closeqty"])));
                         lnProductcode.Add(tnProductcode);
-                        lcParitybook.Add(Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]));
-                        lcBuydate.Add(Convert.ToString(loTest.Rows[loloopcount]["buydate"]));
-                        lcBookterminalid.Add(Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]));
-                        lcTradeno.Add(Convert.ToString(loTest.Rows[loloopcount]["trade_number"]));
-                        lnBookseriesno.Add(Convert.ToInt32(loTest.Rows[loloopcount]["book_series_number"]));
-                        lcSettlementno.Add(Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]));
-                        lnTransferrate.Add(Convert.ToDouble(loTest.Rows[loloopcount]["transferrate"]));
-                        lnBrokerage.Add(Convert.ToDouble(loTest.Rows[loloopcount]["brokerage"]));
-                        lcCashfuture.Add(Convert.ToString(loTest.Rows[loloopcount]["cashfuturecurr"]));
-                        lnParityrate.Add(Convert.ToDouble(loTest.Rows[loloopcount]["parityrate"]));
-                        lnFirmno.Add(Convert.ToInt32(loTest.Rows[loloopcount]["firm_no"]));
-                        lcParitybooktype.Add(Convert.ToString(loTest.Rows[loloopcount]["paritybooktype"]));
-                        lcInvoiceno.Add(Convert.ToString(loTest.Rows[loloopcount]["product_code"]));
-                        lnExchcode.Add(Convert.ToInt32(loTest.Rows[loloopcount]["exchcode"]));
-                        lcTradetype.Add(Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]).Trim() == "" ? "" : "");
+                        lcParitybook.Add(Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]));
+                        lcBuydate.Add(Convert.ToString(loTrades.Rows[loloopcount]["buydate"]));
+                        lcBookterminalid.Add(Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]));
+                        lcTradeno.Add(Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]));
+                        lnBookseriesno.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["book_series_number"]));
+                        lcSettlementno.Add(Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]));
+                        lnTransferrate.Add(Convert.ToDouble(loTrades.Rows[loloopcount]["transferrate"]));
+                        lnBrokerage.Add(Convert.ToDouble(loTrades.Rows[loloopcount]["brokerage"]));
+                        lcCashfuture.Add(Convert.ToString(loTrades.Rows[loloopcount]["cashfuturecurr"]));
+                        lnParityrate.Add(Convert.ToDouble(loTrades.Rows[loloopcount]["parityrate"]));
+                        lnFirmno.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["firm_no"]));
+                        lcParitybooktype.Add(Convert.ToString(loTrades.Rows[loloopcount]["paritybooktype"]));
+                        lcInvoiceno.Add(Convert.ToString(loTrades.Rows[loloopcount]["product_code"]));
+                        lnExchcode.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["exchcode"]));
+                        lcTradetype.Add(Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]).Trim() == "" ? "" : "");
                         lcTransferflag.Add("");
                     }
 
-                    if (Convert.ToInt32(loTest.Rows[loloopcount]["totalclosedqty"]) > 0)
+                    if (Convert.ToInt32(loTrades.Rows[loloopcount]["totalclosedqty"]) > 0)
                     {
-                        lnAccountnumber2.Add(Convert.ToInt64(loTest.Rows[loloopcount]["accountnumber"]));
-                        lnAccountnumber3.Add(t1qty == 0 && Convert.ToInt32(loTest.Rows[loloopcount]["closeqty"]) == 0 ? Convert.ToInt64(loTest.Rows[loloopcount]["parity_firm_no"]) : 0);
-                        lnTradequantity2.Add(Convert.ToDouble(Convert.ToInt32(loTest.Rows[loloopcount]["totalclosedqty"])));
+                        lnAccountnumber2.Add(Convert.ToInt64(loTrades.Rows[loloopcount]["accountnumber"]));
+                        lnAccountnumber3.Add(t1qty == 0 && Convert.ToInt32(loTrades.Rows[loloopcount]["closeqty"]) == 0 ? Convert.ToInt64(loTrades.Rows[loloopcount]["parity_firm_no"]) : 0);
+                        lnTradequantity2.Add(Convert.ToDouble(Convert.ToInt32(loTrades.Rows[loloopcount]["totalclosedqty"])));
                         lnProductcode.Add(tnProductcode);
-                        lcParitybook.Add(Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]));
-                        lcBuydate.Add(Convert.ToString(loTest.Rows[loloopcount]["buydate"]));
-                        lcBookterminalid.Add(Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]));
-                        lcTradeno.Add(Convert.ToString(loTest.Rows[loloopcount]["trade_number"]));
-                        lnBookseriesno.Add(Convert.ToInt32(loTest.Rows[loloopcount]["book_series_number"]));
-                        lcSettlementno.Add(Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]));
-                        lnTransferrate.Add(Convert.ToDouble(loTest.Rows[loloopcount]["transferrate"]));
-                        lnBrokerage.Add(Convert.ToDouble(loTest.Rows[loloopcount]["brokerage"]));
-                        lcCashfuture.Add(Convert.ToString(loTest.Rows[loloopcount]["cashfuturecurr"]));
-                        lnParityrate.Add(Convert.ToDouble(loTest.Rows[loloopcount]["parityrate"]));
-                        lnFirmno.Add(Convert.ToInt32(loTest.Rows[loloopcount]["firm_no"]));
-                        lcParitybooktype.Add(Convert.ToString(loTest.Rows[loloopcount]["paritybooktype"]));
-                        lcInvoiceno.Add(Convert.ToString(loTest.Rows[loloopcount]["product_code"]));
-                        lnExchcode.Add(Convert.ToInt32(loTest.Rows[loloopcount]["exchcode"]));
-                        lcTradetype.Add(Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]).Trim() == "" ? "" : "");
+                        lcParitybook.Add(Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]));
+                        lcBuydate.Add(Convert.ToString(loTrades.Rows[loloopcount]["buydate"]));
+                        lcBookterminalid.Add(Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]));
+                        lcTradeno.Add(Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]));
+                        lnBookseriesno.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["book_series_number"]));
+                        lcSettlementno.Add(Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]));
+                        lnTransferrate.Add(Convert.ToDouble(loTrades.Rows[loloopcount]["transferrate"]));
+                        lnBrokerage.Add(Convert.ToDouble(loTrades.Rows[loloopcount]["brokerage"]));
+                        lcCashfuture.Add(Convert.ToString(loTrades.Rows[loloopcount]["cashfuturecurr"]));
+                        lnParityrate.Add(Convert.ToDouble(loTrades.Rows[loloopcount]["parityrate"]));
+                        lnFirmno.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["firm_no"]));
+                        lcParitybooktype.Add(Convert.ToString(loTrades.Rows[loloopcount]["paritybooktype"]));
+                        lcInvoiceno.Add(Convert.ToString(loTrades.Rows[loloopcount]["product_code"]));
+                        lnExchcode.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["exchcode"]));
+                        lcTradetype.Add(Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]).Trim() == "" ? "" : "");
                         lcTransferflag.Add("");
                     }
 
-                    if (Convert.ToString(loTest.Rows[loloopcount]["trade_number"]) != "" && Convert.ToString(loTest.Rows[loloopcount]["trade_number"]) != "" && Convert.ToString(loTest.Rows[loloopcount]["trade_number"]) != "")
+                    if (Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]) != "" && Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]) != "" && Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]) != "")
                     {
                         lcOpenbook = "";
                     }
@@ -352,41 +349,41 @@ namespace sebimtftransfer
                         lcOpenbook = "";
                     }
 
-                    string lcKey = Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]) + "" + Convert.ToString(loTest.Rows[loloopcount]["trade_number"]) + "" + Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]) + "" + Convert.ToInt32(loTest.Rows[loloopcount]["book_series_number"]).ToString();
+                    string lcKey = Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]) + "" + Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]) + "" + Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]) + "" + Convert.ToInt32(loTrades.Rows[loloopcount]["book_series_number"]).ToString();
                     if (lcTradekeys.IndexOf(lcKey) < 0)
                     {
                         lcTradekeys.Add(lcKey);
-                        lcKeyterminalid.Add(Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]));
-                        lcKeytradeno.Add(Convert.ToString(loTest.Rows[loloopcount]["trade_number"]));
-                        lcKeysettlement.Add(Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]));
-                        lnKeyseries.Add(Convert.ToInt32(loTest.Rows[loloopcount]["book_series_number"]));
+                        lcKeyterminalid.Add(Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]));
+                        lcKeytradeno.Add(Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]));
+                        lcKeysettlement.Add(Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]));
+                        lnKeyseries.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["book_series_number"]));
                     }
 
-                    lcKey = Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]) + "" + lcOpenbook;
+                    lcKey = Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]) + "" + lcOpenbook;
                     if (lcBookkeys.IndexOf(lcKey) < 0)
                     {
                         lcBookkeys.Add(lcKey);
-                        lcBookparity.Add(Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]));
+                        lcBookparity.Add(Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]));
                         lcBookside.Add(lcOpenbook);
                     }
 
-                    lcKey = Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]) + "" + Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]) + "" + lcOpenbook;
+                    lcKey = Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]) + "" + Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]) + "" + lcOpenbook;
                     if (lcSettlekeys.IndexOf(lcKey) < 0)
                     {
                         lcSettlekeys.Add(lcKey);
-                        lcSettleparity.Add(Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]));
+                        lcSettleparity.Add(Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]));
                         lcSettleside.Add(lcOpenbook);
-                        lcSettlebook.Add(Convert.ToString(loTest.Rows[loloopcount]["parity_booktype"]));
+                        lcSettlebook.Add(Convert.ToString(loTrades.Rows[loloopcount]["parity_booktype"]));
                     }
 
-                    lcKey = Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]) + "" + Convert.ToInt32(loTest.Rows[loloopcount]["book_series_number"]).ToString() + "" + Convert.ToString(loTest.Rows[loloopcount]["trade_number"]) + "" + Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]);
+                    lcKey = Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]) + "" + Convert.ToInt32(loTrades.Rows[loloopcount]["book_series_number"]).ToString() + "" + Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]) + "" + Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]);
                     if (lcLinkkeys.IndexOf(lcKey) < 0)
                     {
                         lcLinkkeys.Add(lcKey);
-                        lcLinkterminalid.Add(Convert.ToString(loTest.Rows[loloopcount]["booking_terminal_id"]));
-                        lnLinkseries.Add(Convert.ToInt32(loTest.Rows[loloopcount]["book_series_number"]));
-                        lcLinktradeno.Add(Convert.ToString(loTest.Rows[loloopcount]["trade_number"]));
-                        lcLinksettlement.Add(Convert.ToString(loTest.Rows[loloopcount]["settlement_number"]));
+                        lcLinkterminalid.Add(Convert.ToString(loTrades.Rows[loloopcount]["booking_terminal_id"]));
+                        lnLinkseries.Add(Convert.ToInt32(loTrades.Rows[loloopcount]["book_series_number"]));
+                        lcLinktradeno.Add(Convert.ToString(loTrades.Rows[loloopcount]["trade_number"]));
+                        lcLinksettlement.Add(Convert.ToString(loTrades.Rows[loloopcount]["settlement_number"]));
                     }
                 }
 
@@ -729,11 +726,11 @@ namespace sebimtftransfer
                 }
 
                 loOraTran.Commit();
-                tblTradedisplay = loTest.Copy();
+                tblTradedisplay = loTrades.Copy();
 
                 loLdcommon.gcConn.Close();
-                loTest?.Dispose();
-                loTest = null;
+                loTrades?.Dispose();
+                loTrades = null;
                 loOraTran?.Dispose();
                 loOraTran = null;
                 loCommand?.Parameters.Clear();
