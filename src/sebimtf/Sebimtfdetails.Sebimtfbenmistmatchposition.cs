@@ -68,7 +68,7 @@ namespace sebimtf
                   if (loLdcommon.gnSubho == 1)
                   {
                     // Subbroker Order Management               
-                    lcBranchfilter = "(1=1";
+                    lcBranchfilter = "(1=2";
                     // Up to 75 sub-branches, or an individual login, are listed inline as OR
                     // terms. Beyond that, the client set comes from the selectidfcidcfromwebportal
                     // table function for this firm and user.
@@ -76,7 +76,7 @@ namespace sebimtf
                     {
                       for (int lnA = 0, loopTo = loLdcommon.gaSubbranchho.Length - 1; lnA <= loopTo; lnA++)
                       {
-                        // The filter opens with "(1=1" and each code is ORed onto it. No closing
+                        // The filter opens with "(1=2" and each code is ORed onto it. No closing
                         // parenthesis is written for it.
                         lcBranchfilter = lcBranchfilter + " or B.EmDm_Branchcode='" + EscapeSqlLiteral(loLdcommon.gaSubbranchho[lnA]) + "'";
                         // A blank next entry marks the end of the used part of the array. " AND
@@ -104,7 +104,7 @@ namespace sebimtf
                         // Only for Subbroker
                         
                         int lnK = 0;
-                        lcFamilyfilter += " and (1=1";
+                        lcFamilyfilter += " and (1=2";
                         for (lnK = 0; lnK <= loLdcommon.gaSubbranchcode.Length - 1; lnK++)
                         {
                           // If User is Family then super user - can view all sub-broker data
