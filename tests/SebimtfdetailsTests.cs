@@ -39,9 +39,9 @@ namespace sebimtftransfer.Tests
                 Assert.Equal(new[] { "INE001A01036| C001 |ABC LTD|CLI|-50", "INE002A01018|C003|XYZ LTD|PRO|25" }, File.ReadAllLines(lcRelease));
                 string[] laTransfer = Encoding.UTF8.GetString(loServer.Received.Single().Value).TrimEnd().Split(Environment.NewLine);
                 Assert.Equal(3, laTransfer.Length);
-                Assert.StartsWith(" |NSE|JO|7|C001|NSEX|D|S|D|S|", laTransfer[0]);
+                Assert.StartsWith(" |NSE|JO|7|C001|NSEX|D|S|C|S|", laTransfer[0]);
                 Assert.Equal("50", laTransfer[0].Split('|')[17]);
-                Assert.StartsWith(" |NSE|JO|7|C003|NSEX|C|S|C|S|", laTransfer[1]);
+                Assert.StartsWith(" |NSE|JO|7|C003|NSEX|C|S|D|S|", laTransfer[1]);
                 Assert.Equal("25", laTransfer[1].Split('|')[17]);
                 Assert.Equal("1000000000", laTransfer[2]);
                 DataRow ldRow = StandIn.Query("SELECT * FROM mtfsebidetails").Rows.Cast<DataRow>().Single();
@@ -159,23 +159,33 @@ namespace sebimtftransfer.Tests
         [Fact]
         public void SebimtfBonussave_stages_the_file_and_stops_at_its_first_hidden_string()
         {
-            StandIn.Exec("DELETE FROM settlementmaster", "DELETE FROM ins_right", "DELETE FROM ldc.sebimtf_temp_bonus",
+            StandIn.Exec("DELETE FROM settlementmaster", "DELETE FROM ins_right", "DELETE FROM ldc.sebimtf_temp_bonus", "DELETE FROM ben_acct_mast",
                 "INSERT INTO settlementmaster VALUES ('0001', 'NSE', '01', 1, DATE '2026-12-01', DATE '2026-12-31')",
                 "INSERT INTO ins_right VALUES ('DB1', 'INE000000001', 'S1', 7, 'Y', '0001')");
             string lcFile = Path.Combine(Tempfolder(), "bonus.txt");
             File.WriteAllText(lcFile, "INE000000001|0001|S1|10\n");
-            Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+            // with no staged row for a beneficiary account it stops at its no-rows message; with one
+            // it opens the .EBI file and stops at the lookup right after, leaving the file empty
+            foreach (bool llStaged in new[] { false, true })
+            {
+                if (llStaged)
+                {
+                    StandIn.Exec("INSERT INTO ldc.sebimtf_temp_bonus (ina_marketidentifiertypeseccode, ina_marketidentifiertypeclient, ina_targetcode, ina_isin, ina_closebalqty) VALUES ('0001', '0001', 7, 'INE000000001', 5)",
+                        "INSERT INTO ben_acct_mast VALUES ('DP1', 'CL1', 'BO', 7, '0001')");
+                }
+                Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+                string lcFolder = Tempfolder();
 
-            string lcFolder = Tempfolder();
+                bool llResult = new sebimtf.Sebimtfdetails().SebimtfBonussave(loLdcommon, lcFile, "NSE", "01", lcFolder, "1", "N", "SEC", mdDay, 1, 7, new LdAddon.ldclasslibrary());
 
-            bool llResult = new sebimtf.Sebimtfdetails().SebimtfBonussave(loLdcommon, lcFile, "NSE", "01", lcFolder, "1", "N", "SEC", mdDay, 1, 7, new LdAddon.ldclasslibrary());
-
-            Assert.False(llResult);
-            Assert.StartsWith("17: Could not find the resource", loLdcommon.gcErrormessage);
-            // the .EBI file, opened just before the lookup, is left empty
-            Assert.Equal(0, new FileInfo(Assert.Single(Directory.GetFiles(Path.GetDirectoryName(lcFolder), Path.GetFileName(lcFolder) + "\\*.EBI"))).Length);
-            Assert.Equal(0, StandIn.Query("SELECT * FROM ldc.sebimtf_temp_bonus").Rows.Count);
-            Assert.Null(loLdcommon.gcConn);
+                Assert.False(llResult);
+                Assert.StartsWith("17: Could not find the resource", loLdcommon.gcErrormessage);
+                string[] laEbi = Directory.GetFiles(Path.GetDirectoryName(lcFolder), Path.GetFileName(lcFolder) + "\\*.EBI");
+                Assert.Equal(llStaged ? 1 : 0, laEbi.Length);
+                Assert.All(laEbi, f => Assert.Equal(0, new FileInfo(f).Length));
+                Assert.Equal(llStaged ? 1 : 0, StandIn.Query("SELECT * FROM ldc.sebimtf_temp_bonus").Rows.Count);
+                Assert.Null(loLdcommon.gcConn);
+            }
         }
 
         private static void Digitalrows()
@@ -209,6 +219,18 @@ namespace sebimtftransfer.Tests
                 new[] { ldRow["GCODE"], ldRow["CANO"], ldRow["DOCPATH_ID"], ldRow["INVNO"], ldRow["INVDATE"], ldRow["CLM_NAME"], ldRow["EMAIL"], ldRow["FILECOUNT"] });
             Assert.Equal(0, StandIn.Query("SELECT * FROM gtempattachpathmstsebi").Rows.Count);
             Assert.Null(loLdcommon.gcConn);
+
+            // a sub head office login whose sub-branch and family lists are full sees its client
+            StandIn.Exec("UPDATE mtfclientreport_details SET familycode = 'F1'");
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "01";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "C001" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "F1" };
+            ldResult = new sebimtf.Sebimtfdetails().Sebimtfdigitalclifilter(mdDay, loLdcommon, 0, 1, "", "", "", lcFolder, 0, 0, "", "");
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal("C001", Assert.Single(ldResult.Rows.Cast<DataRow>())["GCODE"]);
         }
 
         [Fact]
@@ -277,6 +299,16 @@ namespace sebimtftransfer.Tests
             DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { "S1", "R1", "C1" }, ldRow.ItemArray);
             Assert.Null(loLdcommon.gcConn);
+
+            // a branch login sees only its own sub-branch's clients
+            foreach (string lcBranchcode in new[] { "B1", "B2" })
+            {
+                loLdcommon = StandIn.Session();
+                loLdcommon.gcBranchid = "1001";
+                loLdcommon.gcBranchcode = lcBranchcode;
+                ldResult = new sebimtf.Sebimtfdetails().Sebimtfencrichmentstatus(loLdcommon, mdDay, mdDay.AddDays(-1), "1");
+                Assert.Equal(lcBranchcode == "B1" ? "1" : "0 No Data Found for the Year Operation.", ldResult == null ? "0 " + loLdcommon.gcErrormessage : ldResult.Rows.Count.ToString());
+            }
         }
 
         private static DataSet Payforreversal(Ldcommon.ldclasslibrary loLdcommon, string tcFolder, string tcSeriestag)
@@ -336,7 +368,7 @@ namespace sebimtftransfer.Tests
         public void GetClientlisttable_lists_active_clients_and_those_of_the_year()
         {
             StandIn.Exec("DELETE FROM data", "DELETE FROM account", "DELETE FROM account_type_master", "DELETE FROM city_master", "DELETE FROM transaction_details",
-                "INSERT INTO data (banknumber, clientcode, pan, account_type, branch_city) VALUES ('0001', 'C1', 'P1', 'A1', 'MUM')",
+                "INSERT INTO data (banknumber, clientcode, pan, account_type, branch_city, branchcode) VALUES ('0001', 'C1', 'P1', 'A1', 'MUM', 'BR1')",
                 "INSERT INTO account (banknumber, clientcode, clientname, extra_col3, extra_col18, pan) VALUES ('0001', 'C1', 'Asha', 'Rao', 'AR', 'P1')",
                 "INSERT INTO account_type_master VALUES ('A1', 'A')",
                 "INSERT INTO city_master VALUES ('MUM')",
@@ -350,6 +382,23 @@ namespace sebimtftransfer.Tests
                 Assert.True(ldResult != null, loLdcommon.gcErrormessage);
                 Assert.Equal("Rows Affected1", loLdcommon.gcErrormessage);
                 Assert.Equal(new object[] { "C1", "Asha Rao", "AR" }, new[] { ldResult.Rows[0]["CLIENTCODE"], ldResult.Rows[0]["NAME"], ldResult.Rows[0]["FANTASYNAME"] });
+            }
+
+            // a sub head office login sees only the clients of its sub-branches, a full list or none
+            foreach (int lnAngle in new[] { 2, 1 })
+            {
+                foreach (string[] laSubbranchho in new[] { new[] { "BR9", "BR1" }, new[] { "BR9" }, new string[0] })
+                {
+                    Ldcommon.ldclasslibrary loLdcommon = StandIn.Session();
+                    loLdcommon.gcTransactionbmindicator = "0";
+                    loLdcommon.gcHomebranch = "0000000";
+                    loLdcommon.gcBranchid = "0000001";
+                    loLdcommon.gnSubho = 1;
+                    loLdcommon.gaSubbranchho = laSubbranchho;
+
+                    Assert.True(new sebimtf.Sebimtfdetails().getClientlisttable(lnAngle, 1, "", "", "", "", "", loLdcommon, "", 0, 0, 0, "", "", mdDay) != null, loLdcommon.gcErrormessage);
+                    Assert.Equal("Rows Affected" + (laSubbranchho.Length == 2 ? 1 : 0), loLdcommon.gcErrormessage);
+                }
             }
         }
 

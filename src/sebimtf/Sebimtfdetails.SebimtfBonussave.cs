@@ -172,11 +172,10 @@ namespace sebimtf
                 var settlement = new OracleParameter("tc_Settlement", OracleDbType.Char, 12, ParameterDirection.Input);
                 var qty = new OracleParameter("tn_Qty", OracleDbType.Double);
                 lcSqlcmd = "INSERT INTO ldc.Sebimtf_Temp_Bonus (ina_marketidentifiertypeseccode,ina_marketidentifiertypeclient ,ina_settlementdate,inn_qty)";
-                lcSqlcmd = lcSqlcmd + "VALUES(:tc_Segment, :tc_Segment,:tc_Settlement ,:tn_Qty)";
+                lcSqlcmd = lcSqlcmd + "VALUES(:tc_Isin, :tc_Segment,:tc_Settlement ,:tn_Qty)";
                 loCommand.CommandText = lcSqlcmd;
                 loCommand.CommandType = CommandType.Text;
-                // Binding by name lets the single tc_Segment parameter fill both columns where
-                // :tc_Segment appears twice in the INSERT.
+                // Binding by name matches each parameter to its placeholder in the INSERT.
                 loCommand.BindByName = true;
                 // Array binding inserts every kept file line in one round trip. Each parameter
                 // array must hold exactly this many elements.
@@ -213,7 +212,7 @@ namespace sebimtf
                 // the caller's firm.
                 loAdapter.SelectCommand.Parameters.Add("tc_Firmnumber", OracleDbType.Char).Value = loLdcommon.gcFirmnumber;
                 loLdcommon.moDataadapter = loAdapter;
-                loLdcommon.moDataadapter.Fill(loResultset);
+                loLdcommon.moDataadapter.Fill(loResultset = new DataTable());
                 if (loResultset.Rows.Count == 0) {
                     loLdcommon.gcErrormessage = ConstantsSm.cMsg6783258567;
                     // When the join finds nothing, the staged rows are still committed even though

@@ -88,6 +88,7 @@ namespace sebimtf
                                             }
                                         }
                                     }
+                                    if (!lcBranchcode.EndsWith(")")) lcBranchcode = lcBranchcode + ")";
 
                                     // MULTILEVEL LOGIN
                                     if ((loLdcommon.gnFamilyfilter == 1) ||
@@ -144,6 +145,7 @@ namespace sebimtf
                                                 }
                                             }
                                         }
+                                        if (!lcMultilevelfilter.EndsWith(")")) lcMultilevelfilter = lcMultilevelfilter + ")";
                                     }
                                 }
                             }

@@ -234,7 +234,7 @@ SELECT
 FROM  nseclientmaster_details,client_mas
 WHERE NSECLIENTMASTER_DETAILS.client_code = CLIENT_MAS.Firm_Number||CLIENT_MAS.sub_branch_code||CLIENT_MAS.Series_Code||CLIENT_MAS.Serial_Number||CLIENT_MAS.Check_Digit
 AND NSECLIENTMASTER_DETAILS.FIRM_NUMBER = :firmnumber
-AND CLIENT_MAS.FIRM_NUMBER = :firmnumber
+AND CLIENT_MAS.FIRM_NUMBER = :firmnumber " + lcSearchlogin + lcNewsearchlogin + @"
 AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE >= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
 AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTransactiondate.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')
@@ -301,7 +301,7 @@ SELECT
 FROM  nseclientmaster_details,client_mas
 WHERE NSECLIENTMASTER_DETAILS.client_code = CLIENT_MAS.Firm_Number||CLIENT_MAS.sub_branch_code||CLIENT_MAS.Series_Code||CLIENT_MAS.Serial_Number||CLIENT_MAS.Check_Digit
 AND NSECLIENTMASTER_DETAILS.FIRM_NUMBER = :firmnumber
-AND CLIENT_MAS.FIRM_NUMBER = :firmnumber
+AND CLIENT_MAS.FIRM_NUMBER = :firmnumber " + lcSearchlogin + lcNewsearchlogin + @"
 AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE >= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
 AND NSECLIENTMASTER_DETAILS.LAST_UPDTAE_DATE <= TRUNC(to_date(" + @"'" + tdTminus1date.ToString(@"yyyy/MM/dd") + @"'" + @",'yyyy/mm/dd'))
                     and (NSE_ORDER_REF_NO is null OR NSE_ORDER_REF_NO = ' ')

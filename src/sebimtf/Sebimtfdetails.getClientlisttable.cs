@@ -77,6 +77,7 @@ namespace sebimtf
                                     }
 
                                 }
+                                if (!tcSubHierarchyFilter.EndsWith(")")) tcSubHierarchyFilter += tcSubHierarchyFilter.EndsWith("(") ? "1=2 )" : " )";
 
                             }
                             else
@@ -140,6 +141,7 @@ namespace sebimtf
                                     }
 
                                 }
+                                if (!lcSubfilter.EndsWith(")")) lcSubfilter += " )";
 
                             }
 
@@ -316,6 +318,7 @@ namespace sebimtf
                             lcQuerystring += " left outer join dependents_details on";
                             lcQuerystring += " data.pan = dependents_details.dependent_pan and dependents_details.first_holder_pan = account.pan";
                             lcQuerystring += " WHERE account_type_master.AC_TYPE = 'A'";
+                            if (tcSubHierarchyFilter != "") lcQuerystring += " and" + tcSubHierarchyFilter.Substring(5);
                             if ((tnPrintonlybounced == 1 || tnPrintonlyFailures == 1))
                             {
                                 lcQuerystring = lcQuerystring + " " + tcClientnamesearchclase + " ";
@@ -341,6 +344,7 @@ namespace sebimtf
                             lcQuerystring += " left outer join dependents_details on";
                             lcQuerystring += " data.pan = dependents_details.dependent_pan and dependents_details.first_holder_pan = account.pan";
                             lcQuerystring += " WHERE account_type_master.AC_TYPE = 'A'";
+                            if (tcSubHierarchyFilter != "") lcQuerystring += " and" + tcSubHierarchyFilter.Substring(5);
                             if ((tnPrintonlybounced == 1 || tnPrintonlyFailures == 1))
                             {
                                 lcQuerystring = lcQuerystring + " " + tcClientnamesearchclase + " ";

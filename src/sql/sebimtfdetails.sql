@@ -121,7 +121,7 @@ CREATE TABLE ben_acct_mast (
 );
 
 CREATE TABLE ldc.sebimtf_temp_bonus (
-  ina_marketidentifiertypeseccode VARCHAR2(10), ina_marketidentifiertypeclient VARCHAR2(10), ina_settlementdate VARCHAR2(12),
+  ina_marketidentifiertypeseccode VARCHAR2(12), ina_marketidentifiertypeclient VARCHAR2(10), ina_settlementdate VARCHAR2(12),
   inn_qty NUMBER, ina_qty NUMBER, ina_isin VARCHAR2(12), ina_targetcode NUMBER(4), ina_closebalqty NUMBER
 );
 
