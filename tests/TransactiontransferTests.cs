@@ -110,6 +110,17 @@ namespace sebimtftransfer.Tests
                 ldResult.Rows.Cast<DataRow>().Select(r => (r["CT_DEFAULTS_ALLOWN"] + " " + r["DONEACTIONFLAG"] + " " + r["POOLS"] + " " + r["SHORTW"]).Trim()).OrderBy(r => r, StringComparer.Ordinal));
             Assert.Equal(0m, ldResult.Rows[2]["POOLS"]);
             Assert.Null(loLdcommon.gcConn);
+
+            // a sub head office login whose HO list is full counts only the clients of its HOs
+            StandIn.Exec("UPDATE client_master SET ho_code = 'HO1' WHERE client_code = 'C1'");
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "H0001";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "HO1" };
+            ldResult = new Transactiontransfer().Ctcldefaultsqoff(loLdcommon, "NSE", "N", 101, "T", 103, mdDay);
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal(new[] { "0 undone soon 0 INE1", "1 grace period 1" },
+                ldResult.Rows.Cast<DataRow>().Select(r => (r["CT_DEFAULTS_ALLOWN"] + " " + r["DONEACTIONFLAG"] + " " + r["POOLS"] + " " + r["SHORTW"]).Trim()).OrderBy(r => r, StringComparer.Ordinal));
         }
 
         [Fact]
@@ -180,7 +191,7 @@ namespace sebimtftransfer.Tests
         [Fact]
         public void SebimtfSqoffposition_sums_the_clients_dp_holdings_of_a_security()
         {
-            StandIn.Exec("DELETE FROM tbldp_hold", "DELETE FROM tblclient1", "DELETE FROM tbl_selectmast", "DELETE FROM tblcashpoolmargin",
+            StandIn.Exec("DELETE FROM tbldp_hold", "DELETE FROM tblclient1", "DELETE FROM tbl_selectmast", "DELETE FROM tblcashpoolmargin", "DELETE FROM tblle",
                 "INSERT INTO tbldp_hold (firm_number, branch_cd, login_name, security_cd, settlement, instrument_type, symbol, instprice, multiplier, factor, qtypool, product_code, exchange, dp_book_type) VALUES ('0001', 'B1', 'L1', 'S1', '101', 'EQ', 'ABC', 10, 2, 1, 5, 0, 'NSE', 'N')",
                 "INSERT INTO tbldp_hold (firm_number, branch_cd, login_name, security_cd, settlement, instrument_type, symbol, instprice, multiplier, factor, qtypool, product_code, exchange, dp_book_type) VALUES ('0001', 'B1', 'L1', 'S1', '101', 'EQ', 'ABC', 10, 2, 1, 7, 0, 'NSE', 'N')",
                 "INSERT INTO tblclient1 VALUES ('0001', 'B1', 'L1', 'ALPHA')",
@@ -193,6 +204,21 @@ namespace sebimtftransfer.Tests
             DataRow ldRow = Assert.Single(ldResult.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { "S1", 20m, 12m, "-NA-", "ALPHA", "Equity" }, new[] { ldRow["SECURITY_CD"], ldRow["INSTPRICE"], ldRow["QTYPOOL"], ldRow["EMREFNO"], ldRow["NAME"], ldRow["DISPLAY_NAME"] });
             Assert.Null(loLdcommon.gcConn);
+
+            // a square-off book's holding is listed beside the regular book's; a branch login sees
+            // only the logins its branch is authorised for
+            StandIn.Exec("INSERT INTO tbldp_hold (firm_number, branch_cd, login_name, security_cd, settlement, instrument_type, symbol, instprice, multiplier, factor, qtypool, product_code, exchange, dp_book_type) VALUES ('0001', 'B2', 'L2', 'S1', '102', 'EQ', 'ABC', 10, 2, 1, 3, 0, 'NSE', 'S')",
+                "INSERT INTO tblclient1 VALUES ('0001', 'B2', 'L2', 'BETA')",
+                "INSERT INTO tblle (firm_number, branch_cd, login_name, auth_branch) VALUES ('0001', 'B1', 'L1', 'BR1')");
+            foreach (string lcBranchid in new[] { "0000000", "H01" })
+            {
+                loLdcommon = StandIn.Session();
+                loLdcommon.gcBranchid = lcBranchid;
+                loLdcommon.gcBranchcode = "BR1";
+                ldResult = new Transactiontransfer().SebimtfSqoffposition(loLdcommon, 0, "EQ", "NSE", "N", 101, "NSE", "S", 102, 0, 0, "T", 103, "U", 104);
+                Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+                Assert.Equal(lcBranchid == "H01" ? new[] { "ALPHA 12" } : new[] { "ALPHA 12", "BETA 3" }, ldResult.Rows.Cast<DataRow>().Select(r => r["NAME"] + " " + r["QTYPOOL"]).OrderBy(r => r, StringComparer.Ordinal));
+            }
 
             // the firm's RMS margin below the exchange's: nothing is listed
             StandIn.Exec("INSERT INTO tblcashpoolmargin VALUES ('0001', DATE '2026-12-14', 100, 200, 0)");
@@ -323,6 +349,15 @@ namespace sebimtftransfer.Tests
             loLdcommon.gnFamilyfilter = 1;
             loLdcommon.gaSubbranchho = new[] { "B1", "" };
             loLdcommon.gaSubbranchcode = new[] { "11", "12", "" };
+            Assert.Equal("C1", new Transactiontransfer().SebimtfOtpSquareoffposition(loLdcommon, mdDay, "", 0, mdDay, "0")?.Rows[0]["CL_CODE"]);
+
+            // the same with lists that end at their last code
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "H01";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchho = new[] { "B1" };
+            loLdcommon.gaSubbranchcode = new[] { "11", "12" };
             Assert.Equal("C1", new Transactiontransfer().SebimtfOtpSquareoffposition(loLdcommon, mdDay, "", 0, mdDay, "0")?.Rows[0]["CL_CODE"]);
         }
 

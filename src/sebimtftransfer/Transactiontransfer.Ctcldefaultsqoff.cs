@@ -86,6 +86,7 @@ namespace sebimtftransfer
                                         }
                                     }
                                 }
+                                if (!lcFamilycriteria.EndsWith(")")) lcFamilycriteria += " )";
                                 // The dealer-side filter is built only in the short-list case. The
                                 // subquery case applies the HO filter alone.
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)

@@ -64,6 +64,7 @@ namespace sebimtftransfer
                                     }
                                 }
                             }
+                            if (!lcSubbranchcode.EndsWith(")")) lcSubbranchcode = lcSubbranchcode + ")";
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
@@ -113,6 +114,7 @@ namespace sebimtftransfer
                                         }
                                     }
                                 }
+                                if (!lcSubbranchcode1.EndsWith(")")) lcSubbranchcode1 = lcSubbranchcode1 + ")";
                             }
                         }
                         else

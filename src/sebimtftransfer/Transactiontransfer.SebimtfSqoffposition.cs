@@ -135,11 +135,11 @@ namespace sebimtftransfer
 				{
 					lcSqlline += " and a.instrument_Type not in ('OPTSTK','OPTIDX','FUTSTK','FUTIDX') ";
 				}
-				lcSqlline = lcSqlline + " Where a.firm_Number=:firmnumber and a.product_Code=:productcode";
-				lcSqlline = lcSqlline + " and a.exchange = :exchangecode and a.dp_Book_Type=:booktypecode and a.settlement=:settlement  ";
-				lcSqlline = lcSqlline + " and a.exchange = :sqexchangecode and a.dp_Book_Type=:sqbooktypecode and a.settlement=:sqsettlement and 1<>2 ";
-				lcSqlline = lcSqlline + " and a.exchange = :sqexchangecode and a.dp_Book_Type=:t1sqbooktypecode and a.settlement=:t1sqsettlement and 1<>2 ";
-				lcSqlline = lcSqlline + " and a.exchange = :exchangecode and a.dp_Book_Type=:t1booktypecode and a.settlement=:t1settlement  ";
+				lcSqlline = lcSqlline + lcTempwhere + " Where a.firm_Number=:firmnumber and a.product_Code=:productcode" + lcSubbranchwhere;
+				lcSqlline = lcSqlline + " and ((a.exchange = :exchangecode and a.dp_Book_Type=:booktypecode and a.settlement=:settlement)  ";
+				lcSqlline = lcSqlline + " or (a.exchange = :sqexchangecode and a.dp_Book_Type=:sqbooktypecode and a.settlement=:sqsettlement and 1<>2) ";
+				lcSqlline = lcSqlline + " or (a.exchange = :sqexchangecode and a.dp_Book_Type=:t1sqbooktypecode and a.settlement=:t1sqsettlement and 1<>2) ";
+				lcSqlline = lcSqlline + " or (a.exchange = :exchangecode and a.dp_Book_Type=:t1booktypecode and a.settlement=:t1settlement))  ";
 				// Drops the whole firm when, on its latest mgn_date in TBLCASHPOOLMARGIN, the
 				// summed RMS margin is below either summed exchange margin (plain or TREPS). For
 				// example, 90 against 100 excludes the firm. With no margin rows the subquery is

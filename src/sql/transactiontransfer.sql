@@ -228,6 +228,11 @@ CREATE TABLE tbldp_hold (
 
 CREATE TABLE tblclient1 (firm_number VARCHAR2(4), branch_cd VARCHAR2(10), login_name VARCHAR2(20), name VARCHAR2(60));
 
+CREATE TABLE tblle (
+  firm_number VARCHAR2(4), branch_cd VARCHAR2(10), login_name VARCHAR2(20), auth_branch VARCHAR2(10), family_cd VARCHAR2(10),
+  sub_family_cd VARCHAR2(10), dealer_cd VARCHAR2(10), cur_dealer_cd VARCHAR2(10), team_leader_cd VARCHAR2(10), introducer_cd VARCHAR2(10)
+);
+
 CREATE TABLE tbl_selectmast (firm_number VARCHAR2(4), sett_name VARCHAR2(10), sett_type VARCHAR2(1), sett_cd VARCHAR2(10), display_name VARCHAR2(60));
 
 CREATE TABLE tblcashpoolmargin (
