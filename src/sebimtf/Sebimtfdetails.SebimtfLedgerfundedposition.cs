@@ -479,7 +479,7 @@ namespace sebimtf
 				l_strsqlqry=l_strsqlqry+@" LEFT JOIN DOMSCHEMECODE ON FA.SCHEME_CODE = DOMSCHEMECODE.SCHEME_CODE";
 				l_strsqlqry=l_strsqlqry+@" LEFT JOIN DOMPRODUCT ON DOMSCHEMECODE.PRODUCT_CODE = DOMPRODUCT.PRODUCT_CODE";
 				l_strsqlqry=l_strsqlqry+@" Where FA.FIRM_NUMBER = '"+SqlText(loLdcommon.gcFirmnumber)+"'";
-				l_strsqlqry=l_strsqlqry+@" AND 1=1";
+				l_strsqlqry=l_strsqlqry+@" AND 1=1"+l_stronukcode.Replace(@" BRANCH_CODE",@" FA.BRANCH_CODE")+@" "+l_struserloginid;
 				l_strsqlqry=l_strsqlqry+@" GROUP BY";
 				l_strsqlqry=l_strsqlqry+@" CASE WHEN(FA.PARENT_INT_CODE IS NULL AND COORGPARENT_INT.INT_CODE IS NULL)THEN FA.INT_CODE ELSE NVL(FA.PARENT_INT_CODE,COORGPARENT_INT.INT_CODE) END ";
 				l_strsqlqry=l_strsqlqry+@" , CASE WHEN(FA.PARENT_INT_CODE IS NULL AND  COORGPARENT_INT.INT_CODE IS NULL)THEN FA.PARTY_CODE ELSE NVL(FA.PARTY_CODE,COORGCLIENT_INT.INT_CODE) END ";
