@@ -348,8 +348,8 @@ namespace sebimtftransfer
                         lcSquery = lcSquery + ", trades.isin ";
                         lcSquery = lcSquery + ", mstftaccount.status";
                         lcSquery = lcSquery + " order by    ";
-                        lcSquery = lcSquery + " case when trades.ibtaccnumber is null then 999";
-                        lcSquery = lcSquery + " else trades.ibtaccnumber";
+                        lcSquery = lcSquery + " case when mstibtaccount.ibtaccnumber is null then 999";
+                        lcSquery = lcSquery + " else mstibtaccount.ibtaccnumber";
                         lcSquery = lcSquery + " end ,userrefbit2 desc,";
                         lcSquery = lcSquery + " trades.squareoffuniqueid,";
                         lcSquery = lcSquery + " trades.dealercode";
