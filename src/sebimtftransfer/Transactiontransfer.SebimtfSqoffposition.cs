@@ -161,8 +161,8 @@ namespace sebimtftransfer
 				// each appear more than once. Positional binding would fail to match the
 				// parameters.
 				oracleDataAdapter.SelectCommand.BindByName = true;
-				// Null string arguments are sent as DBNull. In SQL the equality tests then never
-				// hold, so the result is empty.
+				// Null string arguments are sent as DBNull. In SQL the equality tests on them then
+				// never hold, so a null firm empties the result and a null book drops its group.
 				oracleDataAdapter.SelectCommand.Parameters.Add("firmnumber", (object)loLdcommon.gcFirmnumber ?? DBNull.Value);
 				oracleDataAdapter.SelectCommand.Parameters.Add("productcode", tnProductcode);
 				oracleDataAdapter.SelectCommand.Parameters.Add("exchangecode", (object)tcExchangecode ?? DBNull.Value);
