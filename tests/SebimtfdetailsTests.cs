@@ -147,10 +147,8 @@ namespace sebimtftransfer.Tests
 
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
             Assert.Equal(150.75m, StandIn.Query("SELECT bonusamount FROM sebimdetails").Rows[0][0]);
-            // the scheme row read before the update, then the summary row
-            Assert.Equal(2, ldResult.Rows.Count);
-            Assert.Equal("P1", ldResult.Rows[0]["SEBIMCMPERIODTITLE"]);
-            DataRow ldSummary = ldResult.Rows[1];
+            // the summary row alone, not the scheme row read before the update
+            DataRow ldSummary = Assert.Single(ldResult.Rows.Cast<DataRow>());
             Assert.Equal(new object[] { "0", "U1", "FUND ONE", 150.75m, "C1", "UC1" },
                 new[] { ldSummary["PRODUCTTYPE"], ldSummary["COMPANYCODE"], ldSummary["COMPANYNAME"], ldSummary["BONUSAMOUNT"], ldSummary["SEBIMTITLE"], ldSummary["UNDERTAKINGCODE"] });
             Assert.Null(loLdcommon.gcConn);

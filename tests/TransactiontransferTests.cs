@@ -157,6 +157,11 @@ namespace sebimtftransfer.Tests
                 Assert.True(ldResult != null, loLdcommon.gcErrormessage);
                 Assert.Equal(loCase.Item4, ldResult.Rows.Count);
             }
+
+            // a pledged STO movement carries its quantity and its money amount
+            StandIn.Exec("INSERT INTO stockmovements (firmnumber, familycode, fundcode, productcode, productsubtype, producttype, transactiontype, transactiondate, transcode, pledgeaction, actualquantity, quantity, amount, sebitransferdt) VALUES ('0001', 'F1', 11, 7, 1, 'T', 'STO', DATE '2026-11-10', 5, 'Y', 10, 10, 700, DATE '2026-11-11')");
+            ldRow = new Transactiontransfer().Sebimtffundedstocks(StandIn.Session(), 11, "T", mdDay, mdDay, mdDay, mdDay.AddDays(-30), 0).Rows.Cast<DataRow>().Single(r => r["BUYSELLTAG"].Equals("B"));
+            Assert.Equal(new object[] { 10m, 700m }, new[] { ldRow["QUANTITY"], ldRow["AMOUNT"] });
         }
     
         private const string Poakeys = "firmnumber, accountnumber, exchangesegmentcode, productcode, class2code, isincode";

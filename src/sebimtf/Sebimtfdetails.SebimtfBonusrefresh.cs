@@ -123,8 +123,8 @@ namespace sebimtf
                 upd_Bonusamount = new List<double>();
                 moDttemp = new DataTable();
                 // Loads scheme rows that have no bonus yet (bonusamount = 0) and have both CM
-                // titles set. The rows are kept in moDttemp, and the summary query later fills
-                // into the same table.
+                // titles set. The rows are kept in moDttemp until the summary query fills a fresh
+                // table.
                 strSQL = "SELECT schemetype,undertakingno,sebimname,sebimcmtitle,sebimcmperiodtitle FROM sebimdetails ";
                 strSQL = strSQL + "WHERE productcode =:ProductCode ";
                 strSQL = strSQL + "AND firmnumber =:FirmNumber ";
@@ -461,13 +461,15 @@ namespace sebimtf
                 odbselectCmd.Parameters.Add("FirmNumber", loLdcommon.gcFirmnumber);
                 odbselectCmd.Parameters.Add("ProductCode", tnProductcode);
                 odbselectCmd.Parameters.Add("SchemeType", tcProducttype.Trim());
-                // Fill appends to moDttemp, which may still hold the rows from the first query.
-                int rowsCount = loLdcommon.moDataadapter.Fill(moDttemp);
+                // The summary fills a fresh table, so the caller gets the summary rows alone.
+                int rowsCount = loLdcommon.moDataadapter.Fill(moDttemp = new DataTable());
                 // An empty summary is reported as having no valid bonus record. The bonus updates
-                // are still committed just below, even though the caller receives null.
+                // are still committed before the connection closes, even though the caller
+                // receives null.
                 if (moDttemp.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "194468: " + Localization.errorGLStrings["K_NO_VALID_BONUS_RECORD"];
+                    oDBTrans.Commit();
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();
@@ -475,7 +477,6 @@ namespace sebimtf
 
                     moDttemp?.Dispose();
                     moDttemp = null;
-                    oDBTrans.Commit();
                     oDBTrans?.Dispose();
                     oDBTrans = null;
                     oDBComUpdate?.Dispose();

@@ -215,9 +215,9 @@ namespace sebimtf
                 loLdcommon.moDataadapter.Fill(loResultset = new DataTable());
                 if (loResultset.Rows.Count == 0) {
                     loLdcommon.gcErrormessage = ConstantsSm.cMsg6783258567;
-                    // When the join finds nothing, the staged rows are still committed even though
-                    // the method reports failure.
-                    loTran.Commit();
+                    // When the join finds nothing, the staged rows are rolled back and the method
+                    // reports failure.
+                    loTran.Rollback();
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
                         loLdcommon.gcConn.Close();

@@ -237,8 +237,8 @@ namespace sebimtftransfer
                 Destinationrow["Filepath"] = lcFileerrorfullname;
                 Destinationtable.Rows.Add(Destinationrow);
                 lilineno = 1;
-                // Same filter and routing as the first pass. Only the closing text of each line
-                // differs.
+                // Same filter and routing as the first pass. Only the closing text of each error
+                // line differs.
                 for (int j = 0; j <= ldtSource.Rows.Count - 1; j++)
                 {
                     if (Convert.ToDouble(ldtSource.Rows[j]["TM-Amount"]) != 0.0)
@@ -254,7 +254,7 @@ namespace sebimtftransfer
                                 Convert.ToString(ldtSource.Rows[j]["TM-Data-Field"]).Trim(),
                                 "</TM-Data-Field><TM-ID-Debtor>",
                                 Convert.ToString(ldtSource.Rows[j]["TM-ID-Debtor"]).Trim(),
-                                "</TM-ID-Debtor>'"
+                                "</TM-ID-Debtor>"
                             }));
                         }
                         else

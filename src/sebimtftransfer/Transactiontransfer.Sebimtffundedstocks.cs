@@ -277,7 +277,7 @@ namespace sebimtftransfer
                 // same arm in both columns.
                 lcsql = lcsql + "(CASE WHEN a.transcode IN ('30','63') THEN AMOUNT ";
                 lcsql = lcsql + "WHEN a.TRANSCODE IN ('10','11') THEN amount ";
-                lcsql = lcsql + "WHEN a.pledgeaction = 'Y' AND a.transcode <> '60' THEN quantity ";
+                lcsql = lcsql + "WHEN a.pledgeaction = 'Y' AND a.transcode <> '60' THEN amount ";
                 lcsql = lcsql + "WHEN a.transcode NOT IN (70,71,72) OR (a.transcode IN (70,71,72) and (actualquantity > 0 or actualamount =0)) THEN AMOUNT ";
                 lcsql = lcsql + "WHEN a.transcode IN (70,71,72) AND actualquantity < 0 THEN 0 ";
                 lcsql = lcsql + "ELSE AMOUNT    END) amount,";
