@@ -121,6 +121,18 @@ namespace sebimtftransfer.Tests
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
             Assert.Equal(new[] { "0 undone soon 0 INE1", "1 grace period 1" },
                 ldResult.Rows.Cast<DataRow>().Select(r => (r["CT_DEFAULTS_ALLOWN"] + " " + r["DONEACTIONFLAG"] + " " + r["POOLS"] + " " + r["SHORTW"]).Trim()).OrderBy(r => r, StringComparer.Ordinal));
+
+            // with a family filter, the clients of any of its families
+            StandIn.Exec("UPDATE client_master SET ho_code = 'HO1', family_code = 'F' || client_code");
+            loLdcommon = StandIn.Session();
+            loLdcommon.gcBranchid = "H0001";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "HO1" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "FC1", "FC2" };
+            ldResult = new Transactiontransfer().Ctcldefaultsqoff(loLdcommon, "NSE", "N", 101, "T", 103, mdDay);
+            Assert.True(ldResult != null, loLdcommon.gcErrormessage);
+            Assert.Equal(3, ldResult.Rows.Count);
         }
 
         [Fact]

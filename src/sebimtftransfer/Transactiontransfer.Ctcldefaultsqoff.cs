@@ -92,40 +92,40 @@ namespace sebimtftransfer
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
                                     int i = 0;
-                                    lcDealerscriteria = " and branch_code in ('00') ";
+                                    lcDealerscriteria = " and (1=2 ";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
                                         // Only the first set flag picks the column, in this order:
                                         // family, subfamily, dealer, current dealer, team leader,
-                                        // introducer. Every code in the array is then matched
-                                        // against that one column.
+                                        // introducer. Every code in the array is then ORed as a
+                                        // match on that one column.
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and family_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or family_code = :pSubbranchcode" + i + " ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and subbroker_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or subbroker_code = :pSubbranchcode" + i + " ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and dealer_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or dealer_code = :pSubbranchcode" + i + " ";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and cur_dealer_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or cur_dealer_code = :pSubbranchcode" + i + " ";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and teamleader_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or teamleader_code = :pSubbranchcode" + i + " ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and introducer_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or introducer_code = :pSubbranchcode" + i + " ";
                                         }
                                         else
                                         {
-                                            lcDealerscriteria = lcDealerscriteria + " and dealer_code = :pSubbranchcode" + i + " ";
+                                            lcDealerscriteria = lcDealerscriteria + " or dealer_code = :pSubbranchcode" + i + " ";
                                         }
                                         loParameters.Add(new OracleParameter("pSubbranchcode" + i, loLdcommon.gaSubbranchcode[i]));
                                         if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
@@ -141,6 +141,7 @@ namespace sebimtftransfer
                                             }
                                         }
                                     }
+                                    lcDealerscriteria += ")";
                                 }
                             }
                             else
