@@ -85,7 +85,6 @@ namespace sebimtf
                         {
                           if (loLdcommon.gaSubbranchho[lnA + 1].Trim() != string.Empty)
                           {
-                            lcBranchfilter += " or";
                             continue;
                           }
                           else
@@ -98,7 +97,7 @@ namespace sebimtf
 
                       // Only sub-broker users with one of these role flags get the extra
                       // C.Uh_Subbroker filter. Family and sub-family roles add a plain equality.
-                      // Every other role adds a term that opens a parenthesis.
+                      // Every other role adds the same equality in parentheses.
                       if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1)
                       {
                         // Only for Subbroker
@@ -119,24 +118,24 @@ namespace sebimtf
                           }
                           else if (loLdcommon.gnDealerfilter == 1)
                           {
-                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "'";
+                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "')";
                           }
                           else if (loLdcommon.gnCurDealerfilter == 1)
                           {
-                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "'";
+                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "')";
                           }
                           else if (loLdcommon.gnTeamleaderfilter == 1)
                           {
-                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "'";
+                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "')";
                           }
                           else if (loLdcommon.gnIntroducerfilter == 1)
                           {
-                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "'";
+                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "')";
 
                           }
                           else
                           {
-                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "'";
+                            lcFamilyfilter = lcFamilyfilter + " or (C.Uh_Subbroker='" + EscapeSqlLiteral(loLdcommon.gaSubbranchcode[lnK]) + "')";
                           }
 
                           // Same end-of-list rule as the branch loop: a blank next code ends the
@@ -145,7 +144,6 @@ namespace sebimtf
                           {
                             if (loLdcommon.gaSubbranchcode[lnK + 1].Trim() != string.Empty)
                             {
-                              lcFamilyfilter += " or";
                               continue;
                             }
                             else
