@@ -44,8 +44,8 @@ namespace sebimtf
 			{if(loLdcommon.gnSubho== 1)
 			{if(loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
 			{l_stronukcode=@" AND BRANCH_CODE IN(";
-				// Entries are read in order, and the first blank entry closes the list and ends
-				// the loop. For {"B1","B2"," "} this gives IN('B1','B2'), and anything after the
+				// Entries are read in order, and the first blank entry or the last entry closes the
+				// list. For {"B1","B2"," "} this gives IN('B1','B2'), and anything after the
 				// blank is ignored.
 				for(int l_nloopcounter=0;l_nloopcounter <= loLdcommon.gaSubbranchho.Length - 1;l_nloopcounter++){l_stronukcode=l_stronukcode+"'"+SqlText(loLdcommon.gaSubbranchho[l_nloopcounter])+"'";
 					if(l_nloopcounter + 1 <= loLdcommon.gaSubbranchho.Length - 1)
@@ -55,13 +55,14 @@ namespace sebimtf
 					{l_stronukcode=l_stronukcode+@")";break;}
 					}
 				}
+				if(!l_stronukcode.EndsWith(")")) l_stronukcode=l_stronukcode+@")";
 				// Only one hierarchy column is used per call. The first flag set wins, in the
 				// order family, subfamily, dealer, current dealer, team leader, introducer. The
 				// relationship flag falls through to POA_USER_ID. Every code in gaSubbranchcode is
 				// compared against that one column.
 				if(loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
 				{int l_nloopcounter=0;
-					l_struserloginid=l_struserloginid+@" AND USER_LOGIN_ID IN(";
+					l_struserloginid=l_struserloginid+@" AND (";
 					for(l_nloopcounter=0;l_nloopcounter <= loLdcommon.gaSubbranchcode.Length - 1;l_nloopcounter++)
 					{if(loLdcommon.gnFamilyfilter== 1)
 					{l_struserloginid=l_struserloginid+@" USER_FAMILY_CODE = '"+SqlText(loLdcommon.gaSubbranchcode[l_nloopcounter])+"'";}
@@ -77,15 +78,16 @@ namespace sebimtf
 					{l_struserloginid=l_struserloginid+@" INTRODUCER_CODE = '"+SqlText(loLdcommon.gaSubbranchcode[l_nloopcounter])+"'";}
 					else
 					{l_struserloginid=l_struserloginid+@" POA_USER_ID = '"+SqlText(loLdcommon.gaSubbranchcode[l_nloopcounter])+"'";}
-					// As with the branch list, a blank next entry closes the bracket and stops the
-					// loop, so later codes are dropped.
+					// The codes are ORed. As with the branch list, a blank next entry closes the
+					// bracket and stops the loop, so later codes are dropped.
 					if(l_nloopcounter + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
 					{if(loLdcommon.gaSubbranchcode[l_nloopcounter + 1].Trim() != string.Empty)
-					{l_struserloginid=l_struserloginid+",";}
+					{l_struserloginid=l_struserloginid+" OR";}
 					else
 					{l_struserloginid=l_struserloginid+@")";break;}
 					}
 				}
+				if(!l_struserloginid.EndsWith(")")) l_struserloginid=l_struserloginid+@")";
 				}
 			}
 			else
