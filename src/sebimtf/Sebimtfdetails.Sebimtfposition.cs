@@ -1323,7 +1323,7 @@ namespace sebimtf
                     lcSqlstrg += "	and m.branch_code = a.branch_code ";
                     lcSqlstrg += "	and m.sauda_date = a.sauda_date ";
                     lcSqlstrg += "	and p.booktype = '" + EscapeSqlValue(tcSqBooktypecode) + "' ";
-                    lcSqlstrg += "	where a.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
+                    lcSqlstrg += "	and a.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
                     lcSqlstrg += "	and p.delv_term_due = '2' ";
                     // In this shape the square-off leg must be dated before the transaction date.
                     lcSqlstrg += "	and p.sauda_date < to_date('" + tdTransactiondate.ToString("yyyy-MM-dd") + "','yyyy-MM-dd')   ";
@@ -1473,6 +1473,7 @@ namespace sebimtf
                     lcSqlstrg += "	s.square_buy_sell,s.pairmargin,s.square_sauda_date,s.square_trade_no,";
                     lcSqlstrg += "	s.square_order_no,s.square_marketrate,s.factor,s.ratetype,";
                     lcSqlstrg += "	s.ssboocode,s.square_ssboocode ";
+                    lcSqlstrg += "	from short_trd_info s ";
                     lcSqlstrg += "	where s.delv_term_due = '2' ";
                     lcSqlstrg += "	and s.su_ri_flag = 'S' ";
                     lcSqlstrg += "	and s.trd_status = '86050' ";
