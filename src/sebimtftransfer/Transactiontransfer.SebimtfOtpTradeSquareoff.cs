@@ -68,6 +68,7 @@ namespace sebimtftransfer
                                             }
                                         }
                                     }
+                                    if (!lcBranchflag.EndsWith(" ) ")) lcBranchflag += " ) ";
 
                                     if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                     {
@@ -123,6 +124,7 @@ namespace sebimtftransfer
 
 
                                         }
+                                        if (!lcBranchfilter.EndsWith(" ) ")) lcBranchfilter += " ) ";
 
 
                                     }
@@ -286,7 +288,6 @@ namespace sebimtftransfer
                         lcSquery = lcSquery + " union all";
                         lcSquery = lcSquery + " select market.mstmarketkey, ksd2.ksd, ksd2.mstmarketkey_ maxi from tramkdaccounttransfer ksd2, tramarketcompany market where ksd2.mstmarketkey_ = '2' and ksd2.mstmarketkey_ <> '0' and ksd2.marketcompanynumber = market.marketcompanynumber) ksd2";
 
-                        lcSquery = lcSquery + lcBranchfilter;
                         lcSquery = lcSquery + " where trades.firmnumber = mstfirm.firmnumber";
                         lcSquery = lcSquery + " and trades.firmnumberwlp = mstdealer.firmnumber";
                         lcSquery = lcSquery + " and trades.dealercode = mstdealer.dealercode";
@@ -339,6 +340,7 @@ namespace sebimtftransfer
                         }
 
                         lcSquery = lcSquery + lcBranchflag;
+                        lcSquery = lcSquery + lcBranchfilter;
 
                         lcSquery = lcSquery + " and to_char(mstdealer.display) = '1'";
                         lcSquery = lcSquery + " and (DELETED <> '*' or DELETED Is NULL)";
