@@ -112,11 +112,11 @@ namespace sebimtftransfer
                 {
                     var pcScheme = new OracleParameter("pcScheme", OracleDbType.Char, 10, ParameterDirection.Input);
                     var pnTaxlotheader = new OracleParameter("pnTaxlotheader", OracleDbType.Double);
-                    // FORALL runs over indexes 0..COUNT-1 of the bound arrays. Each entry closes
+                    // FORALL runs over indexes 1..COUNT of the bound arrays. Each entry closes
                     // the execution for one scheme and job number pair, marking it with status 9
                     // and partclosed 1.
                     lcSqlStatement = @" BEGIN
-                                           FORALL ln IN 0..:pc_scheme.COUNT - 1
+                                           FORALL ln IN 1..:pc_scheme.COUNT
                                                    UPDATE tomas.tsebimtfmsorder_execution 
                                                        SET status=9,partclosed=1
                                                        WHERE sebimaccountcode=:pc_scheme(ln)
