@@ -220,12 +220,7 @@ namespace sebimtftransfer.Tests
 
             // a sub head office login whose sub-branch and family lists are full sees its client
             StandIn.Exec("UPDATE mtfclientreport_details SET familycode = 'F1'");
-            loLdcommon = StandIn.Session();
-            loLdcommon.gcBranchid = "01";
-            loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "C001" };
-            loLdcommon.gnFamilyfilter = 1;
-            loLdcommon.gaSubbranchcode = new[] { "F1" };
+            loLdcommon = StandIn.Subhofamilysession("01", new[] { "C001" }, new[] { "F1" });
             ldResult = new sebimtf.Sebimtfdetails().Sebimtfdigitalclifilter(mdDay, loLdcommon, 0, 1, "", "", "", lcFolder, 0, 0, "", "");
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
             Assert.Equal("C001", Assert.Single(ldResult.Rows.Cast<DataRow>())["GCODE"]);

@@ -36,6 +36,18 @@ namespace sebimtftransfer.Tests
             };
         }
 
+        // A sub-branch head-office login (gnSubho 1) with a family filter over the given codes.
+        internal static ldclasslibrary Subhofamilysession(string tcBranchid, string[] taSubbranchho, string[] taFamilycodes)
+        {
+            ldclasslibrary loLdcommon = Session();
+            loLdcommon.gcBranchid = tcBranchid;
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = taSubbranchho;
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = taFamilycodes;
+            return loLdcommon;
+        }
+
         // Runs each statement in its own command; the statements carry their own values.
         internal static void Exec(params string[] taSql)
         {

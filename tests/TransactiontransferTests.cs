@@ -36,12 +36,7 @@ namespace sebimtftransfer.Tests
             loLdcommon.gcBranchid = "0000001";
             loLdcommon.gcBranchcode = "B02";
             Assert.Equal(0, new Transactiontransfer().Sebimtfnormalstocks(loLdcommon, 1, "S", 1, new DateTime(2026, 12, 14), 1, 0, 0).Rows.Count);
-            loLdcommon = StandIn.Session();
-            loLdcommon.gcBranchid = "0000001";
-            loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "B02", "B01" };
-            loLdcommon.gnFamilyfilter = 1;
-            loLdcommon.gaSubbranchcode = new[] { "F2", "F1" };
+            loLdcommon = StandIn.Subhofamilysession("0000001", new[] { "B02", "B01" }, new[] { "F2", "F1" });
             ldResult = new Transactiontransfer().Sebimtfnormalstocks(loLdcommon, 1, "S", 1, new DateTime(2026, 12, 14), 1, 0, 0);
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
             Assert.Equal(1, ldResult.Rows.Count);
@@ -124,12 +119,7 @@ namespace sebimtftransfer.Tests
 
             // with a family filter, the clients of any of its families
             StandIn.Exec("UPDATE client_master SET ho_code = 'HO1', family_code = 'F' || client_code");
-            loLdcommon = StandIn.Session();
-            loLdcommon.gcBranchid = "H0001";
-            loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "HO1" };
-            loLdcommon.gnFamilyfilter = 1;
-            loLdcommon.gaSubbranchcode = new[] { "FC1", "FC2" };
+            loLdcommon = StandIn.Subhofamilysession("H0001", new[] { "HO1" }, new[] { "FC1", "FC2" });
             ldResult = new Transactiontransfer().Ctcldefaultsqoff(loLdcommon, "NSE", "N", 101, "T", 103, mdDay);
             Assert.True(ldResult != null, loLdcommon.gcErrormessage);
             Assert.Equal(3, ldResult.Rows.Count);
@@ -360,21 +350,11 @@ namespace sebimtftransfer.Tests
             Assert.Null(loLdcommon.gcConn);
 
             // a sub-branch login that filters by two families
-            loLdcommon = StandIn.Session();
-            loLdcommon.gcBranchid = "H01";
-            loLdcommon.gnSubho = 1;
-            loLdcommon.gnFamilyfilter = 1;
-            loLdcommon.gaSubbranchho = new[] { "B1", "" };
-            loLdcommon.gaSubbranchcode = new[] { "11", "12", "" };
+            loLdcommon = StandIn.Subhofamilysession("H01", new[] { "B1", "" }, new[] { "11", "12", "" });
             Assert.Equal("C1", new Transactiontransfer().SebimtfOtpSquareoffposition(loLdcommon, mdDay, "", 0, mdDay, "0")?.Rows[0]["CL_CODE"]);
 
             // the same with lists that end at their last code
-            loLdcommon = StandIn.Session();
-            loLdcommon.gcBranchid = "H01";
-            loLdcommon.gnSubho = 1;
-            loLdcommon.gnFamilyfilter = 1;
-            loLdcommon.gaSubbranchho = new[] { "B1" };
-            loLdcommon.gaSubbranchcode = new[] { "11", "12" };
+            loLdcommon = StandIn.Subhofamilysession("H01", new[] { "B1" }, new[] { "11", "12" });
             Assert.Equal("C1", new Transactiontransfer().SebimtfOtpSquareoffposition(loLdcommon, mdDay, "", 0, mdDay, "0")?.Rows[0]["CL_CODE"]);
         }
 
