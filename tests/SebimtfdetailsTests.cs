@@ -155,6 +155,15 @@ namespace sebimtftransfer.Tests
         }
 
         [Fact]
+        public void SebimtfBonusrefresh_reads_the_files_dot_decimals_under_a_comma_culture()
+        {
+            System.Globalization.CultureInfo loCulture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { SebimtfBonusrefresh_sets_the_files_bonus_and_returns_the_fund_summary(); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = loCulture; }
+        }
+
+        [Fact]
         public void SebimtfBonussave_stages_the_file_and_stops_at_its_first_hidden_string()
         {
             StandIn.Exec("DELETE FROM settlementmaster", "DELETE FROM ins_right", "DELETE FROM ldc.sebimtf_temp_bonus", "DELETE FROM ben_acct_mast",

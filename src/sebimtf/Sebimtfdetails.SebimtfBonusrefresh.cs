@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.IO;
@@ -146,7 +147,7 @@ namespace sebimtf
                     string[] importfilelineSplit = tempStream.ReadLine().Split('|');
                     if (importfilelineSplit.Length == 4)
                     {
-                        if (Convert.ToDouble(importfilelineSplit[3]) > 0)
+                        if (Convert.ToDouble(importfilelineSplit[3], CultureInfo.InvariantCulture) > 0)
                         {
                             // The four lists are parallel: index i in each one belongs to the same
                             // file line. The array bind below depends on all four having equal
@@ -155,7 +156,7 @@ namespace sebimtf
                             upd_Sebimname.Add(importfilelineSplit[1]);
                             upd_SebimCMPeriodTitle.Add(importfilelineSplit[2]);
 #pragma warning disable format
-                            upd_Bonusamount.Add(Convert.ToDouble(importfilelineSplit[3]));
+                            upd_Bonusamount.Add(Convert.ToDouble(importfilelineSplit[3], CultureInfo.InvariantCulture));
 #pragma warning restore format
                         }
                     }
