@@ -94,7 +94,7 @@ namespace sebimtf
 			{l_stronukcode=@" AND BRANCH_CODE IN (";
 				// The user id goes into an UPPER() comparison unchanged, so it matches only when
 				// gcUserid is already upper case.
-				l_stronukcode=l_stronukcode+@"SELECT BRANCH_CODE FROM DOFIRMBRANCHDETAILS WHERE FIRM_NUMBER = '"+SqlText(loLdcommon.gcFirmnumber)+@"' AND UPPER(USER_LOGIN_ID) = '"+SqlText(loLdcommon.gcUserid)+"'";
+				l_stronukcode=l_stronukcode+@"SELECT DOFIRMBRANCHDETAILS.BRANCH_CODE FROM DOFIRMBRANCHDETAILS WHERE FIRM_NUMBER = '"+SqlText(loLdcommon.gcFirmnumber)+@"' AND UPPER(USER_LOGIN_ID) = '"+SqlText(loLdcommon.gcUserid)+"'";
 				l_stronukcode=l_stronukcode+@") ";}
 			}
 			else
@@ -198,7 +198,7 @@ namespace sebimtf
 				l_strsqlqry=l_strsqlqry+@" SELECT";
 				l_strsqlqry=l_strsqlqry+@" DISTINCT PRINTATTORNEY.THIRD_PARTY_CODE BENID";
 				l_strsqlqry=l_strsqlqry+@" , PRINTATTORNEY.SCHEME_CODE PRODUCT";
-				l_strsqlqry=l_strsqlqry+@" ,  MAX(TO_CHAR(SEBIMTFPRINTDATE,'DD-MM-YYYY'))  SEBIMTFHLDDATE";
+				l_strsqlqry=l_strsqlqry+@" ,  TO_CHAR(MAX(SEBIMTFPRINTDATE),'DD-MM-YYYY')  SEBIMTFHLDDATE";
 				l_strsqlqry=l_strsqlqry+@" , PRINTATTORNEY.ACCOUNT_GLACC_CODE2";
 				l_strsqlqry=l_strsqlqry+@" FROM FIRMYEARMANDATORY";
 				// BETWEEN is inclusive, so attorney ids equal to the print start or end are
@@ -356,8 +356,9 @@ namespace sebimtf
 				}
 				// The Replace matches only " BRANCH_CODE" with a leading space, so " AND
 				// BRANCH_CODE IN(" becomes " AND A.BRANCH_CODE IN(". " AND LOGIN_BRANCH_CODE ="
-				// has no space before BRANCH_CODE, so it is left unchanged. The user-login filter
-				// is appended after the branch filter.
+				// has no space before BRANCH_CODE, so it is left unchanged, and so is the
+				// subquery's own DOFIRMBRANCHDETAILS.BRANCH_CODE. The user-login filter is appended
+				// after the branch filter.
 				l_strsqlqry=l_strsqlqry+@" AND 1=1"+l_stronukcode.Replace(@" BRANCH_CODE",@" A.BRANCH_CODE")+@" "+l_struserloginid;
 				// Rows are ordered by party short name, then ledger, party code and MTF date.
 				l_strsqlqry=l_strsqlqry+@" ORDER BY LEDSECTION.SHORT_NAME";
@@ -375,9 +376,8 @@ namespace sebimtf
 				l_strsqlqry=l_strsqlqry+@" SELECT";
 				l_strsqlqry=l_strsqlqry+@" DISTINCT PRINTATTORNEY.THIRD_PARTY_CODE BENID";
 				l_strsqlqry=l_strsqlqry+@" , PRINTATTORNEY.SCHEME_CODE PRODUCT";
-				// The latest print date is taken on the DD-MM-YYYY text. For dates in different
-				// months or years this compares as text, not by calendar order.
-				l_strsqlqry=l_strsqlqry+@" ,  MAX(TO_CHAR(SEBIMTFPRINTDATE,'DD-MM-YYYY'))  SEBIMTFHLDDATE";
+				// The latest print date is taken by calendar order, then shown as DD-MM-YYYY text.
+				l_strsqlqry=l_strsqlqry+@" ,  TO_CHAR(MAX(SEBIMTFPRINTDATE),'DD-MM-YYYY')  SEBIMTFHLDDATE";
 				l_strsqlqry=l_strsqlqry+@" ,  LEDSECTION.SHORT_NAME PARTY_NAME1";
 				l_strsqlqry=l_strsqlqry+@" ,  DOMGLACCODES.LEDGER_NAME";
 				l_strsqlqry=l_strsqlqry+@" FROM FIRMYEARMANDATORY";
