@@ -128,7 +128,7 @@ namespace sebimtf
                                 if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1)
                                 {
                                     int lnStep = 0;
-                                    lcFamilyClause += " and a.client_code in ( ";
+                                    lcFamilyClause += " and y.client_code in ( ";
                                     // This uses the same lookahead rule as the branch list: the
                                     // list closes with ")" at the first blank element that
                                     // follows, and the closing ")" is not added when the array has
@@ -555,17 +555,16 @@ namespace sebimtf
                     lcSqlstrg += "	from ( ";
                     lcSqlstrg += "	select a.*,p.trade_no sq_trade_no from cm_trd_rec a, cm_trd_rec p ";
                     lcSqlstrg += "	where a.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
-                    lcSqlstrg += "	and p.exchange = '" + EscapeSqlValue(tcSqExchangecode) + "' ";
+                    lcSqlstrg += "	and (( p.exchange = '" + EscapeSqlValue(tcSqExchangecode) + "' ";
                     lcSqlstrg += "	and p.booktype = '" + EscapeSqlValue(tcSqBooktypecode) + "' ";
                     // The settlement number is inserted as a quoted literal, for example 2 becomes
                     // '2'.
-                    lcSqlstrg += "	and p.sett_type = '" + tnSqSettlement + "'  ";
-                    // AND binds tighter than OR. So this OR separates everything before it, from
-                    // the firm condition on, from everything after it, rather than grouping only
-                    // the alternative square-off book.
+                    lcSqlstrg += "	and p.sett_type = '" + tnSqSettlement + "' ) ";
+                    // The brackets keep this OR to the two square-off books; every other
+                    // condition applies to both.
                     lcSqlstrg += "	or ( p.exchange = '" + EscapeSqlValue(tcSqExchangecode) + "' ";
                     lcSqlstrg += "	and p.booktype = '" + EscapeSqlValue(tcT1SqBooktypecode) + "' ";
-                    lcSqlstrg += "	and p.sett_type = '" + tnT1SqSettlement + "' ) ";
+                    lcSqlstrg += "	and p.sett_type = '" + tnT1SqSettlement + "' )) ";
                     lcSqlstrg += "	and a.exchange = '" + EscapeSqlValue(tcExchangecode) + "' ";
                     lcSqlstrg += "	and a.scripcd = p.scripcd and a.series = p.series ";
                     lcSqlstrg += "	and a.trade_no = p.square_trd_no ";
@@ -689,9 +688,8 @@ namespace sebimtf
                     lcSqlstrg += "	and p.booktype = h.book_type and p.trade_no = h.trade_no ";
                     lcSqlstrg += "	and h.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
                     lcSqlstrg += "	and h.exchange = '" + EscapeSqlValue(tcExchangecode) + "' ";
-                    // This asks for the same side on both legs and also for opposite sides through
-                    // the decode two lines below. No row can satisfy both.
-                    lcSqlstrg += "	and a.buy_sell = p.buy_sell and a.scripcd = p.scripcd and a.series = p.series ";
+                    // The legs are on opposite sides, through the decode two lines below.
+                    lcSqlstrg += "	and a.scripcd = p.scripcd and a.series = p.series ";
                     lcSqlstrg += "	and a.sauda_date = to_date('" + tdTransactiondate.ToString("yyyy-MM-dd") + "','yyyy-MM-dd') ";
                     lcSqlstrg += "	and a.trade_no = p.square_trd_no ";
                     lcSqlstrg += "	and p.buy_sell = decode(a.buy_sell,'S','B','S') ";
@@ -820,7 +818,7 @@ namespace sebimtf
                     lcSqlstrg += "	u.square_order_no,u.square_marketrate,u.factor,u.ratetype,";
                     lcSqlstrg += "	u.ssboocode,u.square_ssboocode ";
                     lcSqlstrg += "	from mtf_trd_info u where u.trd_status = '86050' ";
-                    lcSqlstrg += "	and p.cm_trd_status = '5' ";
+                    lcSqlstrg += "	and u.cm_trd_status = '5' ";
                     lcSqlstrg += "	and u.booktype <> decode(u.buy_sell,'S','002','7') ";
                     lcSqlstrg += "	and u.scripcd is not null ";
                     lcSqlstrg += "	union all ";
@@ -835,7 +833,7 @@ namespace sebimtf
                     lcSqlstrg += "	where v.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
                     lcSqlstrg += "	and v.exchange = '" + EscapeSqlValue(tcExchangecode) + "' ";
                     lcSqlstrg += "	and v.sauda_date = to_date('" + tdTransactiondate.ToString("yyyy-MM-dd") + "','yyyy-MM-dd') ";
-                    lcSqlstrg += "	and a.cm_trd_status = '5' ";
+                    lcSqlstrg += "	and v.cm_trd_status = '5' ";
                     lcSqlstrg += "	and v.trd_status = '86050' ";
                     lcSqlstrg += "	and v.booktype <> decode(v.buy_sell,'S','002','7') ";
                     lcSqlstrg += "	and v.qty <> 0 ";
@@ -1000,9 +998,9 @@ namespace sebimtf
                     lcSqlstrg += "	and y.order_date is not null ";
                     lcSqlstrg += "	and y.trd_exe_time is not null ";
                     lcSqlstrg += "	and y.scriptroll is not null ";
-                    // The branch clause is rewritten to h.branch_code here too.
-                    lcSqlstrg += "	and y.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' " + lcBranchclause.Replace(" branch_code", " h.branch_code");
-                    // The family clause filters on a.client_code and starts with " and"; it is
+                    // The branch clause is rewritten to y.branch_code for the outer alias.
+                    lcSqlstrg += "	and y.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' " + lcBranchclause.Replace(" branch_code", " y.branch_code");
+                    // The family clause filters on y.client_code and starts with " and"; it is
                     // appended only when one of the filter flags was set.
                     lcSqlstrg += "	and y.qty is not null " + lcFamilyClause;
                     // Any client or scrip with an active block row for this firm is removed from
@@ -1034,6 +1032,7 @@ namespace sebimtf
                         lcSqlstrg += "	  select a.trd_acct_no from risk_access_control a ";
                         lcSqlstrg += "	  where a.trd_acct_no = y.trd_acct_no ";
                         lcSqlstrg += "	  and a.login_name = '" + EscapeSqlValue(loLdcommon.gcUserid) + "' ";
+                        lcSqlstrg += "	) ";
                     }
                     // The rows come back sorted by branch, client, scrip and series, then date,
                     // trade, side, book and settlement. Grouping code downstream can depend on
@@ -1571,7 +1570,7 @@ namespace sebimtf
                     lcSqlstrg += "	u.ssboocode,u.square_ssboocode ";
                     lcSqlstrg += "	from mtf_trd_info u where u.trd_status = '86050' ";
                     lcSqlstrg += "	and u.delv_term_due = '2' ";
-                    lcSqlstrg += "	and p.cm_trd_status = '5' ";
+                    lcSqlstrg += "	and u.cm_trd_status = '5' ";
                     lcSqlstrg += "	and u.booktype <> decode(u.buy_sell,'S','002','7') ";
                     lcSqlstrg += "	and u.scripcd is not null  ";
                     lcSqlstrg += "	and u.delv_term_due is not null ";
@@ -1585,7 +1584,7 @@ namespace sebimtf
                     lcSqlstrg += "	v.factor,v.ratetype,v.ssboocode,v.square_ssboocode from mtf_fund_info v ";
                     lcSqlstrg += "	where v.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' ";
                     lcSqlstrg += "	and v.sauda_date = to_date('" + tdTransactiondate.ToString("yyyy-MM-dd") + "','yyyy-MM-dd') ";
-                    lcSqlstrg += "	and a.cm_trd_status = '5' ";
+                    lcSqlstrg += "	and v.cm_trd_status = '5' ";
                     lcSqlstrg += "	and v.trd_status = '86050' ";
                     lcSqlstrg += "	and v.delv_term_due = '2' ";
                     lcSqlstrg += "	and v.booktype <> decode(v.buy_sell,'S','002','7') ";
@@ -1761,7 +1760,7 @@ namespace sebimtf
                     // Positions that already have a square-off trade are excluded in this shape.
                     lcSqlstrg += "	and y.square_trd_no is null ";
                     lcSqlstrg += "	and y.scriptroll is not null ";
-                    lcSqlstrg += "	and y.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' " + lcBranchclause.Replace(" branch_code", " h.branch_code");
+                    lcSqlstrg += "	and y.firm_id = '" + EscapeSqlValue(loLdcommon.gcFirmnumber) + "' " + lcBranchclause.Replace(" branch_code", " y.branch_code");
                     lcSqlstrg += "	and y.qty is not null " + lcFamilyClause;
                     lcSqlstrg += "	and not exists ( ";
                     lcSqlstrg += "	select 1 from mtf_block_client k ";
@@ -1786,6 +1785,7 @@ namespace sebimtf
                         lcSqlstrg += "	  select a.trd_acct_no from risk_access_control a ";
                         lcSqlstrg += "	  where a.trd_acct_no = y.trd_acct_no ";
                         lcSqlstrg += "	  and a.login_name = '" + EscapeSqlValue(loLdcommon.gcUserid) + "' ";
+                        lcSqlstrg += "	) ";
                     }
                     // The sort order adds delivery term between the trade number and the side.
                     lcSqlstrg += "	order by ";
